@@ -60,6 +60,10 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
                     while (true)
                     {
                         string strInXml = reader.ReadLine();
+                        if (strInXml == null)
+                        {
+                            break;
+                        }
                         if (!string.IsNullOrEmpty(strInXml))
                         {
                             if ( (strInXml.Contains("<regcode>") && strInXml.Contains("</regcode>")))
@@ -125,7 +129,7 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
 
             try
             {
-                if (!string.IsNullOrEmpty(CurrentRegCode))
+                if (IsNeedImportReg)
                 {
                     Byte[] regOut = new Byte[1048576];
                     CH_UKey_OperateDisk(ZCMXML(), regOut);
