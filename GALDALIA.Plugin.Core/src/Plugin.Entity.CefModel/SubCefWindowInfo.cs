@@ -1,0 +1,39 @@
+using System;
+using System.Drawing;
+
+namespace GALDALIA.Plugin.Entity.CefModel
+{
+    /// <summary>
+    /// 子窗体信息
+    /// </summary>
+    public class SubCefWindowInfo
+    {
+        public string WinId { get; set; }
+
+        public string Title { get; set; }
+
+        public string Url { get; set; }
+
+        public Icon WinIcon { get; set; }
+
+        public bool BorderLess { get; set; }
+
+        public bool Maximized { get; set; }
+
+        public bool Reload { get; set; }
+
+        public bool ShowDialog { get; set; }
+
+        public bool IsTopMost { get; set; }
+
+        public bool IsVisible { get; set; }
+
+        public Rectangle NormalWinBounds { get; set; }
+
+        public Rectangle MaxWinBounds { get; set; }
+
+        public IntPtr ShowMaster { get; set; }
+
+        public Action HideCallback { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GALDALIA.Plugin.Entity.InvoiceSoft
+{
+    /// <summary>
+    /// 当前开票软件信息
+    /// </summary>
+    public class InvoiceSoftInfo
+    {
+        public KpSoftDiskInfo LastSoftTaxInfo { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GALDALIA.Plugin.Entity.InvoiceSoft
+{
+    /// <summary>
+    /// 开票软件使用的税盘
+    /// </summary>
+    public class KpSoftDiskInfo
+    {
+        public string TaxNo { get; set; }
+    }
+}

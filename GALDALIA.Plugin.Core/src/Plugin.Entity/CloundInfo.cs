@@ -1,0 +1,9 @@
+namespace GALDALIA.Plugin.Entity
+{
+    /// <summary>
+    /// 云端信息
+    /// </summary>
+    public class CloundInfo
+    {
+    }
+}

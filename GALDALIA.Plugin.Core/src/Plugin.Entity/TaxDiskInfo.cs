@@ -1,0 +1,18 @@
+namespace GALDALIA.Plugin.Entity
+{
+    /// <summary>
+    /// 当前开票税盘
+    /// </summary>
+    public class TaxDiskInfo
+    {
+        public string TaxNo { get; set; }
+
+        public string DiskNo { get; set; }
+
+        public string CompanyName { get; set; }
+
+        public string DiskType { get; set; }
+
+        public string TaxAuthorityCode { get; set; }
+    }
+}
