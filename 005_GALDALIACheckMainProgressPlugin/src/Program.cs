@@ -80,10 +80,16 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 foreach (Process p in ps)
                 {
                     // ProcessName has no ".exe", so args[0] must be given without it. The
-                    // comparison ignores case.
-                    if (p.ProcessName.ToUpper().Equals(name.ToUpper()))
-                    {;
-                        return true;
+                    // comparison ignores case. A process that exits while it is read is skipped.
+                    try
+                    {
+                        if (p.ProcessName.ToUpper().Equals(name.ToUpper()))
+                        {;
+                            return true;
+                        }
+                    }
+                    catch
+                    {
                     }
                 }
             }

@@ -128,7 +128,7 @@ namespace GALDALIA.Main.Startup
                     else
                     {
                         logHelper?.Debug(new StringBuilder("插件名：").Append(pluginName)
-                           .Append("。对应目录不存在:").Append(pluginDirectory));
+                           .Append("。对应目录不存在:").Append(pluginDirectory).ToString());
                         return null;
                     }
                 }

@@ -61,7 +61,7 @@ namespace GALDALIA.Main.Startup
                 // BCUpgrade.exe if it exists, even a start that then exits as a duplicate.
                 UpdateFile();
                 var host = GlobalService.HostService;
-                IInitializerPlugin iniplugin = host.Init;
+                IInitializerPlugin iniplugin = ((dynamic)host).Init;
                 LogTime("初始化ini插件");
                 LogTime("初始化ini插件完毕");
                 if (iniplugin != null)
@@ -81,7 +81,7 @@ namespace GALDALIA.Main.Startup
                 {
                     // Menu and Launcher starts replace the running copy: other processes from the
                     // same executable are killed and this process goes on as the single instance.
-                    if (host.SoftwareStartupSource == CommonEnums.StartupSource.Menu || host.SoftwareStartupSource == CommonEnums.StartupSource.Launcher)
+                    if (host.SoftwareStartupSource == Plugin.Entity.CommonEnums.StartupSource.Menu || host.SoftwareStartupSource == Plugin.Entity.CommonEnums.StartupSource.Launcher)
                     {
                         try
                         {
@@ -95,7 +95,7 @@ namespace GALDALIA.Main.Startup
                                 {
                                     try
                                     {
-                                        Utils.ProcessUtil.KillProcById(process.Id.ToString());
+                                        ProcessUtil.KillProcById(process.Id.ToString());
                                         // Failures are swallowed per process, so one process that
                                         // cannot be killed does not stop the loop.
                                         process.Kill(); //结束进程
@@ -112,7 +112,7 @@ namespace GALDALIA.Main.Startup
                             LogTime("mutex kill:" + ex.ToString());
                         }
                     }
-                    else if (host.SoftwareStartupSource == CommonEnums.StartupSource.Tax_Click)
+                    else if (host.SoftwareStartupSource == Plugin.Entity.CommonEnums.StartupSource.Tax_Click)
                     {
                         //税网点击当前不执行关闭操作
                         Process.GetCurrentProcess().Kill();
@@ -215,7 +215,7 @@ namespace GALDALIA.Main.Startup
             }
             catch (Exception ex)
             {
-                ILogging logger = GlobalService.HostService.SysLog;
+                ILogging logger = GlobalService.HostService.Logger;
                 logger?.Error("获取config配置信息出现异常：", ex);
             }
         }
@@ -278,7 +278,7 @@ namespace GALDALIA.Main.Startup
                                 {
                                     if (model.LocalChannelList.Contains(channel))
                                     {
-                                        GlobalService.HostService.AppInfo.RunningEnvironmentType = CommonEnums.RunningEnvironment.LocalOaTest;
+                                        GlobalService.HostService.AppInfo.RunningEnvironmentType = Plugin.Entity.CommonEnums.RunningEnvironment.LocalOaTest;
                                         IniFileHelper.WritePrivateProfileString("Version", "RunningEnvironment", GlobalService.HostService.AppInfo.RunningEnvironment, iniFile);
                                     }
                                 }
@@ -287,14 +287,14 @@ namespace GALDALIA.Main.Startup
                     }
                     catch (Exception x)
                     {
-                        ILogging logger = GlobalService.HostService.SysLog;
+                        ILogging logger = GlobalService.HostService.Logger;
                         logger?.Error("获取本地部署配置信息出现异常：", x);
                     }
                 }
             }
             catch (Exception x)
             {
-                ILogging logger = GlobalService.HostService.SysLog;
+                ILogging logger = GlobalService.HostService.Logger;
                 logger?.Error("获取luncher配置信息出现异常：", x);
             }
         }
@@ -311,7 +311,7 @@ namespace GALDALIA.Main.Startup
                 {
                     mutex.Close();
                 }
-                ILogging logger = GlobalService.HostService.SysLog;
+                ILogging logger = GlobalService.HostService.Logger;
                 if (logger != null)
                 {
                     logger.Error("Application系统级别错误:", e.Exception);
@@ -328,7 +328,7 @@ namespace GALDALIA.Main.Startup
                 {
                     mutex.Close();
                 }
-                ILogging logger = GlobalService.HostService.SysLog;
+                ILogging logger = GlobalService.HostService.Logger;
                 if (logger != null)
                 {
                     logger.Error("CurrentDomain系统级别错误:" + e.ExceptionObject.ToString());

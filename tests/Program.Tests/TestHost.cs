@@ -60,6 +60,7 @@ namespace Program.Tests
         public CefUrlInfo CefUrlConfigInfo { get; set; }
         public ProductCefUrlInfo ProductCefUrlInfo { get; set; }
         public CefCustomSetting CefCustomSettingInfo { get; set; }
+        public GALDALIA.Plugin.Entity.Init.InitResourcesInfo InitResourcesInfo { get; set; }
         public UserInfo UserInfo { get; set; }
         public TenantInfo TenantInfo { get; set; }
         public CloundInfo CloundInfo { get; set; }

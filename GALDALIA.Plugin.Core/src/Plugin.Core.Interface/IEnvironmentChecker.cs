@@ -1,3 +1,6 @@
+using GALDALIA.Plugin.Entity.ENVCheck;
+using GALDALIA.Plugin.Entity.InvoiceSoft;
+
 namespace GALDALIA.Plugin.Core.Interface
 {
     /// <summary>
@@ -5,6 +8,24 @@ namespace GALDALIA.Plugin.Core.Interface
     /// </summary>
     public interface IEnvironmentChecker
     {
+        /// <summary>
+        /// 页面地址，url为空时取启动页
+        /// </summary>
         string GetLoadUrl(string url);
+
+        /// <summary>
+        /// 开票软件使用的税盘
+        /// </summary>
+        KpSoftDiskInfo GetdiskInfo();
+
+        /// <summary>
+        /// 结束开票软件
+        /// </summary>
+        void KillSoft();
+
+        /// <summary>
+        /// 本机的开票软件
+        /// </summary>
+        KpSoftwareInfo GetKpSoftwareInfo();
     }
 }

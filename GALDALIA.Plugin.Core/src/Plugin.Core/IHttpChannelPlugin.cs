@@ -1,3 +1,6 @@
+using System;
+using GALDALIA.Plugin.Entity.NetworkChannel;
+
 namespace GALDALIA.Plugin.Core
 {
     /// <summary>
@@ -5,5 +8,9 @@ namespace GALDALIA.Plugin.Core
     /// </summary>
     public interface IHttpChannelPlugin
     {
+        /// <summary>
+        /// 下载文件，progress为（总字节数，已下载字节数）
+        /// </summary>
+        PostResultModel DownloadFile(string savePath, string url, int timeout, Action<long, long> progress);
     }
 }

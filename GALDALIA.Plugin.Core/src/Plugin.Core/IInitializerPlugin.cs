@@ -1,3 +1,5 @@
+using GALDALIA.Plugin.Entity.EInvoice;
+
 namespace GALDALIA.Plugin.Core
 {
     /// <summary>
@@ -8,5 +10,14 @@ namespace GALDALIA.Plugin.Core
         void InitProgramArg(string[] args);
 
         void Init(string arg);
+
+        EInvoiceProtocolInfo GetProtocolInfo();
+
+        void SetProtocolInfo(EInvoiceProtocolInfo protocolInfo);
+
+        /// <summary>
+        /// 从注册表读取已保存的协议签署情况
+        /// </summary>
+        void SetProtocolInfoByRegistry();
     }
 }

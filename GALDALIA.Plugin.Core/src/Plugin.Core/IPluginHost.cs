@@ -3,6 +3,7 @@ using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Plugin.Entity;
 using GALDALIA.Plugin.Entity.CommonEnums;
 using GALDALIA.Plugin.Entity.ConfigModel;
+using GALDALIA.Plugin.Entity.Init;
 using GALDALIA.Plugin.Entity.InvoiceSoft;
 
 namespace GALDALIA.Plugin.Core
@@ -35,6 +36,8 @@ namespace GALDALIA.Plugin.Core
         ProductCefUrlInfo ProductCefUrlInfo { get; set; }
 
         CefCustomSetting CefCustomSettingInfo { get; set; }
+
+        InitResourcesInfo InitResourcesInfo { get; set; }
 
         UserInfo UserInfo { get; set; }
 
