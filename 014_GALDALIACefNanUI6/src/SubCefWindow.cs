@@ -1,7 +1,4 @@
-using GALDALIA.Basic.Util.Cef;
-using GALDALIA.Basic.Util.Config;
 using GALDALIA.Basic.Util.Helper;
-using GALDALIA.Cef.Core.Interfaces;
 using GALDALIA.Cef.Core.Models;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity;
