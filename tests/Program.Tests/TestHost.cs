@@ -108,6 +108,10 @@ namespace Program.Tests
             {
                 return string.IsNullOrEmpty(url) ? this.url : url;
             }
+
+            public KpSoftDiskInfo GetdiskInfo() { return null; }
+            public void KillSoft() { }
+            public GALDALIA.Plugin.Entity.ENVCheck.KpSoftwareInfo GetKpSoftwareInfo() { return null; }
         }
     }
 }
