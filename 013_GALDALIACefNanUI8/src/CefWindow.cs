@@ -93,6 +93,7 @@ namespace GALDALIA.Cef.NanUI8
             RegisterWindowlCefObject();
             
             this.LoadEnd += CefWindow_LoadEnd;
+            this.BeforePopup += MainWindow_BeforePopup;
         }
         /// <summary>
         /// 浏览器显示时赋值上下文服务
