@@ -1,4 +1,3 @@
-using GALDALIA.Basic.Helpers;
 using GALDALIA.ElectronInvoice.Plugin.Models;
 using GALDALIA.Plugin.Core;
 using Newtonsoft.Json;

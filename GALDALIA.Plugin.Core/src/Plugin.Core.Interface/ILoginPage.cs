@@ -1,3 +1,6 @@
+using System;
+using GALDALIA.Plugin.Entity.CefModel;
+
 namespace GALDALIA.Plugin.Core.Interface
 {
     /// <summary>
@@ -9,5 +12,15 @@ namespace GALDALIA.Plugin.Core.Interface
         /// 开始监控税盘设备
         /// </summary>
         void InitDeviceMonitor();
+
+        /// <summary>
+        /// 登录完成
+        /// </summary>
+        event EventHandler<ActionArgs> Logined;
+
+        /// <summary>
+        /// 退出登录
+        /// </summary>
+        event EventHandler<ActionArgs> Logouted;
     }
 }
