@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace GALDALIA.System.Plugin
 {
     /// <summary>
-    /// 系统配置：程序目录Config\{插件名}\{配置名}.json
+    /// 系统配置：程序目录（工作目录）Config\{插件名}\{配置名}.json
     /// </summary>
     [PluginExport(Name = "SysConfigsManager", Sort = 0)]
     public class SysConfigsManager : IPlugin, IConfigsManagerPlugin
@@ -20,7 +20,7 @@ namespace GALDALIA.System.Plugin
         public static string ConfigPath(string pluginName, string configName)
         {
             var fileName = Path.HasExtension(configName) ? configName : configName + ".json";
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", pluginName, fileName);
+            return Path.Combine(Environment.CurrentDirectory, "Config", pluginName, fileName);
         }
 
         public T ReadPluginConfig<T>(string pluginName, string configName) where T : class
