@@ -15,7 +15,7 @@ namespace TaxCardX
     [ComSourceInterfaces("TaxCardX.IGoldTaxEvents\0\0")]
     [Guid("7126812F-8D2A-11D6-9C69-00E04C103A76")]
     [TypeLibType((short)2)]
-    public class GoldTaxClass : IGoldTax, GoldTax, IGoldTaxEvents_Event
+    public partial class GoldTaxClass : IGoldTax, GoldTax, IGoldTaxEvents_Event
     {
         /// <summary>
         /// DispIds must equal those on IGoldTax, because late-bound callers dispatch by these

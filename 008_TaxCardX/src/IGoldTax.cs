@@ -13,7 +13,7 @@ namespace TaxCardX
     [TypeLibType(4288)]
     [Guid("7126812B-8D2A-11D6-9C69-00E04C103A76")]
     [ComImport]
-    public interface IGoldTax
+    public partial interface IGoldTax
     {
         /// <summary>
         /// DispIds are not sequential. Keep each one as declared, because IDispatch callers and
