@@ -1309,13 +1309,11 @@ namespace WelneFen.Module
                         slv2.Split(';').ToList().ForEach(o => {
                             if (!lv1Arr.Contains(o))
                             {
-                                lv1Arr.ToList().Add(o);
+                                lv1Arr = lv1Arr.Concat(new[] { o }).ToArray();
                             }
                         });
-                        // Take(Length - 1) drops the last piece of the split. With a trailing ';',
-                        // as in "0.03;0.06;", that piece is the empty string, leaving ["0.03",
-                        // "0.06"].
-                        lv1Arr = lv1Arr.Take(lv1Arr.Length - 1).ToArray();
+                        // Drops the empty pieces that a trailing ';' leaves, as in "0.03;0.06;".
+                        lv1Arr = lv1Arr.Where(o => o != "").ToArray();
                         string invoiceType = RevortInvoiceType(slLevelEle.InnerText);
                         // Codes are appended with no separator. Kinds 0, 2 and 51 give
                         // "004007026".
@@ -2663,7 +2661,7 @@ namespace WelneFen.Module
                 if (fplxdmNew != "51")
                 {
                     strXmlBuilder.Append("<FJH>").Append(extNo).AppendLine("</FJH>");
-                    strXmlBuilder.Append("<LBDM>").Append(XmlUtil.getNodeText(xmlOutput, "//input/gpxxrtn/group/fpdm")).AppendLine(" </LBDM>");
+                    strXmlBuilder.Append("<LBDM>").Append(XmlUtil.getNodeText(xmlOutput, "//input/gpxxrtn/group/fpdm")).AppendLine("</LBDM>");
                     strXmlBuilder.Append("<QSHM>").Append(fphmq).AppendLine("</QSHM>");
                     cmd = "0902";
                 }
