@@ -99,7 +99,7 @@ namespace TaxCardX.Stub
         public double AmountTaxTotal { get; set; }
 
         /// <summary>
-        /// Runs work on the store under one lock for all instances; the store is saved only when work succeeds.
+        /// Runs work on the store (the caller holds Gate, one lock for all instances); the store is saved only when work succeeds.
         /// </summary>
         private T Use<T>(bool mustBeOpen, Func<Store, T> work)
         {
