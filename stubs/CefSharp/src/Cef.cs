@@ -6,7 +6,6 @@ namespace CefSharp
 {
     public enum LogSeverity
     {
-        Default,
         Disable = 99
     }
 

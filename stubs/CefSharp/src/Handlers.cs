@@ -33,8 +33,7 @@ namespace CefSharp
 
     public enum KeyType
     {
-        RawKeyDown,
-        KeyUp
+        RawKeyDown
     }
 
     public enum CefEventFlags
