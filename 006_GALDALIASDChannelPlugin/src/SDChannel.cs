@@ -94,7 +94,7 @@ namespace GALDALIA.SDChannel.Plugin
         public SDChannel()
         {
             SetDllDirectory(null);
-            SetDllDirectory(Path.Combine(Application.StartupPath, "AddIns\\SDChannel\\Third\\BWClient.dll"));
+            SetDllDirectory(Path.Combine(Application.StartupPath, "AddIns\\SDChannel\\Third"));
         }
         /// <summary>
         /// 释放资源
@@ -189,6 +189,7 @@ namespace GALDALIA.SDChannel.Plugin
                     string resTabe = BwInvoiceSqlite.SelectResultTable(uuId);
                     if (!string.IsNullOrEmpty(resTabe))
                     {
+                        isSuccess = true;
                         return resTabe;
                     }
                 }
@@ -217,6 +218,7 @@ namespace GALDALIA.SDChannel.Plugin
                     return OperateJson(inputJson, ref resultCode);
                 });
                 var res = tsk.Wait(120000);
+                IsDowork = false;
                 if (res)
                 {
                     result = tsk.Result;
@@ -238,7 +240,6 @@ namespace GALDALIA.SDChannel.Plugin
                     Host.Logger.Error(errorMsg);
                     return string.Empty;
                 }
-                IsDowork = false;
                 if (resultCode == 0)
                 {
                     isSuccess = true;
@@ -383,7 +384,7 @@ namespace GALDALIA.SDChannel.Plugin
                     var exeName = Directory.GetFiles(unzipPath)?.FirstOrDefault();
                     Run(exeName);
                 }
-                result.Success = true;
+                result.Success = hRes.Success;
             }
             catch (Exception ex)
             {

@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using GALDALIA.Basic.Util.Utils;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Core.Interface;
@@ -53,6 +56,52 @@ namespace GALDALIA.System.Plugin
         public KpSoftwareInfo GetKpSoftwareInfo()
         {
             return ReadEnvConfig<KpSoftwareInfo>("$") ?? new KpSoftwareInfo();
+        }
+
+        /// <summary>
+        /// 数电客户端接口库（EnvConfig.json的ClientRoteDll.Url）缺少时下载到AddIns\SDChannel\Third
+        /// </summary>
+        public void DownloadClientRoteDll()
+        {
+            var url = ReadEnvConfig<string>("$.ClientRoteDll.Url");
+            if (!string.IsNullOrEmpty(url) && !File.Exists(ClientRoteDllPath(url)))
+            {
+                DownloadClientRoteDll(url);
+            }
+        }
+
+        /// <summary>
+        /// 接口库的MD5与配置的ClientRoteDll.MD5不同时重新下载
+        /// </summary>
+        public void UpdateClientRoteDll()
+        {
+            var url = ReadEnvConfig<string>("$.ClientRoteDll.Url");
+            var md5 = ReadEnvConfig<string>("$.ClientRoteDll.MD5");
+            if (!string.IsNullOrEmpty(md5) && File.Exists(ClientRoteDllPath(url))
+                && !string.Equals(MD5Sign.GetHashFromBigFile(ClientRoteDllPath(url)), md5, StringComparison.OrdinalIgnoreCase))
+            {
+                DownloadClientRoteDll(url);
+            }
+        }
+
+        private static string ClientRoteDllPath(string url)
+        {
+            return Path.Combine(Environment.CurrentDirectory, "AddIns", "SDChannel", "Third", new Uri(url).Segments.Last());
+        }
+
+        /// <summary>
+        /// 经Http插件下载，完整下载后替换
+        /// </summary>
+        private void DownloadClientRoteDll(string url)
+        {
+            var path = ClientRoteDllPath(url);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            IHttpChannelPlugin http = ((dynamic)Host).Http;
+            if (http.DownloadFile(path + ".download", url, 300000, null).Success)
+            {
+                File.Delete(path);
+                File.Move(path + ".download", path);
+            }
         }
     }
 }

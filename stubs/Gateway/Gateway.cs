@@ -1,7 +1,8 @@
 // Stand-in for the vendor's HTTP gateway (the server behind the "HttpServices" and "BuriedPoint" plug-ins).
 // Listens on 127.0.0.1 (prefix as the first argument, default http://127.0.0.1:18080/), takes the client's
 // POST envelope {"encryptKey","isCompressed","postData"} and answers {Code, Success, ErrorMessage, Model}
-// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it.
+// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it. A GET answers the file
+// of that name in the files folder beside it (the vendor's downloads), or 404.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,6 +28,11 @@ namespace Gateway
             while (true)
             {
                 var context = listener.GetContext();
+                if (context.Request.HttpMethod == "GET")
+                {
+                    Serve(context);
+                    continue;
+                }
                 string reply;
                 try
                 {
@@ -48,6 +54,22 @@ namespace Gateway
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
+        }
+
+        private static void Serve(HttpListenerContext context)
+        {
+            var path = Path.Combine(Folder, "files", Path.GetFileName(context.Request.Url.AbsolutePath));
+            if (File.Exists(path))
+            {
+                var bytes = File.ReadAllBytes(path);
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
+            else
+            {
+                context.Response.StatusCode = 404;
+            }
+            context.Response.Close();
         }
 
         private static Dictionary<string, object> Result(bool success, object model, string error = null)

@@ -112,6 +112,8 @@ namespace Program.Tests
             public KpSoftDiskInfo GetdiskInfo() { return null; }
             public void KillSoft() { }
             public GALDALIA.Plugin.Entity.ENVCheck.KpSoftwareInfo GetKpSoftwareInfo() { return null; }
+            public void DownloadClientRoteDll() { }
+            public void UpdateClientRoteDll() { }
         }
     }
 }

@@ -27,5 +27,15 @@ namespace GALDALIA.Plugin.Core.Interface
         /// 本机的开票软件
         /// </summary>
         KpSoftwareInfo GetKpSoftwareInfo();
+
+        /// <summary>
+        /// 下载数电客户端接口库（缺少时）
+        /// </summary>
+        void DownloadClientRoteDll();
+
+        /// <summary>
+        /// 更新数电客户端接口库（有变化时）
+        /// </summary>
+        void UpdateClientRoteDll();
     }
 }
