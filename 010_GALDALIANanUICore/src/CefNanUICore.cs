@@ -10,7 +10,6 @@ using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Core.Interface;
 using GALDALIA.Plugin.Entity;
 using GALDALIA.Plugin.Entity.CefModel;
-using GALDALIA.Plugin.Entity.MadeInvoiceModel;
 using Newtonsoft.Json;
 
 namespace GALDALIA.NanUI.Core

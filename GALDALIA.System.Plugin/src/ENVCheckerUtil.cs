@@ -1,8 +1,8 @@
 using GALDALIA.Basic.Util.Utils;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Core.Interface;
+using GALDALIA.Plugin.Entity;
 using GALDALIA.Plugin.Entity.ENVCheck;
-using GALDALIA.Plugin.Entity.InvoiceSoft;
 
 namespace GALDALIA.System.Plugin
 {

@@ -1,7 +1,9 @@
 // Stand-in for NanUI 0.6 (NetDimension.NanUI): Bootstrap, the Formium window and its extensions. Draws no page:
-// the window shows the URL it loads and records what it is told, with hooks for a test to act as the page.
+// the window shows the URL it loads and records what it is told (also on the console), with hooks for a test, or
+// the console, to act as the page.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Chromium;
 using Chromium.Event;
@@ -25,7 +27,29 @@ namespace NetDimension.NanUI
             var settings = new CfxSettings();
             settingsBuilder(settings);
             Settings = settings;
+            new System.Threading.Thread(ReadPageCalls) { IsBackground = true }.Start();
             return true;
+        }
+
+        /// <summary>
+        /// The console acts as the page of the main window: each input line "&lt;function path&gt; &lt;arg&gt; [&lt;arg&gt;]",
+        /// e.g. "CefObject.CSharpInvokeAsync ElectronInvoice_GetContextInfo-1 {}", calls a registered function.
+        /// </summary>
+        private static void ReadPageCalls()
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null)
+            {
+                var parts = line.Trim().Split(new[] { ' ' }, 3);
+                try
+                {
+                    Formium.Main?.InvokeFromPage(parts[0], Array.ConvertAll(parts, p => (object)p).Skip(1).ToArray());
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("[page] error " + ex.Message);
+                }
+            }
         }
 
         public static void RegisterFolderResources(string path, string domain)
@@ -68,9 +92,17 @@ namespace NetDimension.NanUI
         public readonly List<string> LoadedUrls = new List<string>();
         public readonly List<string> ExecutedScripts = new List<string>();
 
+        /// <summary>The first window, whose page the console plays.</summary>
+        public static Formium Main { get; private set; }
+
         public Formium()
         {
             Controls.Add(page);
+            VisibleChanged += (sender, e) => Console.WriteLine("[page] visible " + Visible);
+            if (Main == null)
+            {
+                Main = this;
+            }
         }
 
         public bool EnableFormShadow { get; set; }
@@ -84,6 +116,7 @@ namespace NetDimension.NanUI
 
         public void LoadUrl(string url)
         {
+            Console.WriteLine("[page] load " + url);
             lock (LoadedUrls)
             {
                 LoadedUrls.Add(url);
@@ -100,6 +133,7 @@ namespace NetDimension.NanUI
 
         public bool ExecuteJavascript(string code, string scriptUrl = null, int startLine = 0)
         {
+            Console.WriteLine("[page] script " + code);
             lock (ExecutedScripts)
             {
                 ExecutedScripts.Add(code);

@@ -1,5 +1,5 @@
 using GALDALIA.Plugin.Entity.ENVCheck;
-using GALDALIA.Plugin.Entity.InvoiceSoft;
+using GALDALIA.Plugin.Entity;
 
 namespace GALDALIA.Plugin.Core.Interface
 {

@@ -1,3 +1,5 @@
+using GALDALIA.Plugin.Entity;
+
 namespace GALDALIA.Plugin.Entity.InvoiceSoft
 {
     /// <summary>

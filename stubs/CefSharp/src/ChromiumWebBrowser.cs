@@ -28,6 +28,7 @@ namespace CefSharp.WinForms
 
         public void Load(string url)
         {
+            Console.WriteLine("[page] load " + url);
             lock (LoadedUrls)
             {
                 LoadedUrls.Add(url);

@@ -84,6 +84,7 @@ namespace NetDimension.NanUI8
 
         public void LoadUrl(string url)
         {
+            Console.WriteLine("[page] load " + url);
             LoadedUrls.Enqueue(url);
             InvokeIfRequired(() => page.Text = url);
             LoadEnd?.Invoke(this, new LoadEndEventArgs());

@@ -1,4 +1,4 @@
-namespace GALDALIA.Plugin.Entity.InvoiceSoft
+namespace GALDALIA.Plugin.Entity
 {
     /// <summary>
     /// 开票软件使用的税盘
