@@ -20,6 +20,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using GALDALIA.Plugin.Core.Interface;
+using System.Drawing;
+using System.Windows.Forms;
+using GALDALIA.IM.Plugin.Windows;
 
 namespace GALDALIA.IM.Plugin
 {
@@ -348,7 +351,7 @@ namespace GALDALIA.IM.Plugin
             try
             {
                 Host.Logger.Info("IM前端加载完成情况:" + flag);
-                InstantMessaging.IMResouceIsLoaded = true;
+                InstantMessaging.IMResouceIsLoaded = (flag ?? "").ToUpper().Contains("TRUE");
                 response.Success = true;
             }
             catch (Exception e)
@@ -417,6 +420,37 @@ namespace GALDALIA.IM.Plugin
         {
             CefResponseMsg response = new CefResponseMsg();
             response.Success = true;
+            return response;
+        }
+
+        /// <summary>
+        /// 商机活动轮播：页面送来活动列表，在托盘上方轮播（空列表隐藏），点击卡片通知页面
+        /// </summary>
+        /// <returns></returns>
+        public CefResponseMsg ShowActivities(string json)
+        {
+            CefResponseMsg response = new CefResponseMsg();
+            try
+            {
+                var models = JsonConvert.DeserializeObject<List<RespBusinessOpportunityActivitiesInfo>>(json);
+                PluginGlobalVar.Host = Host;
+                Host.MainForm.Invoke(new Action(() =>
+                {
+                    RobotCarousel carousel = RobotCarousel.GetInstance(Host);
+                    carousel.ShowOwner(Host.MainForm);
+                    //托盘区在工作区右下角：窗体（在该点左侧50像素起）贴着工作区右下角
+                    var area = Screen.PrimaryScreen.WorkingArea;
+                    carousel.SetWindowLocation(new Point(area.Right - carousel.Width + 50, area.Bottom));
+                    carousel.ReLoadData(models, (methodName, message) => ((ICefCommunication)pluginDynamic.UniversalServices)?.InvokeJsApiJavaScript(methodName, message, null, false));
+                }));
+                response.Success = true;
+            }
+            catch (Exception e)
+            {
+                response.Success = false;
+                response.CustomMsg = "活动轮播显示失败。";
+                Host.Logger?.Error("活动轮播显示异常：", e);
+            }
             return response;
         }
         #endregion

@@ -1,7 +1,8 @@
 // Stand-in for the vendor's HTTP gateway (the server behind the "HttpServices" and "BuriedPoint" plug-ins).
 // Listens on 127.0.0.1 (prefix as the first argument, default http://127.0.0.1:18080/), takes the client's
 // POST envelope {"encryptKey","isCompressed","postData"} and answers {Code, Success, ErrorMessage, Model}
-// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it.
+// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it. A GET answers a file of
+// download/ beside it (the robot installer, activity pictures), or 404.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,6 +28,15 @@ namespace Gateway
             while (true)
             {
                 var context = listener.GetContext();
+                if (context.Request.HttpMethod == "GET")
+                {
+                    var file = Path.Combine(Folder, "download", Path.GetFileName(context.Request.Url.AbsolutePath));
+                    var data = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+                    context.Response.StatusCode = File.Exists(file) ? 200 : 404;
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    context.Response.Close();
+                    continue;
+                }
                 string reply;
                 try
                 {

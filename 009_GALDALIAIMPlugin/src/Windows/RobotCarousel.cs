@@ -248,7 +248,9 @@ namespace GALDALIA.IM.Plugin.Windows
                     carouselTimer.Stop();
                 }
 
-                var count = ActivitiesListInfo.Count;
+                // Only an activity with text or a picture gets a page, and so a dot.
+                var activities = ActivitiesListInfo.Where(a => !string.IsNullOrEmpty(a.MassContent) || !string.IsNullOrEmpty(a.PicAddress)).ToList();
+                var count = activities.Count;
 
                 CarouselIndicators = new PictureBox[count];
                 CarouselControles = new List<Control>();
@@ -257,7 +259,7 @@ namespace GALDALIA.IM.Plugin.Windows
 
                 for (int index = 0; index < count; index++)
                 {
-                    var itemInfo = ActivitiesListInfo[index];
+                    var itemInfo = activities[index];
                     // The page layout follows which fields are filled: text and picture use
                     // UCCarouseTemp1, text only uses UCCarouseTemp2, picture only uses
                     // UCCarouseTemp3.
@@ -306,6 +308,7 @@ namespace GALDALIA.IM.Plugin.Windows
                 }
 
                 // The carousel always starts on the first page after a rebuild.
+                CurrentIndex = 0;
                 SetCurrentCarousel();
 
 

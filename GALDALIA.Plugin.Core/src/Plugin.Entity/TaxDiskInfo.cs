@@ -14,5 +14,13 @@ namespace GALDALIA.Plugin.Entity
         public string DiskType { get; set; }
 
         public string TaxAuthorityCode { get; set; }
+
+        public string AccessType { get; set; }
+
+        public string Operate { get; set; }
+
+        public string ProductName { get; set; }
+
+        public string OperateJson { get; set; }
     }
 }
