@@ -81,6 +81,8 @@ namespace Program.Tests
                 Environment.CurrentDirectory = oldDir;
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
                 gateway.Kill();
+                Directory.Delete(AppData, true);
+                Directory.Delete(WorkDir, true);
             }
         }
 
@@ -139,13 +141,13 @@ namespace Program.Tests
             }
         }
 
-        /// <summary>Init as the master window's load calls it, with the robot installed; waits for the robot's start.</summary>
+        /// <summary>Init as the master window's load calls it, with the robot installed; waits for the start's buried point.</summary>
         private InstantMessaging InitWithRobot()
         {
             InstallRobot(true);
             var im = NewIM();
             im.Init(true, true);
-            Assert.True(Pump(() => Logged("ERROR 启动IM异常") != null));
+            Assert.True(Pump(() => BuriedPoints().Any(p => (string)p["Event"] == "IMLaunch")));
             return im;
         }
 
@@ -263,7 +265,10 @@ namespace Program.Tests
         public void Init_DownloadsAndChecksTheMissingRobot_ThenStartsTheInstalledRobotWithTheTaxDiskContext()
         {
             InstallRobot(false);
-            File.Delete(Installer);
+            if (File.Exists(Installer))
+            {
+                File.Delete(Installer);
+            }
             var im = NewIM();
             im.Init(true, true);
             // The installer comes through "Http" and passes its MD5; it cannot run here, so the robot stays missing.
@@ -310,7 +315,10 @@ namespace Program.Tests
             }
 
             InstallRobot(false);
-            File.Delete(Installer);
+            if (File.Exists(Installer))
+            {
+                File.Delete(Installer);
+            }
             var file = Path.Combine(client.WorkDir, "Config", "IM", "BXWAppConfig.json");
             var shipped = File.ReadAllText(file);
             try
@@ -376,14 +384,13 @@ namespace Program.Tests
         {
             NewIM();
             var page = Page();
-            var icon = SystemIcons.Application;
-            var blinkIcon = SystemIcons.Information;
             OnShown(page, () =>
             {
-                NotifyIconProvider.Instance.Init(new Container(), "Program", icon, blinkIcon);
+                // as the master window makes its tray icon: blinking shows and hides the icon
+                NotifyIconProvider.Instance.Init(new Container(), "Program", SystemIcons.Application, null);
                 page.InvokeFromPage("CefObject.CSharpInvokeAsync", "IM_CustomerServiceCalls-1", "{\"list\":[{\"msg\":\"早\"},{\"msg\":\"您好，请问开票遇到什么问题？\"}]}");
                 Assert.Contains("\"SerialNo\":\"1\",\"Success\":true", Script(page, "getApiData('IM_CustomerServiceCalls',"));
-                Assert.True(Pump(() => NotifyIconProvider.Instance.NotifyIcon.Icon == blinkIcon));
+                Assert.True(Pump(() => NotifyIconProvider.Instance.NotifyIcon.Icon == null));
                 NotifyIconProvider.Instance.Blink(false);
                 Assert.Equal("您好，请问开票遇到什么问题？", InstantMessaging.lastMsg);
                 Assert.True(InstantMessaging.IsHaveServerMsg);
