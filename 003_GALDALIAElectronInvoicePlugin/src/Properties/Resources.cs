@@ -19,6 +19,11 @@ namespace GALDALIA.ElectronInvoice.Plugin.Properties
 
         private class PlaceholderResourceManager : ResourceManager
         {
+            public override object GetObject(string name)
+            {
+                return GetObject(name, null);
+            }
+
             public override object GetObject(string name, CultureInfo culture)
             {
                 int index;
