@@ -1,8 +1,8 @@
 // Stand-in for the vendor's HTTP gateway (the server behind the "HttpServices" and "BuriedPoint" plug-ins).
 // Listens on 127.0.0.1 (prefix as the first argument, default http://127.0.0.1:18080/), takes the client's
 // POST envelope {"encryptKey","isCompressed","postData"} and answers {Code, Success, ErrorMessage, Model}
-// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it. A GET answers the file
-// of that name in the files folder beside it (the vendor's downloads), or 404.
+// from GatewayData.json beside it; buried points are appended to buriedpoints.log beside it. A GET answers a file of
+// download/ beside it (the robot installer, activity pictures, the digital-invoice client's package and library), or 404.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +30,12 @@ namespace Gateway
                 var context = listener.GetContext();
                 if (context.Request.HttpMethod == "GET")
                 {
-                    Serve(context);
+                    var file = Path.Combine(Folder, "download", Path.GetFileName(context.Request.Url.AbsolutePath));
+                    var data = File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
+                    context.Response.StatusCode = File.Exists(file) ? 200 : 404;
+                    context.Response.ContentLength64 = data.Length;
+                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    context.Response.Close();
                     continue;
                 }
                 string reply;
@@ -54,22 +59,6 @@ namespace Gateway
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
-        }
-
-        private static void Serve(HttpListenerContext context)
-        {
-            var path = Path.Combine(Folder, "files", Path.GetFileName(context.Request.Url.AbsolutePath));
-            if (File.Exists(path))
-            {
-                var bytes = File.ReadAllBytes(path);
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            }
-            else
-            {
-                context.Response.StatusCode = 404;
-            }
-            context.Response.Close();
         }
 
         private static Dictionary<string, object> Result(bool success, object model, string error = null)

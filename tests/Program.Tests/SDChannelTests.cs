@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,7 +13,7 @@ using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Core.Interface;
 using GALDALIA.Plugin.Entity.CefModel;
 using GALDALIA.Plugin.Entity.ENVCheck;
-using GALDALIA.Plugin.Entity.InvoiceSoft;
+using GALDALIA.Plugin.Entity;
 using GALDALIA.System.Plugin;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,43 +21,92 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The "SDChannel" plug-in (006) loaded from out/client/AddIns/SDChannel as the client loads it, with the real System
-    /// plug-ins, the gateway stand-in and the native stand-ins of JSAdaAPI.dll and the digital-invoice client.
+    /// The "SDChannel" plug-in (006) loaded from out/client/AddIns/SDChannel as the client loads it, in one client: the real
+    /// System plug-ins, the gateway stand-in on a free port, the native stand-ins of JSAdaAPI.dll and the digital-invoice client.
     /// </summary>
-    public class SDChannelTests : IDisposable
+    public class SDChannelTests : IClassFixture<SDChannelTests.SdClient>
     {
-        private const string Listed = "91320000MA1XYZ0001";
-        private static readonly string AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-        private static readonly string ClientFolder = Path.Combine(AppData, "DigitalInvoiceClient");
-        private readonly TestHost host = new TestHost();
-        private readonly dynamic channel;
-        private readonly Process gateway;
-        private readonly string workingDirectory = Environment.CurrentDirectory;
-
-        public SDChannelTests()
+        public sealed class SdClient : IDisposable
         {
-            Environment.CurrentDirectory = Client.Dir;
-            gateway = Client.Start(Path.Combine(Client.Root, "out", "gateway", "Gateway.exe"));
-            Assert.StartsWith("gateway listening", gateway.StandardOutput.ReadLine());
-            foreach (var plugin in new IPlugin[] { new SysConfigsManager(), new HttpServices(), new Http(), new ENVCheckerUtil(), new UniversalServices(), new SysSqlite() })
+            public readonly TestHost Host = new TestHost();
+            public readonly string AppData = TempDir();
+            public readonly string WorkDir = TempDir();
+            public readonly string GatewayUrl = "http://127.0.0.1:" + FreePort() + "/";
+            public readonly ENVCheckerUtil Checker = new ENVCheckerUtil();
+            public readonly dynamic Channel;
+            private readonly Process gateway;
+            private readonly string oldDir = Environment.CurrentDirectory;
+            private readonly string oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+            public SdClient()
             {
-                plugin.Host = host;
-                host.Plugins[plugin.GetType().Name] = plugin;
+                gateway = Client.Start(Path.Combine(Client.Root, "out", "gateway", "Gateway.exe"), GatewayUrl);
+                gateway.StandardOutput.ReadLine();
+                // The shipped settings, with the gateway's address moved to the free port.
+                foreach (var file in new[] { "HttpServices/GatewayConfig.json", "ENVCheckerUtil/EnvConfig.json", "SDChannel/SDClientConfig.json" })
+                {
+                    var target = Path.Combine(WorkDir, "Config", file);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.WriteAllText(target, File.ReadAllText(Path.Combine(Client.Root, "012_GALDALIAMainStartup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", GatewayUrl));
+                }
+                Environment.CurrentDirectory = WorkDir;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
+                foreach (var plugin in new IPlugin[] { new SysConfigsManager(), new HttpServices(), new Http(), Checker, new UniversalServices(), new SysSqlite() })
+                {
+                    plugin.Host = Host;
+                    Host.Plugins[plugin.GetType().Name] = plugin;
+                }
+                var assembly = Assembly.LoadFrom(Path.Combine(Client.Dir, "AddIns", "SDChannel", "GALDALIA.SDChannel.Plugin.dll"));
+                Channel = Activator.CreateInstance(assembly.GetType("GALDALIA.SDChannel.Plugin.SDChannel"));
+                Channel.Host = Host;
+                Host.Plugins["SDChannel"] = Channel;
             }
-            var assembly = Assembly.LoadFrom(Path.Combine(Client.Dir, "AddIns", "SDChannel", "GALDALIA.SDChannel.Plugin.dll"));
-            channel = Activator.CreateInstance(assembly.GetType("GALDALIA.SDChannel.Plugin.SDChannel"));
-            channel.Host = host;
-            host.Plugins["SDChannel"] = channel;
+
+            public void Dispose()
+            {
+                Environment.CurrentDirectory = oldDir;
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+                gateway.Kill();
+                Directory.Delete(AppData, true);
+                Directory.Delete(WorkDir, true);
+            }
         }
 
-        public void Dispose()
+        private const string Listed = "91320000MA1XYZ0001";
+        private readonly SdClient client;
+        private readonly TestHost host;
+        private readonly dynamic channel;
+        private readonly string clientFolder;
+
+        public SDChannelTests(SdClient client)
         {
-            if (!gateway.HasExited)
+            this.client = client;
+            host = client.Host;
+            channel = client.Channel;
+            host.Plugins["ENVCheckerUtil"] = client.Checker;
+            lock (host.Log)
             {
-                gateway.Kill();
+                host.Log.Clear();
             }
-            gateway.WaitForExit();
-            Environment.CurrentDirectory = workingDirectory;
+            clientFolder = Path.Combine(client.AppData, "DigitalInvoiceClient");
+            if (Directory.Exists(clientFolder))
+            {
+                Directory.Delete(clientFolder, true);
+            }
+        }
+
+        private static string TempDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sdtest-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private (string Result, bool Success, string Error, int Code) Operate(string uuId, string json)
@@ -115,7 +166,7 @@ namespace Program.Tests
         [Fact]
         public void Init_TakesTheClientRouteForAWhiteListedTaxNumberOnly_AndFetchesTheClientLibrary()
         {
-            var library = Path.Combine(Client.Dir, "AddIns", "SDChannel", "Third", "DigitalInvoiceClient.dll");
+            var library = Path.Combine(client.WorkDir, "AddIns", "SDChannel", "Third", "DigitalInvoiceClient.dll");
             File.Delete(library);
 
             channel.Init("91320000MA1XYZ0009");
@@ -125,7 +176,7 @@ namespace Program.Tests
 
             channel.Init(Listed);
             Assert.True(channel.IsClientRote());
-            Assert.Equal(File.ReadAllBytes(Path.Combine(Client.Root, "out", "gateway", "files", "DigitalInvoiceClient.dll")), File.ReadAllBytes(library));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Client.Root, "out", "gateway", "download", "DigitalInvoiceClient.dll")), File.ReadAllBytes(library));
 
             channel.Init("");
             Assert.False(channel.IsClientRote());
@@ -141,7 +192,7 @@ namespace Program.Tests
             Assert.Equal(0, issued.Code);
             var number = (string)JObject.Parse(issued.Result)["FPHM"];
             Assert.False(string.IsNullOrEmpty((string)JObject.Parse(issued.Result)["KPRQ"]));
-            var db = Path.Combine(AppData, "BWBC", "InvoiceBox", "BWInvoice.db");
+            var db = Path.Combine(client.AppData, "BWBC", "InvoiceBox", "BWInvoice.db");
             var rows = new SysSqlite().GetDataset("SELECT result FROM SDRelations WHERE jkid = @jkid", db, new Dictionary<string, object> { { "@jkid", uuId } }).Tables[0].Rows;
             Assert.Equal(issued.Result, (string)Assert.Single(rows.Cast<System.Data.DataRow>())["result"]);
 
@@ -173,10 +224,6 @@ namespace Program.Tests
         [Fact]
         public void DigitalInvoiceClient_IsInstalledWithProgressPushedToThePage_ThenOpenedAndLoggedIn_ByPageCalls()
         {
-            if (Directory.Exists(ClientFolder))
-            {
-                Directory.Delete(ClientFolder, true);
-            }
             using (var window = new CefWindow(host))
             {
                 host.CefWindow = window;
@@ -187,7 +234,7 @@ namespace Program.Tests
                 var push = "jsApi('notify_sdclientresource_downloaded_progressbarInfo','";
                 Assert.Contains("{\"ProgressTip\":\"资源安装中，请操作允许...\",\"ProgressValue\":100}", WaitScript(window, s => s.StartsWith(push) && s.Contains("资源安装中")));
                 Assert.Contains("\"ProgressValue\":100", WaitScript(window, s => s.StartsWith(push) && s.Contains("下载内核资源")));
-                Assert.Equal("/S", File.ReadAllText(Path.Combine(ClientFolder, "installed")));
+                Assert.Equal("/S", File.ReadAllText(Path.Combine(clientFolder, "installed")));
                 Assert.Contains("\"Data\":{\"IsInstalled\":true}", PageCall(window, "GetDigitalInvoiceClientInstalledStatus", "3", "{}"));
 
                 var cookie = "{\"token\":\"abc\",\"taxNo\":\"" + Listed + "\"}";
@@ -196,22 +243,26 @@ namespace Program.Tests
                 {
                     Thread.Sleep(100);
                 }
-                Assert.Equal(cookie, File.ReadAllText(Path.Combine(ClientFolder, "login.json")));
+                Assert.Equal(cookie, File.ReadAllText(Path.Combine(clientFolder, "login.json")));
             }
         }
 
         [Fact]
         public void InstallDigitalInvoiceClient_FailsWhenThePackageCannotBeDownloaded()
         {
-            if (Directory.Exists(ClientFolder))
+            var config = Path.Combine(client.WorkDir, "Config", "SDChannel", "SDClientConfig.json");
+            var shipped = File.ReadAllText(config);
+            File.WriteAllText(config, shipped.Replace("DigitalInvoiceClient.zip", "Missing.zip"));
+            try
             {
-                Directory.Delete(ClientFolder, true);
+                CefResponseMsg answer = channel.InstallDigitalInvoiceClient();
+                Assert.False(answer.Success);
+                Assert.False(Directory.Exists(clientFolder));
             }
-            gateway.Kill();
-            gateway.WaitForExit();
-            CefResponseMsg answer = channel.InstallDigitalInvoiceClient();
-            Assert.False(answer.Success);
-            Assert.False(Directory.Exists(ClientFolder));
+            finally
+            {
+                File.WriteAllText(config, shipped);
+            }
         }
     }
 }
