@@ -213,8 +213,14 @@ namespace Program.Tests
             channel.Init(Listed);
             Assert.Equal(("", false, "数电组件正在加载，请稍后重试"), (loading.Result, loading.Success, loading.Error));
 
-            var slow = Task.Run(() => Operate(Guid.NewGuid().ToString("N"), "{\"method\":\"QueryInvoice\",\"FPHM\":\"1\",\"wait\":1500}"));
-            Thread.Sleep(500);
+            var started = new ManualResetEventSlim();
+            var slow = Task.Factory.StartNew(() =>
+            {
+                started.Set();
+                return Operate(Guid.NewGuid().ToString("N"), "{\"method\":\"QueryInvoice\",\"FPHM\":\"1\",\"wait\":3000}");
+            }, TaskCreationOptions.LongRunning);
+            started.Wait();
+            Thread.Sleep(1000);
             var busy = Operate(Guid.NewGuid().ToString("N"), blue);
             Assert.Equal(("", false, "上次请求执行中，请稍后重试"), (busy.Result, busy.Success, busy.Error));
             Assert.True((await slow).Success);
