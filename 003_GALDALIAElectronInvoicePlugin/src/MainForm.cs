@@ -1216,6 +1216,12 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 });
 
                 Host.Logger?.Info("开始执行登录完成后事件");
+                GetServiceAboutQd();
+                SuspensionForm.GetInstance(Host).ShowOwner();
+                if (WinSetting?.IsUseExpand == true)
+                {
+                    Frm_expand.GetInstance(Host).ShowOwner();
+                }
             }
             catch (Exception ex)
             {

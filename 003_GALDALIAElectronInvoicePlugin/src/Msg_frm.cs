@@ -36,7 +36,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
 		public Msg_frm(IPluginHost host,string msg)
 		{
             Host = host;
-            showMsg = msg;
+            showMsg = string.IsNullOrEmpty(msg) ? GetMessageForShow() : msg;
             this.InitializeComponent();
 		}
 

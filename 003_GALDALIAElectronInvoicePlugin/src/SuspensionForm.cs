@@ -291,10 +291,12 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     windowInfo.NormalWinBounds = mcsRectangle;
                     windowInfo.WinId = MainForm.videoGuide;
                     windowInfo.ShowMaster = FloatWindowInit.KpIntPtr;
+                    windowInfo.IsVisible = true;
                     Host.CefWindow.OpenSubWindow(windowInfo);
                     Win32Helper.Win_HideWindow(FloatWindowInit.KpIntPtr);
                     break;
                 case SuspensionEventType.ShowPage:
+                    new Msg_frm(Host, string.Empty).Show();
                     break;
                 default:
                     break;

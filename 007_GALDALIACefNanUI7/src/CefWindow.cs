@@ -292,7 +292,7 @@ namespace GALDALIA.Cef.NanUI7
 
         private string GetLoadUrl(string url = "")
         {
-            return Host.ENVCheckerUtil?.GetLoadUrl(url);
+            return ((IEnvironmentChecker)pluginDynamic.ENVCheckerUtil)?.GetLoadUrl(url);
         }
 
         private void LoadHandler_OnLoadEnd(object sender, CfxOnLoadEndEventArgs e)
@@ -483,7 +483,7 @@ namespace GALDALIA.Cef.NanUI7
                 {
                     try
                     {
-                        CallBackJsFunction(string.Format("{0}", actionName), funcReturnValue, t?.Exception, runtime);
+                        CallBackJsFunction(string.Format("{0}", actionName), funcReturnValue, t?.Exception?.InnerException, runtime);
                     }
                     catch (Exception err)
                     {

@@ -404,7 +404,7 @@ namespace GALDALIA.Cef.NanUI7
                 {
                     try
                     {
-                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception, runtime, true);
+                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime, true);
                     }
                     catch (Exception ex)
                     {

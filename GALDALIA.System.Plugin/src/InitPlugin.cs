@@ -65,10 +65,11 @@ namespace GALDALIA.System.Plugin
         }
 
         /// <summary>
-        /// 读取资源初始化状态（Config\Init\ResourcesConfig.json）
+        /// 读取资源初始化状态（Config\Init\ResourcesConfig.json）与已保存的协议签署情况
         /// </summary>
         public void Init(string arg)
         {
+            SetProtocolInfoByRegistry();
             var resources = SysConfigs.ReadPluginConfig<InitResourcesInfo>("Init", "ResourcesConfig");
             if (resources != null)
             {

@@ -33,7 +33,8 @@ namespace NetDimension.NanUI
 
         /// <summary>
         /// The console acts as the page of the main window: each input line "&lt;function path&gt; &lt;arg&gt; [&lt;arg&gt;]",
-        /// e.g. "CefObject.CSharpInvokeAsync ElectronInvoice_GetContextInfo-1 {}", calls a registered function.
+        /// e.g. "CefObject.CSharpInvokeAsync ElectronInvoice_GetContextInfo-1 {}", calls a registered function; "?" prints
+        /// the window's state.
         /// </summary>
         private static void ReadPageCalls()
         {
@@ -43,6 +44,12 @@ namespace NetDimension.NanUI
                 var parts = line.Trim().Split(new[] { ' ' }, 3);
                 try
                 {
+                    if (parts[0] == "?")
+                    {
+                        var main = Formium.Main;
+                        main.Invoke(new Action(() => Console.WriteLine(string.Format("[page] window visible={0} state={1} taskbar={2} size={3}x{4}", main.Visible, main.WindowState, main.ShowInTaskbar, main.Width, main.Height))));
+                        continue;
+                    }
                     Formium.Main?.InvokeFromPage(parts[0], Array.ConvertAll(parts, p => (object)p).Skip(1).ToArray());
                 }
                 catch (Exception ex)
@@ -98,7 +105,6 @@ namespace NetDimension.NanUI
         public Formium()
         {
             Controls.Add(page);
-            VisibleChanged += (sender, e) => Console.WriteLine("[page] visible " + Visible);
             if (Main == null)
             {
                 Main = this;

@@ -57,15 +57,22 @@ namespace Program.Tests
             Process.Start("chmod", "+x \"" + PathOf(relative) + "\"").WaitForExit();
         }
 
+        /// <summary>
+        /// The copy is removed when the tests end: a plug-in loaded from it stays loaded in this process, and Mono finds its
+        /// native stand-ins relative to where it was loaded.
+        /// </summary>
         public void Dispose()
         {
-            try
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
             {
-                Directory.Delete(Root, true);
-            }
-            catch (IOException)
-            {
-            }
+                try
+                {
+                    Directory.Delete(Root, true);
+                }
+                catch (IOException)
+                {
+                }
+            };
         }
     }
 
@@ -118,6 +125,41 @@ namespace Program.Tests
                 Thread.Sleep(100);
             }
             return null;
+        }
+
+        /// <summary>Whether count console lines contain text within the time-out.</summary>
+        public bool WaitCount(string text, int count, int timeoutMs = 30000)
+        {
+            var watch = Stopwatch.StartNew();
+            do
+            {
+                lock (output)
+                {
+                    if (output.Count(l => l != null && l.Contains(text)) >= count)
+                    {
+                        return true;
+                    }
+                }
+                Thread.Sleep(100);
+            }
+            while (watch.ElapsedMilliseconds < timeoutMs);
+            return false;
+        }
+
+        /// <summary>The main window's state as the stand-in prints it on "?", e.g. "visible=True state=Normal taskbar=True size=1180x700".</summary>
+        public string Window()
+        {
+            int before;
+            lock (output)
+            {
+                before = output.Count(l => l != null && l.StartsWith("[page] window "));
+            }
+            Page("?");
+            WaitCount("[page] window ", before + 1, 10000);
+            lock (output)
+            {
+                return output.Last(l => l != null && l.StartsWith("[page] window ")).Substring("[page] window ".Length);
+            }
         }
 
         /// <summary>A call made as the page makes it, e.g. "CefObject.CSharpInvoke ElectronInvoice_GetUserInfo {}".</summary>
