@@ -45,7 +45,9 @@ namespace Program.Tests
             Host.AppInfo.ProductName = IniFileHelper.IniReadvalue(Copy.PathOf("config.ini"), "Version", "name", 100);
             Host.AppInfo.CurrentVersion = IniFileHelper.IniReadvalue(Copy.PathOf("config.ini"), "Version", "ver", 100);
             var init = (IInitializerPlugin)((dynamic)Host).Init;
-            init.InitProgramArg(new string[0]);
+            // Started "by plug-in", the IM plug-in leaves the robot alone: its shared-memory listener would outlive this
+            // client in the test process and take the robot's data meant for the IM tests.
+            init.InitProgramArg(new[] { "ByPlugin" });
             init.Init("");
             init.SetProtocolInfo(new EInvoiceProtocolInfo { IsEmpower = consent });
             beforeWindow?.Invoke(Host);

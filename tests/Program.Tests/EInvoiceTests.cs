@@ -200,5 +200,26 @@ namespace Program.Tests
                 Assert.True(ClientInProcess.WaitUntil(() => client.Windows("Msg_frm").Length == 0, 30000));
             }
         }
+    
+        [Fact]
+        public void AppExit_EndsTheClient_AndReStartClient_HandsItToTheRestarter()
+        {
+            using (var copy = new ClientCopy())
+            {
+                using (var client = new ClientProcess(copy))
+                {
+                    Assert.NotNull(client.WaitFor("[page] load"));
+                    client.Page("CefObject.CSharpInvoke ElectronInvoice_AppExit x");
+                    Assert.True(client.Process.WaitForExit(15000));
+                }
+                using (var client = new ClientProcess(copy))
+                {
+                    Assert.NotNull(client.WaitFor("[page] load"));
+                    client.Page("CefObject.CSharpInvoke ElectronInvoice_ReStartClient x");
+                    Assert.Contains("\"Success\":true", client.WaitFor("getApiData('ElectronInvoice_ReStartClient'"));
+                    Assert.True(client.Process.WaitForExit(15000));
+                }
+            }
+        }
     }
 }

@@ -217,11 +217,16 @@ namespace Program.Tests
             var slow = Task.Factory.StartNew(() =>
             {
                 started.Set();
-                return Operate(Guid.NewGuid().ToString("N"), "{\"method\":\"QueryInvoice\",\"FPHM\":\"1\",\"wait\":3000}");
+                return Operate(Guid.NewGuid().ToString("N"), "{\"method\":\"QueryInvoice\",\"FPHM\":\"1\",\"wait\":8000}");
             }, TaskCreationOptions.LongRunning);
             started.Wait();
-            Thread.Sleep(1000);
             var busy = Operate(Guid.NewGuid().ToString("N"), blue);
+            for (var tries = 0; tries < 25 && busy.Success; tries++)
+            {
+                // Until the slow request holds the adapter, a request still goes through.
+                Thread.Sleep(200);
+                busy = Operate(Guid.NewGuid().ToString("N"), blue);
+            }
             Assert.Equal(("", false, "上次请求执行中，请稍后重试"), (busy.Result, busy.Success, busy.Error));
             Assert.True((await slow).Success);
             Assert.True(Operate(Guid.NewGuid().ToString("N"), blue).Success);
