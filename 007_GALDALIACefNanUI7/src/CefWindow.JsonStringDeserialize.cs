@@ -13,6 +13,14 @@ namespace GALDALIA.Cef.NanUI7
         /// </summary>
         private List<object> JsonStringDeserialize(CfrV8Value value, ParameterInfo[] parameters)
         {
+            return JsonArguments(value, parameters, GetObject);
+        }
+
+        /// <summary>
+        /// 按参数名拆分，其他类型的参数由getObject转换（主窗体与子窗体共用）
+        /// </summary>
+        internal static List<object> JsonArguments(CfrV8Value value, ParameterInfo[] parameters, Func<CfrV8Value, Type, object> getObject)
+        {
             List<object> inParams = new List<object>();
             JObject json = value.IsString ? JObject.Parse(value.StringValue) : null;
             foreach (ParameterInfo parameter in parameters)
@@ -31,7 +39,7 @@ namespace GALDALIA.Cef.NanUI7
                 else if (type == typeof(bool))
                     inParams.Add(item.BoolValue);
                 else
-                    inParams.Add(GetObject(item, type));
+                    inParams.Add(getObject(item, type));
             }
             return inParams;
         }

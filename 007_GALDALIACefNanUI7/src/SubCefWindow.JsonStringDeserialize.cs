@@ -1,6 +1,4 @@
 using Chromium.Remote;
-using Newtonsoft.Json.Linq;
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -13,27 +11,7 @@ namespace GALDALIA.Cef.NanUI7
         /// </summary>
         private List<object> JsonStringDeserialize(CfrV8Value value, ParameterInfo[] parameters)
         {
-            List<object> inParams = new List<object>();
-            JObject json = value.IsString ? JObject.Parse(value.StringValue) : null;
-            foreach (ParameterInfo parameter in parameters)
-            {
-                Type type = parameter.ParameterType;
-                if (json != null)
-                {
-                    inParams.Add(json[parameter.Name]?.ToObject(type));
-                    continue;
-                }
-                CfrV8Value item = value.GetValue(parameter.Name);
-                if (type == typeof(string))
-                    inParams.Add(item.StringValue);
-                else if (type == typeof(int))
-                    inParams.Add(item.IntValue);
-                else if (type == typeof(bool))
-                    inParams.Add(item.BoolValue);
-                else
-                    inParams.Add(GetObject(item, type));
-            }
-            return inParams;
+            return CefWindow.JsonArguments(value, parameters, GetObject);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Chromium.Remote;
 using Newtonsoft.Json.Linq;
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -11,6 +12,14 @@ namespace GALDALIA.Cef.NanUI6
         ///     多个参数：JSON字符串或对象按参数名拆成入参
         /// </summary>
         private List<object> JsonStringDeserialize(CfrV8Value value, ParameterInfo[] parameters)
+        {
+            return JsonArguments(value, parameters, GetObject);
+        }
+
+        /// <summary>
+        /// 按参数名拆分，其他类型的参数由getObject转换（主窗体与子窗体共用）
+        /// </summary>
+        internal static List<object> JsonArguments(CfrV8Value value, ParameterInfo[] parameters, Func<CfrV8Value, Type, object> getObject)
         {
             var inParams = new List<object>();
             var jObject = value.IsString ? JObject.Parse(value.StringValue) : null;
@@ -37,7 +46,7 @@ namespace GALDALIA.Cef.NanUI6
                 }
                 else
                 {
-                    inParams.Add(GetObject(item, type));
+                    inParams.Add(getObject(item, type));
                 }
             }
             return inParams;

@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.ExceptionServices;
 using System.Text;
+using System.Windows.Forms;
 
 namespace Program.Tests
 {
@@ -36,6 +38,43 @@ namespace Program.Tests
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(info);
+        }
+
+        public static string TempDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "test-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        /// <summary>Starts the gateway stand-in on a free port of 127.0.0.1; url is its address.</summary>
+        public static Process StartGateway(out string url)
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            var gateway = Start(Path.Combine(Root, "out", "gateway", "Gateway.exe"), url);
+            gateway.StandardOutput.ReadLine();
+            return gateway;
+        }
+
+        /// <summary>Runs the body on the UI thread once the form is shown, then closes it.</summary>
+        public static void OnShown(Form form, Action body)
+        {
+            ExceptionDispatchInfo error = null;
+            form.Shown += (s, e) =>
+            {
+                try
+                {
+                    body();
+                }
+                catch (Exception ex)
+                {
+                    error = ExceptionDispatchInfo.Capture(ex);
+                }
+                form.Close();
+            };
+            Application.Run(form);
+            error?.Throw();
         }
 
         public static string Base64(string text)

@@ -3,8 +3,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,7 +22,7 @@ namespace Program.Tests
     public sealed class ClientInProcess : IDisposable
     {
         public readonly ClientCopy Copy = new ClientCopy();
-        public readonly string GatewayUrl = "http://127.0.0.1:" + FreePort() + "/";
+        public readonly string GatewayUrl;
         public readonly PluginService Host = new PluginService();
         public readonly Formium Page;
         private readonly Process gateway;
@@ -34,8 +32,7 @@ namespace Program.Tests
 
         public ClientInProcess(bool consent, Action<PluginService> beforeWindow = null)
         {
-            gateway = Client.Start(Path.Combine(Client.Root, "out", "gateway", "Gateway.exe"), GatewayUrl);
-            gateway.StandardOutput.ReadLine();
+            gateway = Client.StartGateway(out GatewayUrl);
             foreach (var file in Directory.GetFiles(Copy.PathOf("Config"), "*.json", SearchOption.AllDirectories))
             {
                 File.WriteAllText(file, File.ReadAllText(file).Replace("http://127.0.0.1:18080/", GatewayUrl));
@@ -76,15 +73,6 @@ namespace Program.Tests
                 Thread.Sleep(50);
             }
             return true;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         /// <summary>The newest script the page was given that starts with start, waiting for one.</summary>

@@ -44,26 +44,6 @@ namespace Program.Tests
             }
         }
 
-        /// <summary>Runs the body on the UI thread once the form is shown, then closes it.</summary>
-        private static void OnShown(Form form, Action body)
-        {
-            ExceptionDispatchInfo error = null;
-            form.Shown += (s, e) =>
-            {
-                try
-                {
-                    body();
-                }
-                catch (Exception ex)
-                {
-                    error = ExceptionDispatchInfo.Capture(ex);
-                }
-                form.Close();
-            };
-            Application.Run(form);
-            error?.Throw();
-        }
-
         private static string WaitScript(CefWindow window, string start)
         {
             for (var i = 0; i < 100; i++)
@@ -104,7 +84,7 @@ namespace Program.Tests
             using (var window = new CefWindow(new TestHost()))
             {
                 var form = window.GetCefContainerForm();
-                OnShown(form, () =>
+                Client.OnShown(form, () =>
                 {
                     window.InitAndRegesitedCefResources("ElectronInvoice");
                     window.LoadCefUrl(url);
@@ -123,7 +103,7 @@ namespace Program.Tests
         {
             using (var window = new CefWindow(new TestHost()))
             {
-                OnShown(window, () =>
+                Client.OnShown(window, () =>
                 {
                     var hidden = 0;
                     window.OpenSubWindow(new SubCefWindowInfo { WinId = "guide", Url = "http://a.example/1", IsVisible = true, NormalWinBounds = new Rectangle(10, 20, 400, 300), HideCallback = () => hidden++ });
@@ -152,7 +132,7 @@ namespace Program.Tests
             using (var other = new CefWindow(host))
             {
                 host.CefWindow = window;
-                OnShown(window, () =>
+                Client.OnShown(window, () =>
                 {
                     other.SendInfoToUIForm("ReceiveClientMessages", false, "{\"a\":1}", null);
                     other.SendInfoToUIForm("loginSuccess", true, "x", null);

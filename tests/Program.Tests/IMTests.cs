@@ -38,9 +38,9 @@ namespace Program.Tests
         public sealed class ImClient : IDisposable
         {
             public readonly TestHost Host = new TestHost();
-            public readonly string AppData = TempDir();
-            public readonly string WorkDir = TempDir();
-            public readonly string GatewayUrl = "http://127.0.0.1:" + FreePort() + "/";
+            public readonly string AppData = Client.TempDir();
+            public readonly string WorkDir = Client.TempDir();
+            public readonly string GatewayUrl;
             public readonly ShareMemoryUtil Memory = new ShareMemoryUtil();
             private readonly Process gateway;
             private readonly string oldDir = Environment.CurrentDirectory;
@@ -48,8 +48,7 @@ namespace Program.Tests
 
             public ImClient()
             {
-                gateway = Client.Start(Path.Combine(Client.Root, "out", "gateway", "Gateway.exe"), GatewayUrl);
-                gateway.StandardOutput.ReadLine();
+                gateway = Client.StartGateway(out GatewayUrl);
                 // The shipped settings, with the gateway's address moved to the free port.
                 foreach (var file in new[] { "IM/BXWAppConfig.json", "HttpServices/GatewayConfig.json" })
                 {
@@ -100,19 +99,6 @@ namespace Program.Tests
             host.AppInfo.Version = Guid.NewGuid().ToString("N");
         }
 
-        private static string TempDir()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "imtest-" + Guid.NewGuid().ToString("N"))).FullName;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private InstantMessaging NewIM()
         {
@@ -234,26 +220,6 @@ namespace Program.Tests
                 return script != null;
             });
             return script;
-        }
-
-        /// <summary>Runs the body on the UI thread once the form is shown, then closes it.</summary>
-        private static void OnShown(Form form, Action body)
-        {
-            ExceptionDispatchInfo error = null;
-            form.Shown += (s, e) =>
-            {
-                try
-                {
-                    body();
-                }
-                catch (Exception ex)
-                {
-                    error = ExceptionDispatchInfo.Capture(ex);
-                }
-                form.Close();
-            };
-            Application.Run(form);
-            error?.Throw();
         }
 
         private static void Click(Control control)
@@ -384,7 +350,7 @@ namespace Program.Tests
         {
             NewIM();
             var page = Page();
-            OnShown(page, () =>
+            Client.OnShown(page, () =>
             {
                 // as the master window makes its tray icon: blinking shows and hides the icon
                 NotifyIconProvider.Instance.Init(new Container(), "Program", SystemIcons.Application, null);
@@ -421,7 +387,7 @@ namespace Program.Tests
             // text + picture, neither (gets no page and no dot), text, picture
             var activities = "[{\"ActivityId\":\"A1\",\"MassContent\":\"数电发票全面上线\",\"PicAddress\":\"" + picture + "\"},{\"ActivityId\":\"A2\"},"
                 + "{\"ActivityId\":\"A3\",\"MassContent\":\"开票满百送流量\"},{\"ActivityId\":\"A4\",\"PicAddress\":\"" + picture + "\"}]";
-            OnShown(page, () =>
+            Client.OnShown(page, () =>
             {
                 page.InvokeFromPage("CefObject.CSharpInvoke", "IM_ShowActivities", activities);
                 var carousel = RobotCarousel.GetInstance(null);

@@ -29,9 +29,9 @@ namespace Program.Tests
         public sealed class SdClient : IDisposable
         {
             public readonly TestHost Host = new TestHost();
-            public readonly string AppData = TempDir();
-            public readonly string WorkDir = TempDir();
-            public readonly string GatewayUrl = "http://127.0.0.1:" + FreePort() + "/";
+            public readonly string AppData = Client.TempDir();
+            public readonly string WorkDir = Client.TempDir();
+            public readonly string GatewayUrl;
             public readonly ENVCheckerUtil Checker = new ENVCheckerUtil();
             public readonly dynamic Channel;
             private readonly Process gateway;
@@ -40,8 +40,7 @@ namespace Program.Tests
 
             public SdClient()
             {
-                gateway = Client.Start(Path.Combine(Client.Root, "out", "gateway", "Gateway.exe"), GatewayUrl);
-                gateway.StandardOutput.ReadLine();
+                gateway = Client.StartGateway(out GatewayUrl);
                 // The shipped settings, with the gateway's address moved to the free port.
                 foreach (var file in new[] { "HttpServices/GatewayConfig.json", "ENVCheckerUtil/EnvConfig.json", "SDChannel/SDClientConfig.json" })
                 {
@@ -95,19 +94,6 @@ namespace Program.Tests
             }
         }
 
-        private static string TempDir()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sdtest-" + Guid.NewGuid().ToString("N"))).FullName;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private (string Result, bool Success, string Error, int Code) Operate(string uuId, string json)
         {
