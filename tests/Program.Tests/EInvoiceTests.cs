@@ -110,6 +110,7 @@ namespace Program.Tests
                 Assert.True(ClientInProcess.WaitUntil(() => client.Windows("税局").Length == 1));
                 var window = (NanUI6::NetDimension.NanUI.Formium)client.Windows("税局")[0];
                 Assert.Contains("https://etax.jiangsu.example/", window.LoadedUrls);
+                Assert.Equal(Screen.PrimaryScreen.WorkingArea.Size, window.ClientSize);
 
                 client.Host.TaxDiskInfo.TaxAuthorityCode = "13300000000";
                 var empty = Answer(client.Call("ElectronInvoice_GetQdTaxWebInfo"))["Data"];

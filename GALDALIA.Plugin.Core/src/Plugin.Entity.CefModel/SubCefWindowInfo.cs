@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Windows.Forms;
 
 namespace GALDALIA.Plugin.Entity.CefModel
 {
@@ -30,7 +31,10 @@ namespace GALDALIA.Plugin.Entity.CefModel
 
         public Rectangle NormalWinBounds { get; set; }
 
-        public Rectangle MaxWinBounds { get; set; }
+        /// <summary>
+        /// 最大化时的位置大小，默认为屏幕工作区
+        /// </summary>
+        public Rectangle MaxWinBounds { get; set; } = Screen.PrimaryScreen.WorkingArea;
 
         public IntPtr ShowMaster { get; set; }
 
