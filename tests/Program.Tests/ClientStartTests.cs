@@ -198,6 +198,7 @@ namespace Program.Tests
             {
                 copy.Write("Config/Init/IconConfig.json", "{ \"WiritLaucherPath\": \"TRUE\", \"IsDeleteIcon\": \"TRUE\" }");
                 copy.WriteScript("AddIns/Third/protect.exe", "protect-started");
+                File.Delete(copy.PathOf("电子发票.lnk"));
                 copy.Write("CefCache/index", "old cache");
                 var invoicing = NativeProcess("fwkp");
                 using (var client = new ClientProcess(copy))
@@ -221,8 +222,8 @@ namespace Program.Tests
 
         private static System.Diagnostics.Process NativeProcess(string name)
         {
-            var path = Path.Combine(Path.GetTempPath(), name);
-            File.Copy("/bin/sleep", path, true);
+            var path = Path.Combine(Client.TempDir(), name);
+            File.Copy("/bin/sleep", path);
             System.Diagnostics.Process.Start("chmod", "+x " + path).WaitForExit();
             return System.Diagnostics.Process.Start(path, "60");
         }
