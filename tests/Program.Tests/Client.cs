@@ -77,6 +77,17 @@ namespace Program.Tests
             error?.Throw();
         }
 
+        /// <summary>The shipped settings files (Config/...) copied into workDir, with the gateway's address moved to gatewayUrl.</summary>
+        public static void ShippedConfig(string workDir, string gatewayUrl, params string[] files)
+        {
+            foreach (var file in files)
+            {
+                var target = Path.Combine(workDir, "Config", file);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.WriteAllText(target, File.ReadAllText(Path.Combine(Root, "012_GALDALIAMainStartup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", gatewayUrl));
+            }
+        }
+
         public static string Base64(string text)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));

@@ -49,13 +49,7 @@ namespace Program.Tests
             public ImClient()
             {
                 gateway = Client.StartGateway(out GatewayUrl);
-                // The shipped settings, with the gateway's address moved to the free port.
-                foreach (var file in new[] { "IM/BXWAppConfig.json", "HttpServices/GatewayConfig.json" })
-                {
-                    var target = Path.Combine(WorkDir, "Config", file);
-                    Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.WriteAllText(target, File.ReadAllText(Path.Combine(Client.Root, "012_GALDALIAMainStartup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", GatewayUrl));
-                }
+                Client.ShippedConfig(WorkDir, GatewayUrl, "IM/BXWAppConfig.json", "HttpServices/GatewayConfig.json");
                 Environment.CurrentDirectory = WorkDir;
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
                 Host.AppInfo.ProductName = "BWEClient";

@@ -41,13 +41,7 @@ namespace Program.Tests
             public SdClient()
             {
                 gateway = Client.StartGateway(out GatewayUrl);
-                // The shipped settings, with the gateway's address moved to the free port.
-                foreach (var file in new[] { "HttpServices/GatewayConfig.json", "ENVCheckerUtil/EnvConfig.json", "SDChannel/SDClientConfig.json" })
-                {
-                    var target = Path.Combine(WorkDir, "Config", file);
-                    Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    File.WriteAllText(target, File.ReadAllText(Path.Combine(Client.Root, "012_GALDALIAMainStartup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", GatewayUrl));
-                }
+                Client.ShippedConfig(WorkDir, GatewayUrl, "HttpServices/GatewayConfig.json", "ENVCheckerUtil/EnvConfig.json", "SDChannel/SDClientConfig.json");
                 Environment.CurrentDirectory = WorkDir;
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
                 foreach (var plugin in new IPlugin[] { new SysConfigsManager(), new HttpServices(), new Http(), Checker, new UniversalServices(), new SysSqlite() })
