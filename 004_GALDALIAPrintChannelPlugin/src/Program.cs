@@ -31,6 +31,7 @@ namespace GALDALIA.PrintChannel.Plugin
             try
             {
                 JavaScriptSerializer json = new JavaScriptSerializer();
+                json.MaxJsonLength = int.MaxValue;
                 
                 // The pipe is named after this process ID, so the client must know the process to
                 // connect; only one connection is ever accepted.

@@ -212,7 +212,7 @@ namespace GALDALIA.Cef.NanUI8
                     try
                     {
                         // 执行异常时，直接返回
-                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception, runtime);
+                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime);
                     }
                     catch (Exception exc)
                     {

@@ -332,7 +332,7 @@ namespace GALDALIA.Cef.NanUI6
                     {
                         try
                         {
-                            CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception, runtime);
+                            CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime);
                         }
                         catch (Exception ex)
                         {

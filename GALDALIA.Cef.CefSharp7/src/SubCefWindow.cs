@@ -28,14 +28,12 @@ namespace GALDALIA.Cef.CefSharp7
 
         public void WindowChangeLocation(Rectangle rect)
         {
+            var bounds = info.Maximized ? info.MaxWinBounds : rect;
+            Location = bounds.Location;
+            ClientSize = bounds.Size;
             if (info.Maximized)
             {
                 WindowState = FormWindowState.Maximized;
-            }
-            else
-            {
-                Location = rect.Location;
-                ClientSize = rect.Size;
             }
         }
 

@@ -4,6 +4,7 @@
  * the date KPRQ), "QueryInvoice" answers whether the number in "FPHM" was issued here; another method is refused
  * with code 1001, a request before JsAdaOpen with 1002. A "wait" (milliseconds) holds the answer back that long.
  */
+#include <errno.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -57,7 +58,12 @@ int JsAdaError(void)
 int JsAdaSend(const char *reqJson, char *resJson, int resJsonLen)
 {
     char method[64] = "", value[64] = "";
-    if (field(reqJson, "wait", value, sizeof value)) usleep((useconds_t)atoi(value) * 1000);
+    if (field(reqJson, "wait", value, sizeof value)) {
+        /* Mono's signals interrupt the sleep: sleep again for what remains. */
+        struct timespec left = { atoi(value) / 1000, (long)(atoi(value) % 1000) * 1000000L };
+        while (nanosleep(&left, &left) == -1 && errno == EINTR) {
+        }
+    }
     field(reqJson, "method", method, sizeof method);
     if (!opened) {
         last_error = 1002;

@@ -199,10 +199,16 @@ namespace TaxCardX.Stub
                 Price = ListPrice,
                 Amount = ListPriceKind == 1 ? ListAmount - ListTaxAmount : ListAmount,
                 Tax = ListTaxAmount,
-                Rate = InfoTaxRate >= 100 ? InfoTaxRate / 10000.0 : InfoTaxRate / 100.0,
+                Rate = Rate(),
                 GoodsNo = goodsNo
             });
             goodsNo = null;
+        }
+
+        /// <summary>InfoTaxRate as a fraction.</summary>
+        private double Rate()
+        {
+            return InfoTaxRate >= 100 ? InfoTaxRate / 10000.0 : InfoTaxRate / 100.0;
         }
 
         /// <summary>
@@ -213,6 +219,12 @@ namespace TaxCardX.Stub
             Run(4011, store =>
             {
                 var kind = KindOf(InfoKind);
+                if (lines.Count == 0 && InfoKind == 12)
+                {
+                    // A motor-vehicle invoice has no goods list: AmountTaxTotal at InfoTaxRate, less its tax.
+                    var net = Math.Round(AmountTaxTotal / (1 + Rate()), 2);
+                    lines.Add(new Line { Name = BrandModel, Amount = net, Tax = Math.Round(AmountTaxTotal - net, 2), Rate = Rate(), GoodsNo = goodsNo });
+                }
                 if (lines.Count == 0)
                 {
                     throw new Refusal("发票没有商品明细");

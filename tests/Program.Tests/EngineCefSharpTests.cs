@@ -107,6 +107,11 @@ namespace Program.Tests
                 window.OpenSubWindow(info);
                 Assert.NotSame(sub, window.SubWindowList["guide"]);
                 window.SubWindowList["guide"].Close();
+
+                var screen = new Rectangle(0, 0, 900, 640);
+                window.OpenSubWindow(new SubCefWindowInfo { WinId = "tax", Url = "http://a.example/3", NormalWinBounds = bounds, Maximized = true, MaxWinBounds = screen });
+                Assert.Equal(screen.Size, window.SubWindowList["tax"].ClientSize);
+                window.SubWindowList["tax"].Close();
             }
         }
 

@@ -180,7 +180,7 @@ namespace Program.Tests
                 window.InvokeFromPage("CefObject.CSharpInvoke", "Demo_Join", new Dictionary<string, object> { { "name", "b" }, { "count", 3 } });
                 Assert.Contains(window.ExecutedScripts, s => s.StartsWith("getApiData('Demo_Join',") && s.Contains("\"Data\":\"b3\""));
                 window.InvokeFromPage("CefObject.CSharpInvokeAsync", "Demo_Nope-18", "{}");
-                Assert.Contains("\"SerialNo\":\"18\",\"Success\":false", WaitScript(window, "getApiData('Demo_Nope',"));
+                Assert.Contains("\"SerialNo\":\"18\",\"Success\":false,\"CustomMsg\":\"方法Demo_Nope执行失败：方法执行异常\",\"ErrorCode\":801", WaitScript(window, "getApiData('Demo_Nope',"));
             }
         }
     }

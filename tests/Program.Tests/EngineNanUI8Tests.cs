@@ -183,7 +183,7 @@ namespace Program.Tests
                 Assert.Contains("\"Data\":\"你好\"", answer);
 
                 app.Window.InvokeFromPage("CefObject.CSharpInvokeAsync", "Echo_Missing-18", "x");
-                Assert.Contains("\"SerialNo\":\"18\",\"Success\":false", WaitScript(app.Window, "getApiData('Echo_Missing',"));
+                Assert.Contains("\"SerialNo\":\"18\",\"Success\":false,\"CustomMsg\":\"方法Echo_Missing执行失败：方法执行异常\",\"ErrorCode\":801", WaitScript(app.Window, "getApiData('Echo_Missing',"));
             }
         }
     }

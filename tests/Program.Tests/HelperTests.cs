@@ -60,6 +60,8 @@ namespace Program.Tests
                 Assert.Contains("<returncode>0</returncode>", reply);
                 Assert.Contains("<dylx>3</dylx><type>A4</type><app>1</app>", reply);
                 Assert.Contains(File.ReadAllLines(Path.Combine(Client.Dir, "PrintChannel.log")), l => l == "dylx=3\ttype=A4\tapp=1\txml=" + xml);
+                // Longer than JavaScriptSerializer's default limit: the job that gets the 10 MiB buffer.
+                Assert.Contains("<length>2100000</length>", session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"inXml\":\"" + new string('x', 2100000) + "\",\"type\":\"A4\"}"));
 
                 Assert.Null(session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"type\":\"A4\"}"));
                 Assert.True(session.Process.WaitForExit(10000));

@@ -53,6 +53,9 @@ namespace Program.Tests
                 Channel = Activator.CreateInstance(assembly.GetType("GALDALIA.SDChannel.Plugin.SDChannel"));
                 Channel.Host = Host;
                 Host.Plugins["SDChannel"] = Channel;
+                // The client library is the one the white-list Init fetches into AddIns/SDChannel/Third; Mono keeps a failed
+                // look-up of a native method, so it is fetched before any test calls the client.
+                Channel.Init(Listed);
             }
 
             public void Dispose()
@@ -194,6 +197,7 @@ namespace Program.Tests
             Assert.Equal(("", false, "数电组件正在加载，请稍后重试"), (loading.Result, loading.Success, loading.Error));
 
             var started = new ManualResetEventSlim();
+            var watch = Stopwatch.StartNew();
             var slow = Task.Factory.StartNew(() =>
             {
                 started.Set();
@@ -209,6 +213,7 @@ namespace Program.Tests
             }
             Assert.Equal(("", false, "上次请求执行中，请稍后重试"), (busy.Result, busy.Success, busy.Error));
             Assert.True((await slow).Success);
+            Assert.True(watch.ElapsedMilliseconds >= 8000);
             Assert.True(Operate(Guid.NewGuid().ToString("N"), blue).Success);
         }
 
@@ -235,6 +240,24 @@ namespace Program.Tests
                     Thread.Sleep(100);
                 }
                 Assert.Equal(cookie, File.ReadAllText(Path.Combine(clientFolder, "login.json")));
+            }
+        }
+
+        [Fact]
+        public void ClientCalls_FailOnAnInstallWhoseClientLibraryWasNotFetched()
+        {
+            using (var copy = new ClientCopy())
+            {
+                if (Directory.Exists(copy.PathOf("AddIns/SDChannel/Third")))
+                {
+                    Directory.Delete(copy.PathOf("AddIns/SDChannel/Third"), true);
+                }
+                using (var process = new ClientProcess(copy, "Embedded"))
+                {
+                    Assert.NotNull(process.WaitFor("[page] load"));
+                    process.Page("CefObject.CSharpInvokeAsync SDChannel_GetDigitalInvoiceClientInstalledStatus-1 {}");
+                    Assert.Contains("\"Success\":false", process.WaitFor("[page] script getApiData('SDChannel_GetDigitalInvoiceClientInstalledStatus'"));
+                }
             }
         }
 

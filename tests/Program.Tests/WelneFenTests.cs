@@ -115,6 +115,17 @@ namespace Program.Tests
                     Assert.Equal(int.Parse((string)before["fphm"]) + 1, int.Parse((string)after["fphm"]));
                     Assert.Equal(int.Parse((string)before["count"]) - 1, int.Parse((string)after["count"]));
                 }
+
+                // A motor-vehicle invoice has no goods list: its total is split by its rate.
+                var fields = "pybs ghfsbh ghdwmc sfzhm cllx cpxh cd hgzh jkzmsh sjdh fdjhm cjhm scqymc dh zh dz khyh dw xcrs yfpdm yfphm slbs zzstsgl yhzcbs zxbm".Split(' ').ToDictionary(k => k, k => "");
+                fields["cpxh"] = "BYD7005BEV";
+                fields["spbm"] = "1090305020000000000";
+                fields["fplxdm"] = "005";
+                fields["zzssl"] = "0.13";
+                fields["jshj"] = "113000.00";
+                var vehicle = Data(AskJson(session, 515, fields));
+                var found = XDocument.Parse(Ask(session, 1284, new { type = "005", fplxdm = "005", fpdm = vehicle["fpdm"], fphm = vehicle["fphm"] })).Descendants("FPCX").Single();
+                Assert.Equal(new[] { "100000.00", "13000.00", "113000.00" }, new[] { "HJJE", "HJSE", "JSHJ" }.Select(n => found.Element(n).Value));
             }
         }
 
@@ -163,7 +174,7 @@ namespace Program.Tests
                 Assert.Equal(Card["DeviceNo"], status.Element("Jssbxx").Element("Dqbh").Value);
 
                 var rates = AskJson(session, 521, "");
-                Assert.Equal(new object[] { "true", "004007026", Card["DeviceNo"] }, new[] { rates["result"], rates["invoiceTypeCode"], rates["Dqbh"] });
+                Assert.Equal(new object[] { "true", "004007026005", Card["DeviceNo"] }, new[] { rates["result"], rates["invoiceTypeCode"], rates["Dqbh"] });
                 var kinds = ((ArrayList)Card["Kinds"]).Cast<Dictionary<string, object>>().ToList();
                 var listed = ((ArrayList)Data(rates)["taxRate"]).Cast<Dictionary<string, object>>().ToList();
                 for (var i = 0; i < kinds.Count; i++)
@@ -174,7 +185,7 @@ namespace Program.Tests
                 }
 
                 var qualification = AskJson(session, 4359, "");
-                Assert.Equal(new object[] { true, "004007026", 1 }, new[] { qualification["result"], qualification["invoiceTypeCode"], Data(qualification)["TaxQualification"] });
+                Assert.Equal(new object[] { true, "004007026005", 1 }, new[] { qualification["result"], qualification["invoiceTypeCode"], Data(qualification)["TaxQualification"] });
             }
         }
 
