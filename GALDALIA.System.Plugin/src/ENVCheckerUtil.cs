@@ -33,12 +33,23 @@ namespace GALDALIA.System.Plugin
         }
 
         /// <summary>
-        /// 开票软件当前的税盘：已知税号时返回
+        /// 用户配置中开票软件最近登录的税盘（LoginPage登录时保存）
+        /// </summary>
+        internal const string LastDiskFile = "LastSoftTaxInfo.json";
+
+        /// <summary>
+        /// 开票软件的税盘：当前税号，否则最近登录的税盘，都没有时为null
         /// </summary>
         public KpSoftDiskInfo GetdiskInfo()
         {
             var taxNo = Host.TaxDiskInfo?.TaxNo;
-            return string.IsNullOrEmpty(taxNo) ? null : new KpSoftDiskInfo { TaxNo = taxNo };
+            if (!string.IsNullOrEmpty(taxNo))
+            {
+                return new KpSoftDiskInfo { TaxNo = taxNo };
+            }
+            IUserConfigsManagerPlugin userConfigs = ((dynamic)Host).UserConfigsManager;
+            var last = userConfigs?.ReadPluginConfig<KpSoftDiskInfo>("ENVCheckerUtil", LastDiskFile, "Common");
+            return string.IsNullOrEmpty(last?.TaxNo) ? null : last;
         }
 
         public void KillSoft()

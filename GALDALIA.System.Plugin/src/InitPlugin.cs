@@ -1,5 +1,6 @@
 using System;
 using GALDALIA.Plugin.Core;
+using GALDALIA.Plugin.Core.Interface;
 using GALDALIA.Plugin.Entity.CommonEnums;
 using GALDALIA.Plugin.Entity.EInvoice;
 using GALDALIA.Plugin.Entity.Init;
@@ -65,11 +66,12 @@ namespace GALDALIA.System.Plugin
         }
 
         /// <summary>
-        /// 读取资源初始化状态（Config\Init\ResourcesConfig.json）与已保存的协议签署情况
+        /// 读取资源初始化状态（Config\Init\ResourcesConfig.json）、已保存的协议签署情况与开票软件最近的税盘
         /// </summary>
         public void Init(string arg)
         {
             SetProtocolInfoByRegistry();
+            Host.InvoiceSoftInfo.LastSoftTaxInfo = ((IEnvironmentChecker)((dynamic)Host).ENVCheckerUtil)?.GetdiskInfo();
             var resources = SysConfigs.ReadPluginConfig<InitResourcesInfo>("Init", "ResourcesConfig");
             if (resources != null)
             {

@@ -27,7 +27,7 @@ namespace GALDALIA.System.Plugin
         }
 
         /// <summary>
-        /// 页面登录完成：json带TaxDiskInfo、UserInfo、TenantInfo、AccessToken
+        /// 页面登录完成：json带TaxDiskInfo、UserInfo、TenantInfo、AccessToken；有税号的税盘保存为开票软件最近的税盘
         /// </summary>
         public CefResponseMsg Login(string json)
         {
@@ -36,6 +36,11 @@ namespace GALDALIA.System.Plugin
             Host.UserInfo = login["UserInfo"]?.ToObject<UserInfo>() ?? Host.UserInfo;
             Host.TenantInfo = login["TenantInfo"]?.ToObject<TenantInfo>() ?? Host.TenantInfo;
             HttpIdentityVerification.AccessToken = (string)login["AccessToken"];
+            if (!string.IsNullOrEmpty(Host.TaxDiskInfo?.TaxNo))
+            {
+                IUserConfigsManagerPlugin userConfigs = ((dynamic)Host).UserConfigsManager;
+                userConfigs?.CreatePluginConfig("ENVCheckerUtil", ENVCheckerUtil.LastDiskFile, new KpSoftDiskInfo { TaxNo = Host.TaxDiskInfo.TaxNo }, "Common");
+            }
             Logined?.Invoke(this, new ActionArgs(json));
             return new CefResponseMsg { Success = true };
         }

@@ -30,7 +30,8 @@ namespace Program.Tests
         private readonly string workingDirectory = Environment.CurrentDirectory;
         private readonly string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-        public ClientInProcess(bool consent, Action<PluginService> beforeWindow = null)
+        /// <param name="userHome">The user's settings folder (XDG_CONFIG_HOME); by default one of the copy's own.</param>
+        public ClientInProcess(bool consent, Action<PluginService> beforeWindow = null, string userHome = null)
         {
             gateway = Client.StartGateway(out GatewayUrl);
             foreach (var file in Directory.GetFiles(Copy.PathOf("Config"), "*.json", SearchOption.AllDirectories))
@@ -38,7 +39,7 @@ namespace Program.Tests
                 File.WriteAllText(file, File.ReadAllText(file).Replace("http://127.0.0.1:18080/", GatewayUrl));
             }
             Environment.CurrentDirectory = Copy.Dir;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Copy.Home, ".config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", userHome ?? Path.Combine(Copy.Home, ".config"));
             Host.AppInfo.ProductName = IniFileHelper.IniReadvalue(Copy.PathOf("config.ini"), "Version", "name", 100);
             Host.AppInfo.CurrentVersion = IniFileHelper.IniReadvalue(Copy.PathOf("config.ini"), "Version", "ver", 100);
             var init = (IInitializerPlugin)((dynamic)Host).Init;

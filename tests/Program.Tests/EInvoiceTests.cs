@@ -31,10 +31,10 @@ namespace Program.Tests
             return state;
         }
 
-        private static bool BuriedPoint(string eventName, string version)
+        private static bool BuriedPoint(string eventName, params string[] texts)
         {
             var log = Path.Combine(Client.Root, "out", "gateway", "buriedpoints.log");
-            return ClientInProcess.WaitUntil(() => File.Exists(log) && File.ReadAllLines(log).Any(l => l.Contains("\"Event\":\"" + eventName + "\"") && l.Contains(version)));
+            return ClientInProcess.WaitUntil(() => File.Exists(log) && File.ReadAllLines(log).Any(l => l.Contains("\"Event\":\"" + eventName + "\"") && texts.All(l.Contains)));
         }
 
         private static void OnPrivate(ClientInProcess client, object target, string method, params object[] args)
@@ -121,15 +121,22 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void ProtocolAd_BeforeConsent_WithATaxNumber_IsFetchedPoppedUpAndCounted_AndNotAfterConsent()
+        public void NextStart_AfterALogin_ReportsTheLastDisk_AndBeforeConsentPopsUpTheProtocolAd_NotAfterConsent()
         {
             var version = Guid.NewGuid().ToString("N");
-            using (var client = new ClientInProcess(false, host => { host.TaxDiskInfo.TaxNo = "91320100MA1XK7LQ3P"; host.AppInfo.Version = version; }))
+            string userHome;
+            using (var client = new ClientInProcess(true))
+            {
+                client.Call("LoginPage_Login", Login);
+                userHome = Path.Combine(client.Copy.Home, ".config");
+            }
+            using (var client = new ClientInProcess(false, host => host.AppInfo.Version = version, userHome))
             {
                 Assert.True(ClientInProcess.WaitUntil(() => client.Windows("电子发票服务协议").Length == 1));
                 Assert.True(BuriedPoint("ProtocolAdPopup", version));
+                Assert.True(BuriedPoint("ClientLaunchTaxNo", "\"Data\":\"91320100MA1XK7LQ3P\"", version));
             }
-            using (var client = new ClientInProcess(true, host => host.TaxDiskInfo.TaxNo = "91320100MA1XK7LQ3P"))
+            using (var client = new ClientInProcess(true, null, userHome))
             {
                 Assert.False(ClientInProcess.WaitUntil(() => client.Windows("电子发票服务协议").Length == 1, 4000));
             }
