@@ -9,7 +9,6 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
-#include <unistd.h>
 
 static int opened, last_error;
 static long long first_number, last_number;
@@ -60,7 +59,8 @@ int JsAdaSend(const char *reqJson, char *resJson, int resJsonLen)
     char method[64] = "", value[64] = "";
     if (field(reqJson, "wait", value, sizeof value)) {
         /* Mono's signals interrupt the sleep: sleep again for what remains. */
-        struct timespec left = { atoi(value) / 1000, (long)(atoi(value) % 1000) * 1000000L };
+        int ms = atoi(value);
+        struct timespec left = { ms / 1000, (long)(ms % 1000) * 1000000L };
         while (nanosleep(&left, &left) == -1 && errno == EINTR) {
         }
     }
