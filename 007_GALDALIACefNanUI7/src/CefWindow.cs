@@ -16,11 +16,13 @@ using Newtonsoft.Json.Linq;
 using NetDimension.NanUI;
 using NetDimension.NanUI.Browser;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -217,8 +219,6 @@ namespace GALDALIA.Cef.NanUI7
 
             initWidth = (int)(xscale * initWidth);
             initHeight = (int)(yscale * initHeight);
-            maxWidth = (int)(maxWidth / xscale);
-            maxHeight = (int)(maxHeight / yscale);
             if (initWidth > maxWidth)
             {
                 initWidth = maxWidth;
@@ -270,7 +270,7 @@ namespace GALDALIA.Cef.NanUI7
             try
             {
                 //处理F12快捷键bug
-                if(e.Event.WindowsKeyCode == 123)//F12
+                if(e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 123)//F12
                 {
                     if (!Host.CefCustomSettingInfo.IsShowDevTool)
                         return;
@@ -278,7 +278,7 @@ namespace GALDALIA.Cef.NanUI7
                 }
 
                 //处理F5快捷键bug
-                if(e.Event.WindowsKeyCode==116)//F5
+                if(e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode==116)//F5
                 {
                   this.WebBrowser.ExecuteJavascript("window.location.reload();");
                 }
@@ -568,6 +568,12 @@ namespace GALDALIA.Cef.NanUI7
                     return cfrV8Value.IntValue;
                 case "System.Boolean":
                     return cfrV8Value.BoolValue;
+                case "System.Double":
+                case "System.Int64":
+                case "System.Decimal":
+                    return Convert.ChangeType(cfrV8Value.DoubleValue, type.PropertyType);
+                case "System.DateTime":
+                    return DateTime.TryParse(cfrV8Value.StringValue, out var date) ? date : default(DateTime);
                 default:
                     if (type.PropertyType.Namespace == "System.Collections.Generic")
                     {
@@ -581,6 +587,8 @@ namespace GALDALIA.Cef.NanUI7
                     return GetObject(cfrV8Value, type.PropertyType);
                 case "System.Array":
                     return GetCfrV8Array(cfrV8Value, type);
+                case "System.Enum":
+                    return Enum.ToObject(type.PropertyType, cfrV8Value.IntValue);
                 default:
                     return null;
             }
@@ -588,14 +596,16 @@ namespace GALDALIA.Cef.NanUI7
 
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type list = Type.GetType(type.PropertyType.FullName);
-            Type itemType = type.PropertyType.GetElementType();
+            Type list = type.PropertyType;
+            Type itemType = list.IsArray ? list.GetElementType() : list.GetGenericArguments()[0];
 
             object tObject = new object();
             tObject = list.InvokeMember("Set", BindingFlags.CreateInstance, null, tObject, new object[] { cfrV8Value.ArrayLength });
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
-                list.GetMethod("SetValue", new Type[] { typeof(object), typeof(int) }).Invoke(tObject, new object[] { GetObject(cfrV8Value.GetValue(i), itemType), i });
+                var item = cfrV8Value.GetValue(i);
+                var value = itemType == typeof(string) ? (object)item.StringValue : itemType == typeof(bool) ? item.BoolValue : itemType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, itemType) : GetObject(item, itemType);
+                if (tObject is Array) ((Array)tObject).SetValue(value, i); else ((IList)tObject).Add(value);
             }
             return tObject;
 
@@ -699,7 +709,7 @@ namespace GALDALIA.Cef.NanUI7
                     Host.Logger?.Warn($"方法回调,方法名：{actionName},运行时间：{runtime}，结果：{funReturnValue}");
                 }
             }
-            funReturnValue = funReturnValue.Replace("\\r", "").Replace("\\t", "").Replace("\\n", "");
+            funReturnValue = Regex.Replace(funReturnValue, @"(?<!\\)((?:\\\\)*)\\[rtn]", "$1");
             funReturnValue = funReturnValue.Replace("\r", "").Replace("\t", "").Replace("\n", "");
             funReturnValue = funReturnValue.Replace("\\", "\\\\").Replace("'", "\\'");
             return base.WebBrowser.ExecuteJavascript(string.Format("getApiData('{0}','{1}');", actionName, funReturnValue));
@@ -720,7 +730,7 @@ namespace GALDALIA.Cef.NanUI7
             }
             if (!string.IsNullOrEmpty(data))
             {
-                data = data.Replace("\r", "").Replace("\t", "").Replace("\n", "");
+                data = data.Replace("\r", "").Replace("\t", "").Replace("\n", "").Replace("\\", "\\\\").Replace("'", "\\'");
             }
             else
             {
@@ -757,6 +767,7 @@ namespace GALDALIA.Cef.NanUI7
                 url = GetLoadUrl(url);
             }
            
+            url = url?.Replace("\\", "\\\\").Replace("'", "\\'");
             //关闭窗体时需要重新执行此代码，否则窗口重新打开后不能执行执行加载函数
             base.WebBrowser.ExecuteJavascript("window.location.href='" + url + "';");
             Thread.Sleep(500);
@@ -807,12 +818,12 @@ namespace GALDALIA.Cef.NanUI7
                     }
                     subCefWindow = new SubCefWindow(subCefWindowInfo, Host);
                     ShowSub(subCefWindow, subCefWindowInfo);
-                    SubWindowList.Add(subCefWindowInfo.WinId, subCefWindow);
+                    SubWindowList[subCefWindowInfo.WinId ?? string.Empty] = subCefWindow;
 
                 }
                 catch (Exception ex)
                 {
-
+                    Host.Logger?.Error("打开子窗口失败：", ex);
                 }
             }));
         }

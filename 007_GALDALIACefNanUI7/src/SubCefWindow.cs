@@ -3,6 +3,7 @@ using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.Core.Models;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity.CefModel;
+using Chromium;
 using Chromium.Event;
 using Chromium.Remote;
 using Chromium.Remote.Event;
@@ -10,11 +11,13 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NetDimension.NanUI;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -158,7 +161,7 @@ namespace GALDALIA.Cef.NanUI7
                     }
                     catch (Exception ex)
                     {
-
+                        Host.Logger?.Error("关闭子窗口失败：", ex);
                     }
                 };
 
@@ -170,6 +173,7 @@ namespace GALDALIA.Cef.NanUI7
                        }
                        catch (Exception ex)
                        {
+                           Host.Logger?.Error("显示子窗口失败：", ex);
                        }
                    };
                 global.AddFunction("hideSubWin").Execute += (_, args) =>
@@ -181,6 +185,7 @@ namespace GALDALIA.Cef.NanUI7
                     }
                     catch (Exception ex)
                     {
+                        Host.Logger?.Error("隐藏子窗口失败：", ex);
                     }
                 };
             }
@@ -240,13 +245,13 @@ namespace GALDALIA.Cef.NanUI7
         {
             try
             {
-                if (e.Event.WindowsKeyCode == 123)//F12事件监听
+                if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 123)//F12事件监听
                 {
                     if (!Host.CefCustomSettingInfo.IsShowDevTool)
                         return;
                     WebBrowser.ShowDevTools();
                 }
-                else if (e.Event.WindowsKeyCode == 116)//F5事件监听
+                else if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 116)//F5事件监听
                 {
                     WebBrowser.ExecuteJavascript("window.location.reload();");
                 }
@@ -494,6 +499,16 @@ namespace GALDALIA.Cef.NanUI7
                     {
                         return cfrV8Value.BoolValue;
                     }
+                case "System.Double":
+                case "System.Int64":
+                case "System.Decimal":
+                    {
+                        return Convert.ChangeType(cfrV8Value.DoubleValue, type.PropertyType);
+                    }
+                case "System.DateTime":
+                    {
+                        return DateTime.TryParse(cfrV8Value.StringValue, out var date) ? date : default(DateTime);
+                    }
                 default:
                     {
                         if (type.PropertyType.Namespace == "System.Collections.Generic")
@@ -512,6 +527,10 @@ namespace GALDALIA.Cef.NanUI7
                     {
                         return GetCfrV8Array(cfrV8Value, type);
                     }
+                case "System.Enum":
+                    {
+                        return Enum.ToObject(type.PropertyType, cfrV8Value.IntValue);
+                    }
                 default:
                     return null;
             }
@@ -519,8 +538,8 @@ namespace GALDALIA.Cef.NanUI7
 
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type result = Type.GetType(type.PropertyType.FullName);
-            var arrType = type.PropertyType.GetElementType();
+            Type result = type.PropertyType;
+            var arrType = result.IsArray ? result.GetElementType() : result.GetGenericArguments()[0];
             var obj = new object();
             obj = result.InvokeMember("Set", BindingFlags.CreateInstance,
                                             null,
@@ -529,7 +548,9 @@ namespace GALDALIA.Cef.NanUI7
 
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
-                result.GetMethod("SetValue", new[] { typeof(object), typeof(int) }).Invoke(obj, new[] { GetObject(cfrV8Value.GetValue(i), arrType), i });
+                var item = cfrV8Value.GetValue(i);
+                var value = arrType == typeof(string) ? (object)item.StringValue : arrType == typeof(bool) ? item.BoolValue : arrType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, arrType) : GetObject(item, arrType);
+                if (obj is Array) ((Array)obj).SetValue(value, i); else ((IList)obj).Add(value);
             }
             return obj;
         }
@@ -618,7 +639,7 @@ namespace GALDALIA.Cef.NanUI7
 
             }
 
-            result = result.Replace("\\r", "").Replace("\\t", "").Replace("\\n", "");
+            result = Regex.Replace(result, @"(?<!\\)((?:\\\\)*)\\[rtn]", "$1");
             result = result.Replace("\r", "").Replace("\t", "").Replace("\n", "");
             result = result.Replace("\\", "\\\\").Replace("'", "\\'");
 
@@ -640,7 +661,7 @@ namespace GALDALIA.Cef.NanUI7
             }
 
             if (!string.IsNullOrEmpty(data))
-                data = data.Replace("\r", "").Replace("\t", "").Replace("\n", "");
+                data = data.Replace("\r", "").Replace("\t", "").Replace("\n", "").Replace("\\", "\\\\").Replace("'", "\\'");
             else
                 data = string.Empty;
             winForm = cefForm as CefWindow;
@@ -658,7 +679,7 @@ namespace GALDALIA.Cef.NanUI7
 
         public void ReLoadUrl(string url)
         {
-            this.WebBrowser.ExecuteJavascript("window.location.href='" + url + "';");
+            this.WebBrowser.ExecuteJavascript("window.location.href='" + url?.Replace("\\", "\\\\").Replace("'", "\\'") + "';");
         }
 
         public void NoticeInfoToCurrentForm(string methodName, string msg)
@@ -667,7 +688,7 @@ namespace GALDALIA.Cef.NanUI7
             {
                 if (!string.IsNullOrEmpty(methodName))
                 {
-                    this.WebBrowser.ExecuteJavascript($"jsApi('{methodName}','{msg}');");
+                    this.WebBrowser.ExecuteJavascript($"jsApi('{methodName}','{msg?.Replace("\\", "\\\\").Replace("'", "\\'")}');");
                 }
                 else
                 {

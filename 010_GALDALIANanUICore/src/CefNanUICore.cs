@@ -386,17 +386,16 @@ namespace GALDALIA.NanUI.Core
                             if (childrenPlugin != null)
                             {
                                 this.SendInfoToUIForm(jsInvokeModel.FunctionName, jsInvokeModel.SelfJsFuncation, jsInvokeModel.JsParams, childrenPlugin.GetCefWindow());
-                                // Success means at least one window was sent the message. A
-                                // failure partway leaves Success as already set and adds the error
-                                // message.
                                 result.Success = true;
                             }
                         }
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Host.Logger?.Error("通知消息异常", ex);
+                result.Success = false;
                 result.CustomMsg = "通知消息异常，请重试。";
             }
 

@@ -14,6 +14,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -71,7 +72,7 @@ namespace GALDALIA.Cef.NanUI8
             {
                 try
                 {
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(newUrl) { UseShellExecute = true, Verb = "open", FileName = "iexplore.exe" });
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("iexplore.exe", newUrl) { UseShellExecute = true, Verb = "open" });
                 }
                 catch (Exception)
                 {
@@ -112,7 +113,7 @@ namespace GALDALIA.Cef.NanUI8
                 StartupInfo = Host.StartupInfo
             });
 
-            json = json.Replace("'", "\\'");
+            json = json.Replace("\\", "\\\\").Replace("'", "\\'");
             ExecuteJavaScript($"window.PluginService = JSON.parse('{json}');");
         }
 
@@ -415,9 +416,9 @@ namespace GALDALIA.Cef.NanUI8
                     }
                 }
 
-                jsonstr = jsonstr.Replace("\\r", "").Replace("\\t", "").Replace("\\n", "");
+                jsonstr = Regex.Replace(jsonstr, @"(?<!\\)((?:\\\\)*)\\[rtn]", "$1");
                 jsonstr = jsonstr.Replace("\r", "").Replace("\t", "").Replace("\n", "");
-                jsonstr = jsonstr.Replace("'", "\\'");
+                jsonstr = jsonstr.Replace("\\", "\\\\").Replace("'", "\\'");
                 ExecuteJavaScript($"getApiData('{actionName}','{jsonstr}');");
                 
                 return true;
@@ -446,6 +447,7 @@ namespace GALDALIA.Cef.NanUI8
             LoadUrl(url);
 
             System.Threading.Thread.Sleep(200);
+            url = url?.Replace("\\", "\\\\").Replace("'", "\\'");
             ExecuteJavaScript("if(window.location.href!='" + url + "'){ window.location.href='" + url + "';}else{console.log('loaded success');}");
         }
 
@@ -461,9 +463,10 @@ namespace GALDALIA.Cef.NanUI8
                 formium = (Formium)cefWindow;
             }
 
+            data = data?.Replace("\\", "\\\\").Replace("'", "\\'");
             if (selfJsFuncation)
             {
-                ExecuteJavaScript($"{funcName}('{data}');");
+                formium?.ExecuteJavaScript($"{funcName}('{data}');");
             }
             else
             {
@@ -505,7 +508,7 @@ namespace GALDALIA.Cef.NanUI8
             }
             ShowSub(sub, subCefWindowInfo);
 
-            SubWindowList.Add(subCefWindowInfo.WinId, sub);
+            SubWindowList[subCefWindowInfo.WinId ?? string.Empty] = sub;
         }
 
         private void ShowSub(SubCefWindow sub,SubCefWindowInfo subCefWindowInfo)

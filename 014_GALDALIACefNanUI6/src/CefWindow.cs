@@ -1,6 +1,7 @@
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity;
 using GALDALIA.Plugin.Entity.CefModel;
+using Chromium;
 using Chromium.Event;
 using Chromium.Remote;
 using Chromium.Remote.Event;
@@ -9,11 +10,13 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NetDimension.NanUI;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -136,12 +139,13 @@ namespace GALDALIA.Cef.NanUI6
             {
                 try
                 {
-                    Process.Start(new ProcessStartInfo(url)
-                        {UseShellExecute = true, Verb = "open", FileName = "iexplore.exe"});
+                    Process.Start(new ProcessStartInfo("iexplore.exe", url)
+                        {UseShellExecute = true, Verb = "open"});
                 }
                 catch (Exception ex3)
                 {
                     e.SetReturnValue(false);
+                    return;
                 }
             }
 
@@ -439,6 +443,12 @@ namespace GALDALIA.Cef.NanUI6
                     return cfrV8Value.IntValue;
                 case "System.Boolean":
                     return cfrV8Value.BoolValue;
+                case "System.Double":
+                case "System.Int64":
+                case "System.Decimal":
+                    return Convert.ChangeType(cfrV8Value.DoubleValue, type.PropertyType);
+                case "System.DateTime":
+                    return DateTime.TryParse(cfrV8Value.StringValue, out var date) ? date : default(DateTime);
             }
 
             var typeNameSpace = type.PropertyType.Namespace;
@@ -454,6 +464,8 @@ namespace GALDALIA.Cef.NanUI6
                     return GetObject(cfrV8Value, type.PropertyType);
                 case "System.Array":
                     return GetCfrV8Array(cfrV8Value, type);
+                case "System.Enum":
+                    return Enum.ToObject(type.PropertyType, cfrV8Value.IntValue);
                 default:
                     return null;
             }
@@ -467,15 +479,16 @@ namespace GALDALIA.Cef.NanUI6
         /// <returns></returns>
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            var reflectType = Type.GetType(type.PropertyType.FullName);
-            var itemType = type.PropertyType.GetElementType();
+            var reflectType = type.PropertyType;
+            var itemType = reflectType.IsArray ? reflectType.GetElementType() : reflectType.GetGenericArguments()[0];
             var obj = new object();
             obj = reflectType.InvokeMember("Set", BindingFlags.CreateInstance, null, obj,
                 new object[] {cfrV8Value.ArrayLength});
             for (var j = 0; j < cfrV8Value.ArrayLength; j++)
             {
-                reflectType.GetMethod("SetValue", new Type[] {typeof(object), typeof(int)}).Invoke(obj,
-                    new object[] {GetObject(cfrV8Value.GetValue(j), itemType), j});
+                var item = cfrV8Value.GetValue(j);
+                var value = itemType == typeof(string) ? (object)item.StringValue : itemType == typeof(bool) ? item.BoolValue : itemType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, itemType) : GetObject(item, itemType);
+                if (obj is Array) ((Array)obj).SetValue(value, j); else ((IList)obj).Add(value);
             }
 
             return obj;
@@ -540,13 +553,13 @@ namespace GALDALIA.Cef.NanUI6
         {
             try
             {
-                if (e.Event.WindowsKeyCode == 123)
+                if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 123)
                 {
                     
                     if (!Host.CefCustomSettingInfo.IsShowDevTool)return;
                     this.Chromium.ShowDevTools();
                 }
-                else if (e.Event.WindowsKeyCode == 116)
+                else if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 116)
                 {
                     //刷新当前页面
                     this.ExecuteJavascript("window.location.reload();");
@@ -676,9 +689,9 @@ namespace GALDALIA.Cef.NanUI6
                     }
                 }
 
-                result = result.Replace("\\r", "").Replace("\\t", "").Replace("\\n", "");
+                result = Regex.Replace(result, @"(?<!\\)((?:\\\\)*)\\[rtn]", "$1");
                 result = result.Replace("\r", "").Replace("\t", "").Replace("\n", "");
-                result = result.Replace("'", "\\'");
+                result = result.Replace("\\", "\\\\").Replace("'", "\\'");
                 return ExecuteJavascript($"getApiData('{actionName}','{result}');");
             }
             catch (Exception ex)
@@ -705,6 +718,7 @@ namespace GALDALIA.Cef.NanUI6
         {
             this.LoadUrl(url);
             Thread.Sleep(200);
+            url = url?.Replace("\\", "\\\\").Replace("'", "\\'");
             this.ExecuteJavascript(
                 "if(window.location.href!='" + url + "'){ window.location.href='" + url + "';}else{console.log('loaded success');}",
                 "about:blank");
@@ -729,9 +743,10 @@ namespace GALDALIA.Cef.NanUI6
                 cefUI = (Formium) cefWindow;
             }
 
+            data = data?.Replace("\\", "\\\\").Replace("'", "\\'");
             if (selfJsFuncation)
             {
-                ExecuteJavascript($"{funcName}('{data}');");
+                cefUI?.ExecuteJavascript($"{funcName}('{data}');");
             }
             else
             {
@@ -826,7 +841,7 @@ namespace GALDALIA.Cef.NanUI6
                     }
                 }
 
-                SubWindowList.Add(subCefWindowInfo.WinId, newSubCefWindow);
+                SubWindowList[subCefWindowInfo.WinId ?? string.Empty] = newSubCefWindow;
                 #endregion
                 return;
             });

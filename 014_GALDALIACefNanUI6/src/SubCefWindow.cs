@@ -12,12 +12,14 @@ using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -155,6 +157,7 @@ namespace GALDALIA.Cef.NanUI6
         public void ReLoadUrl(string url)
         {
             this.LoadUrl(url);
+            url = url?.Replace("\\", "\\\\").Replace("'", "\\'");
             this.ExecuteJavascript("if(window.location.href!='" + url + "'){" +
                     $" window.location.href='{url}';" +
                      "}else{" +
@@ -370,6 +373,12 @@ namespace GALDALIA.Cef.NanUI6
                     return cfrV8Value.IntValue;
                 case "System.Boolean":
                     return cfrV8Value.BoolValue;
+                case "System.Double":
+                case "System.Int64":
+                case "System.Decimal":
+                    return Convert.ChangeType(cfrV8Value.DoubleValue, type.PropertyType);
+                case "System.DateTime":
+                    return DateTime.TryParse(cfrV8Value.StringValue, out var date) ? date : default(DateTime);
                 default:
                     break;
             }
@@ -383,6 +392,8 @@ namespace GALDALIA.Cef.NanUI6
                     return GetObject(cfrV8Value, type.PropertyType);
                 case "System.Array":
                     return GetCfrV8Array(cfrV8Value, type);
+                case "System.Enum":
+                    return Enum.ToObject(type.PropertyType, cfrV8Value.IntValue);
                 default:
                     break;
             }
@@ -396,8 +407,8 @@ namespace GALDALIA.Cef.NanUI6
         /// <returns></returns>
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type type1 = Type.GetType(type.PropertyType.FullName);
-            Type type2 = type.PropertyType.GetElementType();
+            Type type1 = type.PropertyType;
+            Type type2 = type1.IsArray ? type1.GetElementType() : type1.GetGenericArguments()[0];
             Object arrayModel = new Object();
 
             arrayModel = type1.InvokeMember("Set",
@@ -407,8 +418,9 @@ namespace GALDALIA.Cef.NanUI6
                 new object[] { cfrV8Value.ArrayLength });
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
-                type1.GetMethod("SetValue", new Type[] { typeof(object), typeof(int) }).
-                    Invoke(arrayModel, new object[] { GetObject(cfrV8Value.GetValue(i), type2), i });
+                var item = cfrV8Value.GetValue(i);
+                var value = type2 == typeof(string) ? (object)item.StringValue : type2 == typeof(bool) ? item.BoolValue : type2.IsPrimitive ? Convert.ChangeType(item.DoubleValue, type2) : GetObject(item, type2);
+                if (arrayModel is Array) ((Array)arrayModel).SetValue(value, i); else ((IList)arrayModel).Add(value);
             }
             return arrayModel;
         }
@@ -450,12 +462,12 @@ namespace GALDALIA.Cef.NanUI6
         {
             try
             {
-                if (e.Event.WindowsKeyCode == 123)
+                if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 123)
                 {
                     if (!Host.CefCustomSettingInfo.IsShowDevTool)
                     { return; }
                 }
-                else if (e.Event.WindowsKeyCode == 116)
+                else if (e.Event.Type == CfxKeyEventType.RawKeyDown && e.Event.WindowsKeyCode == 116)
                 {
                     this.ExecuteJavascript($"window.location.reload();");
                 }
@@ -519,12 +531,12 @@ namespace GALDALIA.Cef.NanUI6
                 }
             }
             //替换空白符
-            jsonString = jsonString.Replace("\\r", "")
-                 .Replace("\\t", "")
-                 .Replace("\\n", "");
+            jsonString = Regex.Replace(jsonString, @"(?<!\\)((?:\\\\)*)\\[rtn]", "$1");
             jsonString = jsonString.Replace("\r", "")
                      .Replace("\t", "")
-                     .Replace("\n", "");
+                     .Replace("\n", "")
+                     .Replace("\\", "\\\\")
+                     .Replace("'", "\\'");
             //主动调用前端方法
             return this.ExecuteJavascript($"getApiData('{actionName}','{jsonString}');");
         }
@@ -534,7 +546,7 @@ namespace GALDALIA.Cef.NanUI6
             {
                 if (!String.IsNullOrEmpty(methodName))
                 {
-                    this.ExecuteJavascript($"jsApi('{methodName}','{msg}');");
+                    this.ExecuteJavascript($"jsApi('{methodName}','{msg?.Replace("\\", "\\\\").Replace("'", "\\'")}');");
                 }
                 else
                 {

@@ -75,8 +75,15 @@ namespace Chromium
         public bool IsCanceled { get; set; }
     }
 
+    public enum CfxKeyEventType
+    {
+        RawKeyDown,
+        Char
+    }
+
     public class CfxKeyEvent
     {
+        public CfxKeyEventType Type { get; set; }
         public int WindowsKeyCode { get; set; }
     }
 }
@@ -179,6 +186,7 @@ namespace Chromium.Remote
         public bool IsObject => value is IDictionary<string, object> || value is IList;
         public string StringValue => value as string;
         public int IntValue => value is int ? (int)value : 0;
+        public double DoubleValue => value is int || value is double ? Convert.ToDouble(value) : 0;
         public bool BoolValue => value is bool && (bool)value;
         public int ArrayLength => ((IList)value).Count;
 

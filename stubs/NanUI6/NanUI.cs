@@ -158,10 +158,11 @@ namespace NetDimension.NanUI
             ((JSFunction)target).Execute(this, new CfrV8HandlerExecuteEventArgs(Array.ConvertAll(args, a => new CfrV8Value(a))));
         }
 
-        /// <summary>Test hook: a key event with its Windows key code.</summary>
-        public void RaiseKeyEvent(int windowsKeyCode)
+        /// <summary>Test hook: a key event with its Windows key code (a key press unless another type is given).</summary>
+        public void RaiseKeyEvent(int windowsKeyCode, CfxKeyEventType type = CfxKeyEventType.RawKeyDown)
         {
             var e = new CfxOnKeyEventEventArgs();
+            e.Event.Type = type;
             e.Event.WindowsKeyCode = windowsKeyCode;
             KeyboardHandler.OnKeyEvent?.Invoke(this, e);
         }

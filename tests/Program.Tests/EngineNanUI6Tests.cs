@@ -5,14 +5,18 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.NanUI6;
 using GALDALIA.Plugin.Entity;
 using GALDALIA.Plugin.Entity.CefModel;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Bootstrap = NanUI6::NetDimension.NanUI.Bootstrap;
+using Formium = NanUI6::NetDimension.NanUI.Formium;
+using CfxKeyEventType = NanUI6::Chromium.CfxKeyEventType;
 
 namespace Program.Tests
 {
@@ -36,15 +40,65 @@ namespace Program.Tests
             }
         }
 
+        public enum Kind
+        {
+            Blue,
+            Red
+        }
+
+        public class Filled
+        {
+            public string Path { get; set; }
+            public List<string> Names { get; set; }
+            public int[] Counts { get; set; }
+            public double Rate { get; set; }
+            public long Big { get; set; }
+            public decimal Amount { get; set; }
+            public DateTime Day { get; set; }
+            public Kind Kind { get; set; }
+        }
+
         public class DemoPlugin
         {
             public CefResponseMsg Join(string name, int count)
             {
                 return new CefResponseMsg { Success = true, Data = name + count };
             }
+
+            public CefResponseMsg Fill(Filled data)
+            {
+                return new CefResponseMsg { Success = true, Data = data };
+            }
         }
 
-        private static string WaitScript(CefWindow window, string start)
+        /// <summary>The JSON the page gets from the script getApiData('action','...').</summary>
+        public static JObject PageJson(string script, string action)
+        {
+            var prefix = "getApiData('" + action + "','";
+            return JObject.Parse(Regex.Unescape(script.Substring(prefix.Length, script.Length - prefix.Length - 3)));
+        }
+
+        /// <summary>The page passes an object: lists, numbers, a date and an enum fill the parameter; the answer keeps backslashes and quotes.</summary>
+        private static void AssertFilled(Formium window, string function, string action)
+        {
+            var page = new Dictionary<string, object>
+            {
+                { "Path", @"C:\new 'x' ""y""" }, { "Names", new List<object> { "a", "b" } }, { "Counts", new List<object> { 1, 2 } }, { "Rate", 0.13 },
+                { "Big", 3000000000.0 }, { "Amount", 12.5 }, { "Day", "2026-12-14 10:00:00" }, { "Kind", 1 }
+            };
+            window.InvokeFromPage(function, action, page);
+            var data = PageJson(WaitScript(window, "getApiData('Demo_Fill',"), "Demo_Fill")["Data"];
+            Assert.Equal(@"C:\new 'x' ""y""", (string)data["Path"]);
+            Assert.Equal(new[] { "a", "b" }, data["Names"].ToObject<string[]>());
+            Assert.Equal(new[] { 1, 2 }, data["Counts"].ToObject<int[]>());
+            Assert.Equal(0.13, (double)data["Rate"]);
+            Assert.Equal(3000000000L, (long)data["Big"]);
+            Assert.Equal(12.5m, (decimal)data["Amount"]);
+            Assert.Equal("2026-12-14 10:00:00", (string)data["Day"]);
+            Assert.Equal(1, (int)data["Kind"]);
+        }
+
+        private static string WaitScript(Formium window, string start)
         {
             for (var i = 0; i < 100; i++)
             {
@@ -118,8 +172,14 @@ namespace Program.Tests
                     Assert.Same(sub, window.SubWindowList["guide"]);
                     Assert.True(sub.Visible);
                     Assert.Equal("http://a.example/2", sub.LoadedUrls.Last());
+                    window.InvokeSubWindowEvent("guide", "notice", @"it's C:\new");
+                    Assert.Equal(@"jsApi('notice','it\'s C:\\new');", sub.ExecutedScripts.Last());
                     sub.InvokeFromPage("closeSubWin");
                     Assert.True(sub.IsDisposed);
+
+                    window.OpenSubWindow(new SubCefWindowInfo { WinId = "", Url = "http://a.example/3", IsVisible = true });
+                    window.OpenSubWindow(new SubCefWindowInfo { WinId = "", Url = "http://a.example/4", IsVisible = true });
+                    Assert.Equal("http://a.example/4", window.SubWindowList[""].LoadedUrls.Last());
                 });
             }
         }
@@ -134,12 +194,13 @@ namespace Program.Tests
                 host.CefWindow = window;
                 Client.OnShown(window, () =>
                 {
-                    other.SendInfoToUIForm("ReceiveClientMessages", false, "{\"a\":1}", null);
+                    other.SendInfoToUIForm("ReceiveClientMessages", false, "{\"a\":\"it's\"}", null);
                     other.SendInfoToUIForm("loginSuccess", true, "x", null);
                     window.UpdateShowInTaskbar(false);
                 });
-                Assert.Contains("jsApi('ReceiveClientMessages','{\"a\":1}');", window.ExecutedScripts);
-                Assert.Equal(new[] { "loginSuccess('x');" }, other.ExecutedScripts);
+                Assert.Contains("jsApi('ReceiveClientMessages','{\"a\":\"it\\'s\"}');", window.ExecutedScripts);
+                Assert.Contains("loginSuccess('x');", window.ExecutedScripts);
+                Assert.Empty(other.ExecutedScripts);
                 Assert.False(window.ShowInTaskbar);
             }
         }
@@ -153,8 +214,11 @@ namespace Program.Tests
                 window.InitAndRegesitedCefResources("ElectronInvoice");
                 Assert.True(window.RaiseBeforePopup("file:///etc/hosts"));
                 Assert.Contains(host.Log, l => l.StartsWith("WARN popup url not opened in browser:file:///etc/hosts"));
-                Assert.True(window.RaiseBeforePopup("http://a.example/"));
+                // No system browser here: the popup stays with the browser.
+                Assert.False(window.RaiseBeforePopup("http://a.example/"));
                 Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "a.pdf"), window.RaiseBeforeDownload("a.pdf"));
+                window.RaiseKeyEvent(116, CfxKeyEventType.Char);
+                Assert.DoesNotContain("window.location.reload();", window.ExecutedScripts);
                 window.RaiseKeyEvent(116);
                 Assert.Contains("window.location.reload();", window.ExecutedScripts);
                 window.RaiseKeyEvent(123);
@@ -181,6 +245,24 @@ namespace Program.Tests
                 Assert.Contains(window.ExecutedScripts, s => s.StartsWith("getApiData('Demo_Join',") && s.Contains("\"Data\":\"b3\""));
                 window.InvokeFromPage("CefObject.CSharpInvokeAsync", "Demo_Nope-18", "{}");
                 Assert.Contains("\"SerialNo\":\"18\",\"Success\":false,\"CustomMsg\":\"方法Demo_Nope执行失败：方法执行异常\",\"ErrorCode\":801", WaitScript(window, "getApiData('Demo_Nope',"));
+            }
+        }
+
+        [Fact]
+        public void Bridge_PageObjectsFillTheirParameter_AndAnswersKeepTheirText_InMainAndSubWindows()
+        {
+            var host = new TestHost();
+            host.Plugins["Demo"] = new DemoPlugin();
+            using (var window = new CefWindow(host))
+            {
+                window.InitAndRegesitedCefResources("ElectronInvoice");
+                AssertFilled(window, "CefObject.CSharpInvoke", "Demo_Fill");
+                Client.OnShown(window, () =>
+                {
+                    window.OpenSubWindow(new SubCefWindowInfo { WinId = "sub", Url = "http://a.example/", IsVisible = true });
+                    var sub = window.SubWindowList["sub"];
+                    AssertFilled(sub, "CefObject.CSharpInvokeAsync", "Demo_Fill-1");
+                });
             }
         }
     }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using GALDALIA.Cef.Core.Interface;
@@ -12,6 +13,8 @@ using GALDALIA.Plugin.Entity.CefModel;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Bootstrap = NanUI7::NetDimension.NanUI.Bootstrap;
+using Browser = NanUI7::NetDimension.NanUI.Browser.BrowserCore;
+using CfxKeyEventType = NanUI7::Chromium.CfxKeyEventType;
 
 namespace Program.Tests
 {
@@ -67,6 +70,26 @@ namespace Program.Tests
             {
                 return new CefResponseMsg { Success = true, Data = text + count };
             }
+
+            public CefResponseMsg Fill(EngineNanUI6Tests.Filled data)
+            {
+                return new CefResponseMsg { Success = true, Data = data };
+            }
+        }
+
+        /// <summary>The page passes an object: lists, numbers, a date and an enum fill the parameter; the answer keeps backslashes and quotes.</summary>
+        private static void AssertFilled(Browser browser, string function, string action)
+        {
+            browser.InvokeFromPage(function, action, new { Path = @"C:\new 'x' ""y""", Names = new[] { "a", "b" }, Counts = new[] { 1, 2 }, Rate = 0.13, Big = 3000000000L, Amount = 12.5, Day = "2026-12-14 10:00:00", Kind = 1 });
+            var data = ApiData(browser.ExecutedScripts, "Demo_Fill", "Path")["Data"];
+            Assert.Equal(@"C:\new 'x' ""y""", (string)data["Path"]);
+            Assert.Equal(new[] { "a", "b" }, data["Names"].ToObject<string[]>());
+            Assert.Equal(new[] { 1, 2 }, data["Counts"].ToObject<int[]>());
+            Assert.Equal(0.13, (double)data["Rate"]);
+            Assert.Equal(3000000000L, (long)data["Big"]);
+            Assert.Equal(12.5m, (decimal)data["Amount"]);
+            Assert.Equal("2026-12-14 10:00:00", (string)data["Day"]);
+            Assert.Equal(1, (int)data["Kind"]);
         }
 
         /// <summary>Runs InitCef on its own thread, gives the shown main window to the steps, then closes it.</summary>
@@ -115,7 +138,7 @@ namespace Program.Tests
                 var script = scripts.FirstOrDefault(s => s.StartsWith(prefix) && s.Contains(contains));
                 if (script != null)
                 {
-                    return JObject.Parse(script.Substring(prefix.Length, script.Length - prefix.Length - 3));
+                    return JObject.Parse(Regex.Unescape(script.Substring(prefix.Length, script.Length - prefix.Length - 3)));
                 }
                 Thread.Sleep(50);
             }
@@ -166,6 +189,12 @@ namespace Program.Tests
                 sub.WebBrowser.InvokeFromPage("CefObject.CSharpInvokeAsync", "Demo_Nope-6", "x");
                 Assert.Equal(801, (int)ApiData(sub.WebBrowser.ExecutedScripts, "Demo_Nope", "\"6\"")["ErrorCode"]);
 
+                AssertFilled(sub.WebBrowser, "CefObject.CSharpInvokeAsync", "Demo_Fill-7");
+                win.InvokeSubWindowEvent("guide", "notice", @"it's C:\new");
+                Assert.Contains(@"jsApi('notice','it\'s C:\\new');", sub.WebBrowser.ExecutedScripts);
+                sub.SendInfoToUIForm("forward", false, @"it's C:\new", win);
+                Assert.Contains(@"jsApi('forward','it\'s C:\\new');", win.CefWebBrowser.ExecutedScripts);
+
                 sub.WebBrowser.InvokeFromPage("hideSubWin");
                 Assert.False(OnUi(win, () => sub.CefForm.Visible));
                 Assert.True(hidden);
@@ -174,6 +203,10 @@ namespace Program.Tests
                 Assert.True(OnUi(win, () => sub.CefForm.IsDisposed));
                 win.OpenSubWindow(info);
                 Assert.NotSame(sub, OnUi(win, () => win.SubWindowList["guide"]));
+
+                win.OpenSubWindow(new SubCefWindowInfo { Url = "http://x/one" });
+                win.OpenSubWindow(new SubCefWindowInfo { Url = "http://x/two" });
+                Assert.Contains("http://x/two", OnUi(win, () => win.SubWindowList[""]).WebBrowser.LoadedUrls);
             });
         }
 
@@ -184,6 +217,8 @@ namespace Program.Tests
             {
                 win.SendInfoToUIForm("loginSuccess", false, "{\"a\":1}\r\n", win);
                 win.SendInfoToUIForm("ReceiveClientMessages", true, "hello", win);
+                win.SendInfoToUIForm("loginSuccess", false, "{\"a\":\"C:\\\\new it's\"}", win);
+                Assert.Contains("jsApi('loginSuccess','{\"a\":\"C:\\\\\\\\new it\\'s\"}');", win.CefWebBrowser.ExecutedScripts);
                 Assert.Contains("jsApi('loginSuccess','{\"a\":1}');", win.CefWebBrowser.ExecutedScripts);
                 Assert.Contains("ReceiveClientMessages('hello');", win.CefWebBrowser.ExecutedScripts);
             });
@@ -201,6 +236,8 @@ namespace Program.Tests
                 Assert.Equal("", download.Path);
                 Assert.True(download.ShowDialog);
 
+                browser.KeyboardHandler.RaiseKeyEvent(116, CfxKeyEventType.Char);
+                Assert.DoesNotContain("window.location.reload();", browser.ExecutedScripts);
                 browser.KeyboardHandler.RaiseKeyEvent(116);
                 Assert.Contains("window.location.reload();", browser.ExecutedScripts);
                 browser.KeyboardHandler.RaiseKeyEvent(123);
@@ -229,6 +266,8 @@ namespace Program.Tests
 
                 browser.InvokeFromPage("CefObject.CSharpInvoke", "Demo_Echo", "sync");
                 Assert.Equal("sync", (string)ApiData(browser.ExecutedScripts, "Demo_Echo", "sync")["Data"]);
+
+                AssertFilled(browser, "CefObject.CSharpInvoke", "Demo_Fill");
 
                 browser.InvokeFromPage("CefObject.CSharpInvokeAsync", "Demo_Nope-19", "x");
                 answer = ApiData(browser.ExecutedScripts, "Demo_Nope", "\"19\"");

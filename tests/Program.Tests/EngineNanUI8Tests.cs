@@ -2,12 +2,14 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.NanUI8;
 using GALDALIA.Plugin.Entity.CefModel;
 using NetDimension.NanUI8;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Program.Tests
@@ -50,8 +52,9 @@ namespace Program.Tests
             public bool Ended;
             private readonly Thread ui;
 
-            public Running()
+            public Running(string appName = "Program")
             {
+                Host.AppInfo.AppName = appName;
                 Host.CefUrlConfigInfo.BWHelperUrl = HelperUrl;
                 Host.Plugins["Echo"] = new EchoPlugin();
                 var shown = new ManualResetEventSlim();
@@ -97,9 +100,11 @@ namespace Program.Tests
         [Fact]
         public void InitCef_RunsTheBorderlessMainWindowUntilItCloses_AndLoadCefUrlLoadsTheStartPage()
         {
-            var app = new Running();
+            var app = new Running(@"C:\new ""x""");
             using (app)
             {
+                var context = app.Window.ExecutedScripts.First();
+                Assert.Equal(@"C:\new ""x""", (string)JObject.Parse(Regex.Unescape(context.Substring(35, context.Length - 38)))["AppInfo"]["AppName"]);
                 var form = app.Window.GetCefContainerForm();
                 Assert.True(form.Visible);
                 Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
@@ -144,6 +149,10 @@ namespace Program.Tests
                 app.Ui(() => app.Window.OpenSubWindow(info));
                 Assert.NotSame(sub, app.Window.SubWindowList["guide"]);
                 Assert.True(app.Window.SubWindowList["guide"].CefForm.Visible);
+
+                app.Ui(() => app.Window.OpenSubWindow(new SubCefWindowInfo { Url = "http://video.example/3" }));
+                app.Ui(() => app.Window.OpenSubWindow(new SubCefWindowInfo { Url = "http://video.example/4" }));
+                Assert.Equal("http://video.example/4", app.Window.SubWindowList[""].LoadedUrls.First());
             }
         }
 
@@ -157,10 +166,10 @@ namespace Program.Tests
 
             main.SendInfoToUIForm("loginSuccess", false, "{\"a\":1}", null);
             main.SendInfoToUIForm("ReceiveClientMessages", false, "m", other);
-            main.SendInfoToUIForm("refreshPage", true, "p", other);
+            main.SendInfoToUIForm("refreshPage", true, @"it's C:\new", other);
 
-            Assert.Equal(new[] { "jsApi('loginSuccess','{\"a\":1}');", "refreshPage('p');" }, main.ExecutedScripts.ToArray());
-            Assert.Equal(new[] { "jsApi('ReceiveClientMessages','m');" }, other.ExecutedScripts.ToArray());
+            Assert.Equal(new[] { "jsApi('loginSuccess','{\"a\":1}');" }, main.ExecutedScripts.ToArray());
+            Assert.Equal(new[] { "jsApi('ReceiveClientMessages','m');", @"refreshPage('it\'s C:\\new');" }, other.ExecutedScripts.ToArray());
         }
 
         [Fact]
@@ -181,6 +190,9 @@ namespace Program.Tests
                 var answer = WaitScript(app.Window, "getApiData('Echo_Echo',");
                 Assert.Contains("\"SerialNo\":\"17\",\"Success\":true", answer);
                 Assert.Contains("\"Data\":\"你好\"", answer);
+
+                app.Window.InvokeFromPage("CefObject.CSharpInvokeAsync", "Echo_Echo-19", "C:\\new\\today 'x' \"y\"");
+                Assert.Equal("C:\\new\\today 'x' \"y\"", (string)EngineNanUI6Tests.PageJson(WaitScript(app.Window, "getApiData('Echo_Echo','{\"SerialNo\":\"19\""), "Echo_Echo")["Data"]);
 
                 app.Window.InvokeFromPage("CefObject.CSharpInvokeAsync", "Echo_Missing-18", "x");
                 Assert.Contains("\"SerialNo\":\"18\",\"Success\":false,\"CustomMsg\":\"方法Echo_Missing执行失败：方法执行异常\",\"ErrorCode\":801", WaitScript(app.Window, "getApiData('Echo_Missing',"));

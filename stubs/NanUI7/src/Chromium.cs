@@ -63,15 +63,22 @@ namespace Chromium
     {
         public event EventHandler<CfxOnKeyEventEventArgs> OnKeyEvent;
 
-        /// <summary>Test hook: a key event with the given Windows key code.</summary>
-        public void RaiseKeyEvent(int windowsKeyCode)
+        /// <summary>Test hook: a key event with the given Windows key code (a key press unless another type is given).</summary>
+        public void RaiseKeyEvent(int windowsKeyCode, CfxKeyEventType type = CfxKeyEventType.RawKeyDown)
         {
-            OnKeyEvent?.Invoke(this, new CfxOnKeyEventEventArgs { Event = new CfxKeyEvent { WindowsKeyCode = windowsKeyCode } });
+            OnKeyEvent?.Invoke(this, new CfxOnKeyEventEventArgs { Event = new CfxKeyEvent { Type = type, WindowsKeyCode = windowsKeyCode } });
         }
+    }
+
+    public enum CfxKeyEventType
+    {
+        RawKeyDown,
+        Char
     }
 
     public class CfxKeyEvent
     {
+        public CfxKeyEventType Type { get; set; }
         public int WindowsKeyCode { get; set; }
     }
 

@@ -19,6 +19,7 @@ namespace Chromium.Remote
         public bool IsObject { get { return token.Type == JTokenType.Object || token.Type == JTokenType.Array; } }
         public string StringValue { get { return IsString ? (string)token : null; } }
         public int IntValue { get { return token.Type == JTokenType.Integer ? (int)token : 0; } }
+        public double DoubleValue { get { return token.Type == JTokenType.Integer || token.Type == JTokenType.Float ? (double)token : 0; } }
         public bool BoolValue { get { return token.Type == JTokenType.Boolean && (bool)token; } }
         public int ArrayLength { get { return token.Type == JTokenType.Array ? ((JArray)token).Count : 0; } }
 
