@@ -59,8 +59,9 @@ namespace GALDALIA.Main.Startup
                     var tmp = container.GetExports<IPlugin, IMetadata>(); ;
                 }
                 // ImportMany sets Plugins from the exports of the current container, so this
-                // replaces any list built by the other load methods.
-                container.ComposeParts(this);
+                // replaces any list built by the other load methods. With no folder and no
+                // container yet, an empty container leaves the list empty.
+                (container ?? new CompositionContainer()).ComposeParts(this);
             }
             catch (System.Exception ex)
             {
@@ -89,11 +90,11 @@ namespace GALDALIA.Main.Startup
             //加载日志模块
             pluginLoadInfo = GetPluginLoadInfo();
             // The logger is loaded first so that later load failures can be logged. Once logHelper
-            // is set, this step is skipped. The settings read just above must be present before
-            // ImportPlugin runs, because it reads ExceptCatalog.
+            // is set, this step is skipped. ImportPlugin reads ExceptCatalog from the settings
+            // read just above; with no settings no folder is skipped.
             if (logHelper == null)
             {
-                plugin = ImportPlugin(logPluginFolder, "SysLog");
+                ImportPlugin(logPluginFolder, "SysLog");
                 if (this.Plugins != null && this.Plugins.Count(p => p.Metadata.Name == "SysLog") > 0)
                 {
                     // If the SysLog export is not an ILogging, logHelper stays null and the logger
@@ -165,7 +166,7 @@ namespace GALDALIA.Main.Startup
                 var lastFolder = new DirectoryInfo(pluginPath);
                 // Only the last folder name is checked against the skip list. A skipped folder
                 // returns null and is not recorded as loaded.
-                if (pluginLoadInfo.ExceptCatalog.Contains(lastFolder.Name))
+                if (pluginLoadInfo?.ExceptCatalog?.Contains(lastFolder.Name) == true)
                 {
                     return null;
                 }
@@ -224,7 +225,7 @@ namespace GALDALIA.Main.Startup
             try
             {
                 var lastFolder = new DirectoryInfo(pluginPath);
-                if (pluginLoadInfo.ExceptCatalog.Contains(lastFolder.Name))
+                if (pluginLoadInfo?.ExceptCatalog?.Contains(lastFolder.Name) == true)
                 {
                     return;
                 }
@@ -291,7 +292,7 @@ namespace GALDALIA.Main.Startup
 
                             DirectoryInfo parentFolderInfo = new DirectoryInfo(loadFolder);
 
-                            if (pluginLoadInfo.ExceptCatalog.Contains(parentFolderInfo.Name))
+                            if (GetPluginLoadInfo()?.ExceptCatalog?.Contains(parentFolderInfo.Name) == true)
                             {
                                 continue;
                             }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -122,6 +124,37 @@ namespace Program.Tests
                     Directory.Move(copy.PathOf("AddIns/ElectronInvoice"), copy.PathOf("AddIns/Third/ElectronInvoice"));
                     File.Move(copy.PathOf("AddIns/Third/ElectronInvoice/GALDALIA.ElectronInvoice.Plugin.dll"), copy.PathOf("AddIns/Third/GALDALIA.ElectronInvoice.Plugin.dll"));
                     Assert.Null(new PluginService().GetPluginByName("ElectronInvoice"));
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = workingDirectory;
+                }
+            }
+        }
+
+        [Fact]
+        public void PluginLookup_ReloadBeforeAnyLookup_EveryFolderMapped_EmptySettings_NoAddInsFolder()
+        {
+            var workingDirectory = Environment.CurrentDirectory;
+            using (var copy = new ClientCopy())
+            {
+                try
+                {
+                    Environment.CurrentDirectory = copy.Dir;
+                    var host = new PluginService();
+                    host.ReLoadAppPlugin(new List<string> { "System" });
+                    Assert.Equal("GALDALIA.System.Plugin.InitPlugin", host.GetPluginByName("Init").GetType().FullName);
+
+                    var folders = Directory.GetDirectories(copy.PathOf("AddIns")).Select(d => "{\"PluginCatalog\":\"" + Path.GetFileName(d) + "\",\"PluginListInfo\":[]}");
+                    copy.Write("AddIns/Third/PluginInfo.json", "{\"AddinsInfo\":[" + string.Join(",", folders) + "],\"ExceptCatalog\":[\"Third\"]}");
+                    Assert.Null(new PluginService().GetPluginByName("NoSuchPlugin"));
+
+                    copy.Write("AddIns/Third/PluginInfo.json", "");
+                    Assert.Equal("GALDALIA.System.Plugin.InitPlugin", new PluginService().GetPluginByName("Init").GetType().FullName);
+
+                    Directory.Move(copy.PathOf("AddIns"), copy.PathOf("AddIns.off"));
+                    typeof(PluginsManager).GetField("container", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                    Assert.Empty(new PluginService().GetDynamicMemberNames());
                 }
                 finally
                 {
