@@ -130,12 +130,13 @@ namespace GALDALIA.IM.Plugin
                     if (e.Result)
                     {
                         string taxNo = !string.IsNullOrEmpty(Host.TaxDiskInfo?.TaxNo) ? Host.TaxDiskInfo?.TaxNo : (!string.IsNullOrEmpty(Host.InvoiceSoftInfo?.LastSoftTaxInfo?.TaxNo) ? Host.InvoiceSoftInfo?.LastSoftTaxInfo?.TaxNo : "");
-                        bool isLaunch =  ResetProcess(Host.AppInfo.ProductName, taxNo, Host.TaxDiskInfo.CompanyName, "", "");
+                        bool isLaunch =  ResetProcess(Host.AppInfo.ProductName, taxNo, Host.TaxDiskInfo?.CompanyName, "", "");
                         IMLaunchBuried(isLaunch);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Host.Logger?.Error("启动IM异常", ex);
                 }
             });
         }
@@ -593,10 +594,12 @@ namespace GALDALIA.IM.Plugin
                 p.UseShellExecute = false; //不使用操作系统的Shell启动。
                 p.Arguments = " /S";//静默
                 p.WindowStyle = ProcessWindowStyle.Hidden; //隐藏进程窗口
-                Process proc = new Process() { StartInfo = p, EnableRaisingEvents = true };
-                bool result = proc.Start();
-                proc.WaitForExit();
-                return result;
+                using (Process proc = new Process() { StartInfo = p, EnableRaisingEvents = true })
+                {
+                    bool result = proc.Start();
+                    proc.WaitForExit();
+                    return result;
+                }
             }
             catch (Exception e)
             {

@@ -253,6 +253,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Init_WithNoTaxDiskInfoLoaded_StillStartsTheRobotAndReportsTheLaunch()
+        {
+            var disk = host.TaxDiskInfo;
+            host.TaxDiskInfo = null;
+            try
+            {
+                InitWithRobot();
+                Assert.Contains("\"empty\" \"false\"", Logged("TRACE 启动IM参数为："));
+            }
+            finally
+            {
+                host.TaxDiskInfo = disk;
+            }
+        }
+
+        [Fact]
         public void Init_IsSkippedWhenStartedByPlugin_AndDropsAnInstallerWhoseMd5DiffersFromTheConfig()
         {
             InstallRobot(true);

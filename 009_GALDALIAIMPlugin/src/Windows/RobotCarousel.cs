@@ -252,6 +252,11 @@ namespace GALDALIA.IM.Plugin.Windows
                 var activities = ActivitiesListInfo.Where(a => !string.IsNullOrEmpty(a.MassContent) || !string.IsNullOrEmpty(a.PicAddress)).ToList();
                 var count = activities.Count;
 
+                // The pages and dots of the last load are released before new ones are made.
+                foreach (var control in CarouselControles.Concat(CarouselIndicators ?? new PictureBox[0]))
+                {
+                    control.Dispose();
+                }
                 CarouselIndicators = new PictureBox[count];
                 CarouselControles = new List<Control>();
 
@@ -528,6 +533,10 @@ namespace GALDALIA.IM.Plugin.Windows
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                carouselTimer?.Dispose();
             }
             base.Dispose(disposing);
         }
