@@ -113,10 +113,10 @@ namespace WelneFen.Module
         {
             StringBuilder strXmlBuilder = new StringBuilder();
             strXmlBuilder.AppendLine("<?xml version=\"1.0\" encoding=\"GBK\"?>");
-            strXmlBuilder.AppendLine("<FPXT_COM_OUTPUT>>");
+            strXmlBuilder.AppendLine("<FPXT_COM_OUTPUT>");
             strXmlBuilder.Append("<CODE>").Append(code).AppendLine("</CODE>");
             strXmlBuilder.Append("<MESS>").Append(msg).AppendLine("</MESS>");
-            strXmlBuilder.AppendLine("</FPXT_COM_OUTPUT>>");
+            strXmlBuilder.AppendLine("</FPXT_COM_OUTPUT>");
             return strXmlBuilder.ToString();
         }
         /// <summary>
@@ -975,14 +975,19 @@ namespace WelneFen.Module
                     }
                     // The upload runs on a pool thread and is not awaited. The reply below is
                     // returned as soon as the issue succeeds. An upload failure or exception only
-                    // reaches the log and never changes the result the caller sees.
+                    // reaches the log and never changes the result the caller sees. It keeps this
+                    // request's card object, and waits for the device like Operate does.
+                    GoldTax uploadTax = goldTax;
                     Task.Factory.StartNew(() =>
                     {
                         try
                         {
-                            Logger.WriteLog("发票上传开始", "Log");
-                            goldTax.UploadInvoice();
-                            Logger.WriteLog("发票上传结束,code:" + goldTax.RetCode + ",msg:" + goldTax.RetMsg, "Log");
+                            lock (lockerObj)
+                            {
+                                Logger.WriteLog("发票上传开始", "Log");
+                                uploadTax.UploadInvoice();
+                                Logger.WriteLog("发票上传结束,code:" + uploadTax.RetCode + ",msg:" + uploadTax.RetMsg, "Log");
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -3532,11 +3537,11 @@ namespace WelneFen.Module
                 if (string.IsNullOrEmpty(aisinoPath))
                 {
                     string registStr = @"SOFTWARE\Microsoft\Windows\CurrentVersion\";
-                    aisinoPath = regKey.OpenSubKey(registStr, true).OpenSubKey(@"Uninstall\开票软件", true).GetValue("DisplayVersion").ToString();
+                    aisinoPath = regKey.OpenSubKey(registStr, true).OpenSubKey(@"Uninstall\开票软件", true).GetValue("UninstallString").ToString();
                     string[] paths = aisinoPath.Split('\\');
                     for (int i = 0; i < (paths.Length - 1); i++)
                     {
-                        filePath += paths[i];
+                        filePath += paths[i] + "\\";
                     }
                 }
                 else
