@@ -37,6 +37,8 @@ namespace GALDALIA.Restart.Program
                 var path = process.MainModule.FileName;
 
                 process.Kill();
+                // Kill only requests the end; the new instance starts once the old one has exited.
+                process.WaitForExit();
 
                 Run(path);
             }
@@ -64,9 +66,10 @@ namespace GALDALIA.Restart.Program
 
                 process.Start();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Console.Error.WriteLine(ex);
+                Environment.ExitCode = 1;
             }
         }
     }
