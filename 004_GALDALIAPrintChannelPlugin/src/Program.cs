@@ -42,8 +42,9 @@ namespace GALDALIA.PrintChannel.Plugin
 
                     StreamWriter sw = new StreamWriter(pipe);
                     StreamReader sr = new StreamReader(pipe);
-                    // The loop ends only through an exception, such as a closed connection, bad
-                    // JSON or a missing key, and the process then exits.
+                    // The loop ends only through an exception, such as a closed connection or bad
+                    // JSON, and the process then exits. A request that lacks a key, has a
+                    // non-numeric value or fails in the print component is answered with its error.
                     while (true)
                     {
                         //接收数据
@@ -53,11 +54,19 @@ namespace GALDALIA.PrintChannel.Plugin
                         Dictionary<string, string> param = json.Deserialize<Dictionary<string, string>>(input);
 
                         //执行
-                        int dylx = int.Parse(param["dylx"].ToString());
-                        int app = int.Parse(param["app"].ToString());
-                        string inXml = param["inXml"];
-                        string type = param["type"];
-                        string result = OperateServer(inXml, dylx, type, app);
+                        string result;
+                        try
+                        {
+                            int dylx = int.Parse(param["dylx"].ToString());
+                            int app = int.Parse(param["app"].ToString());
+                            string inXml = param["inXml"];
+                            string type = param["type"];
+                            result = OperateServer(inXml, dylx, type, app);
+                        }
+                        catch (Exception ex)
+                        {
+                            result = ex.Message;
+                        }
 
                         //返回数据
                         result = EncodeBase64(result);

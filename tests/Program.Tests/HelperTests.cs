@@ -51,7 +51,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PrintChannel_AnswersEachJobFromThePrintComponent_AndEndsOnABadRequest()
+        public void PrintChannel_AnswersEachJobFromThePrintComponent_AndABadRequestWithItsError()
         {
             var xml = "<print><title>发票" + Guid.NewGuid().ToString("N") + "</title></print>";
             using (var session = new PipeSession("GALDALIA.PrintChannel.Plugin.exe"))
@@ -63,8 +63,9 @@ namespace Program.Tests
                 // Longer than JavaScriptSerializer's default limit: the job that gets the 10 MiB buffer.
                 Assert.Contains("<length>2100000</length>", session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"inXml\":\"" + new string('x', 2100000) + "\",\"type\":\"A4\"}"));
 
-                Assert.Null(session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"type\":\"A4\"}"));
-                Assert.True(session.Process.WaitForExit(10000));
+                Assert.Contains("key", session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"type\":\"A4\"}"));
+                Assert.Contains("<returncode>0</returncode>", session.Ask("{\"dylx\":\"3\",\"app\":\"1\",\"inXml\":\"<a/>\",\"type\":\"A4\"}"));
+                Assert.True(session.CloseAndWaitExit());
             }
         }
 
