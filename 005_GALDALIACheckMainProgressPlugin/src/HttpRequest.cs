@@ -204,7 +204,10 @@ namespace GALDALIA.CheckMainProgress.Plugin
             // Length is counted in UTF-8 bytes, not characters. For example, "税" counts as 3. It
             // must be set before GetRequestStream.
             request.ContentLength = buffer.Length;
-            request.GetRequestStream().Write(buffer, 0, buffer.Length);
+            using (var stream = request.GetRequestStream())
+            {
+                stream.Write(buffer, 0, buffer.Length);
+            }
 
         }
 
@@ -258,8 +261,15 @@ namespace GALDALIA.CheckMainProgress.Plugin
             {
                 request.Timeout = httpParams.Timeout;
             }
-            // Stream reads and writes always get 100000 ms (100 s), whatever the parameters say.
-            request.ReadWriteTimeout = 100000;
+            // Stream reads and writes get ReadWriteTimeout; 0 means 100000 ms (100 s).
+            if (httpParams.ReadWriteTimeout == 0)
+            {
+                request.ReadWriteTimeout = 100000;
+            }
+            else
+            {
+                request.ReadWriteTimeout = httpParams.ReadWriteTimeout;
+            }
 
         }
         private static CookieCollection ConvertCookieString(string ck, string domain)
