@@ -269,9 +269,9 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 mousePoint.X = FloatWindowInit.ParentRectangle.Top;
                 mousePoint.Y = FloatWindowInit.ParentRectangle.Left;
 
-                // This loop never exits on its own and keeps a pool thread busy, polling the host
-                // window about every 10 ms. Only an exception stops it.
-                while (true)
+                // Polls the host window about every 10 ms on a pool thread until this form is
+                // disposed; an exception also stops it.
+                while (!IsDisposed)
                 {
                     FloatWindowInit.GetKpSoftRectangle();
 

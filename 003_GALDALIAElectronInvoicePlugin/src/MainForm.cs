@@ -159,7 +159,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 screenWidth = (int)(screenWidth * scaleX);
                 screenHeight = (int)(screenHeight * scaleY);
                 width = (int)(width * scaleX);
-                height = (int)(height * scaleX);
+                height = (int)(height * scaleY);
             }
             else
             {
@@ -332,8 +332,14 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Consent that cannot be read counts as missing, so the window is hidden as well.
+                Host.Logger?.Error("协议签署情况读取异常：", ex);
+                if (Host.SoftwareStartupSource != StartupSource.Embedded)
+                {
+                    SalfMinimizedForm(false);
+                }
             }
         }
 
@@ -804,38 +810,42 @@ namespace GALDALIA.ElectronInvoice.Plugin
                                 // access threw, so a user's later choice about autostart is kept
                                 // on upgrade.
                                 isExist = true;
-                                var regKey = key.OpenSubKey(Host.AppInfo.ProductName, true);
-                                var unInstallVal = regKey.GetValue("UninstallString");
-                                // Entries written without an UninstallString get one pointing to
-                                // uninst.exe in the parent of the base directory.
-                                if (unInstallVal == null || string.IsNullOrEmpty(unInstallVal.ToString()))
+                                using (var regKey = key.OpenSubKey(Host.AppInfo.ProductName, true))
                                 {
-                                    regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                }
-
-                                // For this product name, DisplayName is rewritten when it is
-                                // missing or does not contain the current app name, and the old
-                                // shortcut name is removed. An empty DisplayName is left as it is.
-                                if (Host.AppInfo.ProductName?.ToUpper() == "BWECLIENT")
-                                {
-                                    var val = regKey.GetValue("DisplayName");
-                                    if (val == null || (!string.IsNullOrEmpty(val.ToString()) && !val.ToString().Contains(Host.AppInfo.AppName)))
+                                    var unInstallVal = regKey.GetValue("UninstallString");
+                                    // Entries written without an UninstallString get one pointing to
+                                    // uninst.exe in the parent of the base directory.
+                                    if (unInstallVal == null || string.IsNullOrEmpty(unInstallVal.ToString()))
                                     {
-                                        regKey.SetValue("DisplayName", Host.AppInfo.AppName);
-                                        //这个地方存在版本更新，更新显示名称，同时删除之前的快捷方式；
-                                        DeleteLastLnk("全电开票软件.lnk");
+                                        regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                    }
+
+                                    // For this product name, DisplayName is rewritten when it is
+                                    // missing or does not contain the current app name, and the old
+                                    // shortcut name is removed. An empty DisplayName is left as it is.
+                                    if (Host.AppInfo.ProductName?.ToUpper() == "BWECLIENT")
+                                    {
+                                        var val = regKey.GetValue("DisplayName");
+                                        if (val == null || (!string.IsNullOrEmpty(val.ToString()) && !val.ToString().Contains(Host.AppInfo.AppName)))
+                                        {
+                                            regKey.SetValue("DisplayName", Host.AppInfo.AppName);
+                                            //这个地方存在版本更新，更新显示名称，同时删除之前的快捷方式；
+                                            DeleteLastLnk("全电开票软件.lnk");
+                                        }
                                     }
                                 }
                             }
                             else
                             {
-                                var regKey = key.CreateSubKey(Host.AppInfo.ProductName);//注册表中创建应用程序项
-                                regKey.SetValue("DisplayIcon", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                regKey.SetValue("DisplayName", Host.AppInfo.AppName);
-                                regKey.SetValue("DisplayVersion", Host.AppInfo.CurrentVersion);
-                                regKey.SetValue("Publisher", "示例科技有限公司, Inc.");
-                                regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                regKey.SetValue("URLInfoAbout", "https://www.invoicevendor.example");
+                                using (var regKey = key.CreateSubKey(Host.AppInfo.ProductName))//注册表中创建应用程序项
+                                {
+                                    regKey.SetValue("DisplayIcon", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                    regKey.SetValue("DisplayName", Host.AppInfo.AppName);
+                                    regKey.SetValue("DisplayVersion", Host.AppInfo.CurrentVersion);
+                                    regKey.SetValue("Publisher", "示例科技有限公司, Inc.");
+                                    regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                    regKey.SetValue("URLInfoAbout", "https://www.invoicevendor.example");
+                                }
                             }
                         }
                     }
@@ -1315,21 +1325,25 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 string path = destPath;
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 //获取服务器端返回的资源
-                HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-                long totalBytes = res.ContentLength;
-                Stream resStream = res.GetResponseStream();
-                // The target file is created or truncated, then filled in 1 KB chunks until Read
-                // returns 0.
-                Stream stream = new FileStream(path, FileMode.Create);
-                byte[] bytes = new byte[1024];
-                int size = resStream.Read(bytes, 0, bytes.Length);
-                while (size > 0)
+                using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
                 {
-                    stream.Write(bytes, 0, size);
-                    size = resStream.Read(bytes, 0, bytes.Length);
+                    long totalBytes = res.ContentLength;
+                    using (Stream resStream = res.GetResponseStream())
+                    // The target file is created or truncated, then filled in 1 KB chunks until Read
+                    // returns 0.
+                    using (Stream stream = new FileStream(path, FileMode.Create))
+                    {
+                        byte[] bytes = new byte[1024];
+                        int size = resStream.Read(bytes, 0, bytes.Length);
+                        while (size > 0)
+                        {
+                            stream.Write(bytes, 0, size);
+                            size = resStream.Read(bytes, 0, bytes.Length);
+                        }
+                        stream.Close();
+                        resStream.Close();
+                    }
                 }
-                stream.Close();
-                resStream.Close();
                 return true;
             }
             catch (Exception ex)
@@ -1638,6 +1652,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
             catch (Exception ex)
             {
                 Host.Logger?.Error("写入当前安装进度时异常：" + ex.ToString());
+                flag = false;
             }
             return flag;
         }

@@ -35,11 +35,13 @@ namespace GALDALIA.ElectronInvoice.Plugin
             for (int i = 0; i < height; i++)
             {
                 inLine = true;  //新的一行开始
-                for (int j = 0; j < width; j++)
+                // j == width stands for a transparent pixel past the row's end, so a run reaching
+                // the last column is closed with that column included.
+                for (int j = 0; j <= width; j++)
                 {
                     // GetPixel returns an unnamed colour and Color == also compares names, so pass
                     // a colour made with Color.FromArgb.
-                    if (picture.GetPixel(j, i) == transparentcolor || j==width-1)
+                    if (j == width || picture.GetPixel(j, i) == transparentcolor)
                     {    //找到了背景颜色处，或行结束
                         if (!inLine)//当在一行找起时
                         {
@@ -60,7 +62,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     }
                     // Remembers whether this pixel was transparent, so a run is added once and the
                     // next opaque pixel starts a new strip.
-                    inLine = (picture.GetPixel(j, i) == transparentcolor);
+                    inLine = (j == width || picture.GetPixel(j, i) == transparentcolor);
                 }
             }
             return region;                   //结束，返回区域

@@ -93,7 +93,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
             instance.Width = 252;
             instance.Height = 139;
 
-            // WindowFollow never returns normally, so it must run off the UI thread.
+            // WindowFollow returns only once the form is disposed, so it must run off the UI
+            // thread.
             Task.Factory.StartNew(() =>
             {                           //开线程触发时间，只有当前窗体发生更行才更新。
                 WindowFollow();
@@ -121,7 +122,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 // change both places together.
                 mousePoint.X = FloatWindowInit.ParentRectangle.Top;
                 mousePoint.Y = FloatWindowInit.ParentRectangle.Left;
-                // Polls every 10 ms. The loop only ends through an exception, which is logged and
+                // Polls every 10 ms until the form is disposed. An exception is logged and also
                 // stops the following.
                 do
                 {
@@ -139,7 +140,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     }
                     Thread.Sleep(10);
                 }
-                while (true);
+                while (!IsDisposed);
             }
             catch (Exception e)
             {
@@ -379,6 +380,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
         {
             Task.Factory.StartNew(() =>
             {
+                // Only the run that set the flag clears it; a refused call leaves it alone.
+                bool running = false;
                 try
                 {
                     if (isMoveing) return;
@@ -387,6 +390,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                         if (isMoveing) return;
 
                         isMoveing = true;
+                        running = true;
 
                         int index = 1;
                         do
@@ -426,7 +430,10 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 }
                 finally
                 {
-                    isMoveing = false;
+                    if (running)
+                    {
+                        isMoveing = false;
+                    }
                 }
 
             });
@@ -440,6 +447,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
         {
             Task.Factory.StartNew(() =>
             {
+                // Only the run that set the flag clears it; a refused call leaves it alone.
+                bool running = false;
                 try
                 {
                     if (isMoveReset) return;
@@ -447,6 +456,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     {
                         if (isMoveReset) return;
                         isMoveReset = true;
+                        running = true;
                         int index = 36;
                         do
                         {
@@ -475,7 +485,10 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 }
                 finally
                 {
-                    isMoveReset = false;
+                    if (running)
+                    {
+                        isMoveReset = false;
+                    }
                 }
 
             });
