@@ -810,42 +810,40 @@ namespace GALDALIA.ElectronInvoice.Plugin
                                 // access threw, so a user's later choice about autostart is kept
                                 // on upgrade.
                                 isExist = true;
-                                using (var regKey = key.OpenSubKey(Host.AppInfo.ProductName, true))
+                                var regKey = key.OpenSubKey(Host.AppInfo.ProductName, true);
+                                var unInstallVal = regKey.GetValue("UninstallString");
+                                // Entries written without an UninstallString get one pointing to
+                                // uninst.exe in the parent of the base directory.
+                                if (unInstallVal == null || string.IsNullOrEmpty(unInstallVal.ToString()))
                                 {
-                                    var unInstallVal = regKey.GetValue("UninstallString");
-                                    // Entries written without an UninstallString get one pointing to
-                                    // uninst.exe in the parent of the base directory.
-                                    if (unInstallVal == null || string.IsNullOrEmpty(unInstallVal.ToString()))
-                                    {
-                                        regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                    }
+                                    regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                }
 
-                                    // For this product name, DisplayName is rewritten when it is
-                                    // missing or does not contain the current app name, and the old
-                                    // shortcut name is removed. An empty DisplayName is left as it is.
-                                    if (Host.AppInfo.ProductName?.ToUpper() == "BWECLIENT")
+                                // For this product name, DisplayName is rewritten when it is
+                                // missing or does not contain the current app name, and the old
+                                // shortcut name is removed. An empty DisplayName is left as it is.
+                                if (Host.AppInfo.ProductName?.ToUpper() == "BWECLIENT")
+                                {
+                                    var val = regKey.GetValue("DisplayName");
+                                    if (val == null || (!string.IsNullOrEmpty(val.ToString()) && !val.ToString().Contains(Host.AppInfo.AppName)))
                                     {
-                                        var val = regKey.GetValue("DisplayName");
-                                        if (val == null || (!string.IsNullOrEmpty(val.ToString()) && !val.ToString().Contains(Host.AppInfo.AppName)))
-                                        {
-                                            regKey.SetValue("DisplayName", Host.AppInfo.AppName);
-                                            //这个地方存在版本更新，更新显示名称，同时删除之前的快捷方式；
-                                            DeleteLastLnk("全电开票软件.lnk");
-                                        }
+                                        regKey.SetValue("DisplayName", Host.AppInfo.AppName);
+                                        //这个地方存在版本更新，更新显示名称，同时删除之前的快捷方式；
+                                        DeleteLastLnk("全电开票软件.lnk");
                                     }
                                 }
+                                regKey.Close();
                             }
                             else
                             {
-                                using (var regKey = key.CreateSubKey(Host.AppInfo.ProductName))//注册表中创建应用程序项
-                                {
-                                    regKey.SetValue("DisplayIcon", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                    regKey.SetValue("DisplayName", Host.AppInfo.AppName);
-                                    regKey.SetValue("DisplayVersion", Host.AppInfo.CurrentVersion);
-                                    regKey.SetValue("Publisher", "示例科技有限公司, Inc.");
-                                    regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
-                                    regKey.SetValue("URLInfoAbout", "https://www.invoicevendor.example");
-                                }
+                                var regKey = key.CreateSubKey(Host.AppInfo.ProductName);//注册表中创建应用程序项
+                                regKey.SetValue("DisplayIcon", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                regKey.SetValue("DisplayName", Host.AppInfo.AppName);
+                                regKey.SetValue("DisplayVersion", Host.AppInfo.CurrentVersion);
+                                regKey.SetValue("Publisher", "示例科技有限公司, Inc.");
+                                regKey.SetValue("UninstallString", Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, "uninst.exe"));
+                                regKey.SetValue("URLInfoAbout", "https://www.invoicevendor.example");
+                                regKey.Close();
                             }
                         }
                     }
