@@ -42,6 +42,11 @@ namespace GALDALIA.SDChannel.Plugin
         private static bool IsDowork = false;
 
         /// <summary>
+        /// 正在执行标志的锁
+        /// </summary>
+        private static readonly object doworkLock = new object();
+
+        /// <summary>
         /// 是否在下载组件
         /// </summary>
         private static bool IsDownLoad = true;
@@ -206,21 +211,24 @@ namespace GALDALIA.SDChannel.Plugin
                 }
                 int resultCode = 0;
                 string result = string.Empty;
-                if (IsDowork)
+                lock (doworkLock)
                 {
-                    errorMsg = "上次请求执行中，请稍后重试";
-                    Host.Logger.Info(errorMsg);
-                    return result;
+                    if (IsDowork)
+                    {
+                        errorMsg = "上次请求执行中，请稍后重试";
+                        Host.Logger.Info(errorMsg);
+                        return result;
+                    }
+                    IsDowork = true;
                 }
-                IsDowork = true;
                 var tsk = Task.Factory.StartNew(() =>
                 {
                     return OperateJson(inputJson, ref resultCode);
                 });
-                var res = tsk.Wait(120000);
-                IsDowork = false;
+                var res = Task.WaitAny(new Task[] { tsk }, 120000) == 0;
                 if (res)
                 {
+                    IsDowork = false;
                     result = tsk.Result;
                     Host.Logger.Info("数电执行结果：" + result);
                     returnCode = resultCode;
@@ -233,9 +241,13 @@ namespace GALDALIA.SDChannel.Plugin
                 }
                 else
                 {
-                    //释放资源
-                    JsAdaClose(InitStatus);
-                    InitStatus = 0;
+                    //调用结束后释放资源，其间的请求仍提示执行中
+                    tsk.ContinueWith(t =>
+                    {
+                        JsAdaClose(InitStatus);
+                        InitStatus = 0;
+                        IsDowork = false;
+                    });
                     errorMsg = "数电组件执行超时";
                     Host.Logger.Error(errorMsg);
                     return string.Empty;

@@ -218,6 +218,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Operate_AfterATimeout_RefusesUntilTheLateCallEnds_ThenRunsAgain()
+        {
+            var late = Operate(Guid.NewGuid().ToString("N"), "{\"method\":\"QueryInvoice\",\"FPHM\":\"1\",\"wait\":122000}");
+            Assert.Equal(("", false, "数电组件执行超时"), (late.Result, late.Success, late.Error));
+            var blue = "{\"method\":\"OpenBlueInvoice\"}";
+            Assert.Equal("上次请求执行中，请稍后重试", Operate(Guid.NewGuid().ToString("N"), blue).Error);
+            var after = Operate(Guid.NewGuid().ToString("N"), blue);
+            for (var tries = 0; tries < 50 && !after.Success; tries++)
+            {
+                Thread.Sleep(200);
+                after = Operate(Guid.NewGuid().ToString("N"), blue);
+            }
+            Assert.True(after.Success);
+        }
+
+        [Fact]
         public void DigitalInvoiceClient_IsInstalledWithProgressPushedToThePage_ThenOpenedAndLoggedIn_ByPageCalls()
         {
             using (var window = new CefWindow(host))
