@@ -385,6 +385,7 @@ namespace GALDALIA.SDChannel.Plugin
                 {
                     GetDownloadeSpeed(t, d);
                 });
+                var installed = false;
                 if (hRes.Success)
                 {
                     SetProgressbarInfo(100, "资源安装中，请操作允许...");
@@ -394,9 +395,9 @@ namespace GALDALIA.SDChannel.Plugin
                     File.Delete(savePath);
 
                     var exeName = Directory.GetFiles(unzipPath)?.FirstOrDefault();
-                    Run(exeName);
+                    installed = Run(exeName);
                 }
-                result.Success = hRes.Success;
+                result.Success = installed;
             }
             catch (Exception ex)
             {
@@ -408,7 +409,7 @@ namespace GALDALIA.SDChannel.Plugin
             return result;
         }
 
-        private void Run(string installerPath)
+        private bool Run(string installerPath)
         {
             string silentInstallArgs = "/S";
             ProcessStartInfo startInfo = new ProcessStartInfo
@@ -426,11 +427,13 @@ namespace GALDALIA.SDChannel.Plugin
                     installerSoftware.WaitForExit();
                     // 安装程序的退出码通常为0表示成功
                     int exitCode = installerSoftware.ExitCode;
+                    return exitCode == 0;
                 }
             }
             catch (Exception ex)
             {
                 Host.Logger?.Error("sd安装失败：", ex);
+                return false;
             }
         }
 

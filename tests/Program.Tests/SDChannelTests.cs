@@ -278,7 +278,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void InstallDigitalInvoiceClient_FailsWhenThePackageCannotBeDownloaded()
+        public void InstallDigitalInvoiceClient_FailsWhenThePackageCannotBeDownloadedOrInstalled()
         {
             var config = Path.Combine(client.WorkDir, "Config", "SDChannel", "SDClientConfig.json");
             var shipped = File.ReadAllText(config);
@@ -292,6 +292,18 @@ namespace Program.Tests
             finally
             {
                 File.WriteAllText(config, shipped);
+            }
+
+            // The installer fails: a file takes the name of the folder it installs into.
+            File.WriteAllText(clientFolder, "");
+            try
+            {
+                CefResponseMsg failed = channel.InstallDigitalInvoiceClient();
+                Assert.False(failed.Success);
+            }
+            finally
+            {
+                File.Delete(clientFolder);
             }
         }
     }
