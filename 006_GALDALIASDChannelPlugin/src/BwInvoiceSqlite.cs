@@ -18,17 +18,19 @@ namespace GALDALIA.SDChannel.Plugin
 
         private static object lockObject = new object();
 
+        private static volatile bool isInitDb = false;
+
         public static IDatabase DbPlugin { get; set; }
         /// <summary>
         /// 初始化插件SqliteDatabase
         /// </summary>
         public static void InitDb()
         {
-            if (string.IsNullOrEmpty(dataBasePath))
+            if (!isInitDb)
             {
                 lock (lockObject)
                 {
-                    if (string.IsNullOrEmpty(dataBasePath))
+                    if (!isInitDb)
                     {
                         dataBasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BWBC", "InvoiceBox");
                         DirectoryInfo di = new DirectoryInfo(dataBasePath);
@@ -43,6 +45,7 @@ namespace GALDALIA.SDChannel.Plugin
                             DbPlugin.CreateDatabase(dataBasePath);
                         }
                         CreateTable();
+                        isInitDb = true;
                     }
                 }
             }

@@ -186,8 +186,8 @@ namespace GALDALIA.SDChannel.Plugin
                 if (BwInvoiceSqlite.DbPlugin == null)
                 {
                     BwInvoiceSqlite.DbPlugin = pluginDynamic.SysSqlite;
-                    BwInvoiceSqlite.InitDb();
                 }
+                BwInvoiceSqlite.InitDb();
                 if (inputJson.ToUpper().Contains("OPENBLUEINVOICE"))
                 {
                     //查询是否存在请求
