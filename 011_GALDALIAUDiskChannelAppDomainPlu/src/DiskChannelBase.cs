@@ -21,10 +21,7 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
         static DiskChannelBase()
         {
             SetDllDirectory(Path.Combine(System.Windows.Forms.Application.StartupPath, "AddIns\\DiskChannel\\Third\\Ukey"));
-        }
-        ~DiskChannelBase()
-        {
-            SetDllDirectory(null);
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => SetDllDirectory(null);
         }
         #endregion
 
