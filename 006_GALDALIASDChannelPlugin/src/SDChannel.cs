@@ -42,6 +42,11 @@ namespace GALDALIA.SDChannel.Plugin
         private static bool IsDowork = false;
 
         /// <summary>
+        /// 正在执行标志的锁
+        /// </summary>
+        private static readonly object doworkLock = new object();
+
+        /// <summary>
         /// 是否在下载组件
         /// </summary>
         private static bool IsDownLoad = true;
@@ -181,8 +186,8 @@ namespace GALDALIA.SDChannel.Plugin
                 if (BwInvoiceSqlite.DbPlugin == null)
                 {
                     BwInvoiceSqlite.DbPlugin = pluginDynamic.SysSqlite;
-                    BwInvoiceSqlite.InitDb();
                 }
+                BwInvoiceSqlite.InitDb();
                 if (inputJson.ToUpper().Contains("OPENBLUEINVOICE"))
                 {
                     //查询是否存在请求
@@ -206,21 +211,24 @@ namespace GALDALIA.SDChannel.Plugin
                 }
                 int resultCode = 0;
                 string result = string.Empty;
-                if (IsDowork)
+                lock (doworkLock)
                 {
-                    errorMsg = "上次请求执行中，请稍后重试";
-                    Host.Logger.Info(errorMsg);
-                    return result;
+                    if (IsDowork)
+                    {
+                        errorMsg = "上次请求执行中，请稍后重试";
+                        Host.Logger.Info(errorMsg);
+                        return result;
+                    }
+                    IsDowork = true;
                 }
-                IsDowork = true;
                 var tsk = Task.Factory.StartNew(() =>
                 {
                     return OperateJson(inputJson, ref resultCode);
                 });
-                var res = tsk.Wait(120000);
-                IsDowork = false;
+                var res = Task.WaitAny(new Task[] { tsk }, 120000) == 0;
                 if (res)
                 {
+                    IsDowork = false;
                     result = tsk.Result;
                     Host.Logger.Info("数电执行结果：" + result);
                     returnCode = resultCode;
@@ -233,9 +241,13 @@ namespace GALDALIA.SDChannel.Plugin
                 }
                 else
                 {
-                    //释放资源
-                    JsAdaClose(InitStatus);
-                    InitStatus = 0;
+                    //调用结束后释放资源，其间的请求仍提示执行中
+                    tsk.ContinueWith(t =>
+                    {
+                        JsAdaClose(InitStatus);
+                        InitStatus = 0;
+                        IsDowork = false;
+                    });
                     errorMsg = "数电组件执行超时";
                     Host.Logger.Error(errorMsg);
                     return string.Empty;
@@ -373,6 +385,7 @@ namespace GALDALIA.SDChannel.Plugin
                 {
                     GetDownloadeSpeed(t, d);
                 });
+                var installed = false;
                 if (hRes.Success)
                 {
                     SetProgressbarInfo(100, "资源安装中，请操作允许...");
@@ -382,9 +395,9 @@ namespace GALDALIA.SDChannel.Plugin
                     File.Delete(savePath);
 
                     var exeName = Directory.GetFiles(unzipPath)?.FirstOrDefault();
-                    Run(exeName);
+                    installed = Run(exeName);
                 }
-                result.Success = hRes.Success;
+                result.Success = installed;
             }
             catch (Exception ex)
             {
@@ -396,7 +409,7 @@ namespace GALDALIA.SDChannel.Plugin
             return result;
         }
 
-        private void Run(string installerPath)
+        private bool Run(string installerPath)
         {
             string silentInstallArgs = "/S";
             ProcessStartInfo startInfo = new ProcessStartInfo
@@ -414,11 +427,13 @@ namespace GALDALIA.SDChannel.Plugin
                     installerSoftware.WaitForExit();
                     // 安装程序的退出码通常为0表示成功
                     int exitCode = installerSoftware.ExitCode;
+                    return exitCode == 0;
                 }
             }
             catch (Exception ex)
             {
                 Host.Logger?.Error("sd安装失败：", ex);
+                return false;
             }
         }
 
