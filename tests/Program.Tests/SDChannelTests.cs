@@ -304,6 +304,8 @@ namespace Program.Tests
             finally
             {
                 File.Delete(clientFolder);
+                // A progress push holds the next ones back for 500 ms, also those of the next install.
+                Thread.Sleep(600);
             }
         }
     }
