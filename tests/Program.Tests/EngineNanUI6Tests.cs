@@ -78,6 +78,9 @@ namespace Program.Tests
             return JObject.Parse(Regex.Unescape(script.Substring(prefix.Length, script.Length - prefix.Length - 3)));
         }
 
+        /// <summary>The object a page passes to Demo_Fill, as the answer's Data must give it back.</summary>
+        public static readonly object Filling = new { Path = @"C:\new 'x' ""y""", Names = new[] { "a", "b" }, Counts = new[] { 1, 2 }, Rate = 0.13, Big = 3000000000L, Amount = 12.5, Day = "2026-12-14 10:00:00", Kind = 1 };
+
         /// <summary>The page passes an object: lists, numbers, a date and an enum fill the parameter; the answer keeps backslashes and quotes.</summary>
         private static void AssertFilled(Formium window, string function, string action)
         {
@@ -87,15 +90,7 @@ namespace Program.Tests
                 { "Big", 3000000000.0 }, { "Amount", 12.5 }, { "Day", "2026-12-14 10:00:00" }, { "Kind", 1 }
             };
             window.InvokeFromPage(function, action, page);
-            var data = PageJson(WaitScript(window, "getApiData('Demo_Fill',"), "Demo_Fill")["Data"];
-            Assert.Equal(@"C:\new 'x' ""y""", (string)data["Path"]);
-            Assert.Equal(new[] { "a", "b" }, data["Names"].ToObject<string[]>());
-            Assert.Equal(new[] { 1, 2 }, data["Counts"].ToObject<int[]>());
-            Assert.Equal(0.13, (double)data["Rate"]);
-            Assert.Equal(3000000000L, (long)data["Big"]);
-            Assert.Equal(12.5m, (decimal)data["Amount"]);
-            Assert.Equal("2026-12-14 10:00:00", (string)data["Day"]);
-            Assert.Equal(1, (int)data["Kind"]);
+            Assert.True(JToken.DeepEquals(JObject.FromObject(Filling), PageJson(WaitScript(window, "getApiData('Demo_Fill',"), "Demo_Fill")["Data"]));
         }
 
         private static string WaitScript(Formium window, string start)

@@ -80,16 +80,8 @@ namespace Program.Tests
         /// <summary>The page passes an object: lists, numbers, a date and an enum fill the parameter; the answer keeps backslashes and quotes.</summary>
         private static void AssertFilled(Browser browser, string function, string action)
         {
-            browser.InvokeFromPage(function, action, new { Path = @"C:\new 'x' ""y""", Names = new[] { "a", "b" }, Counts = new[] { 1, 2 }, Rate = 0.13, Big = 3000000000L, Amount = 12.5, Day = "2026-12-14 10:00:00", Kind = 1 });
-            var data = ApiData(browser.ExecutedScripts, "Demo_Fill", "Path")["Data"];
-            Assert.Equal(@"C:\new 'x' ""y""", (string)data["Path"]);
-            Assert.Equal(new[] { "a", "b" }, data["Names"].ToObject<string[]>());
-            Assert.Equal(new[] { 1, 2 }, data["Counts"].ToObject<int[]>());
-            Assert.Equal(0.13, (double)data["Rate"]);
-            Assert.Equal(3000000000L, (long)data["Big"]);
-            Assert.Equal(12.5m, (decimal)data["Amount"]);
-            Assert.Equal("2026-12-14 10:00:00", (string)data["Day"]);
-            Assert.Equal(1, (int)data["Kind"]);
+            browser.InvokeFromPage(function, action, EngineNanUI6Tests.Filling);
+            Assert.True(JToken.DeepEquals(JObject.FromObject(EngineNanUI6Tests.Filling), ApiData(browser.ExecutedScripts, "Demo_Fill", "Path")["Data"]));
         }
 
         /// <summary>Runs InitCef on its own thread, gives the shown main window to the steps, then closes it.</summary>
