@@ -286,13 +286,14 @@ namespace GALDALIA.Main.Startup
                     AggregateCatalog catalog = new AggregateCatalog();
                     if (pluginCatalogs != null)
                     {
+                        pluginLoadInfo = pluginLoadInfo ?? GetPluginLoadInfo();
                         foreach (var pluginCatalog in pluginCatalogs)
                         {
                             string loadFolder = Path.Combine(pluginFolder, pluginCatalog);
 
                             DirectoryInfo parentFolderInfo = new DirectoryInfo(loadFolder);
 
-                            if (GetPluginLoadInfo()?.ExceptCatalog?.Contains(parentFolderInfo.Name) == true)
+                            if (pluginLoadInfo?.ExceptCatalog?.Contains(parentFolderInfo.Name) == true)
                             {
                                 continue;
                             }
