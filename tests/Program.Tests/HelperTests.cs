@@ -92,6 +92,7 @@ namespace Program.Tests
                             }
                         }
                         var answer = System.Text.Encoding.UTF8.GetBytes("{\"Code\":\"0\",\"Success\":true}");
+                        context.Response.KeepAlive = false;
                         context.Response.OutputStream.Write(answer, 0, answer.Length);
                         context.Response.Close();
                     }
@@ -103,8 +104,9 @@ namespace Program.Tests
                 Thread.Sleep(3000);
                 Assert.Empty(requests);
                 watched.Kill();
+                watched.WaitForExit();
 
-                Assert.True(watchdog.WaitForExit(30000));
+                Assert.True(watchdog.WaitForExit(30000), requests.Count + " of 2 posts arrived");
                 Assert.True(serving.Join(5000));
                 Assert.Equal("/register", requests[0].Item1);
                 var envelope = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(requests[0].Item3);
