@@ -121,6 +121,21 @@ namespace Program.Tests
             return (T)win.CefForm.Invoke(func);
         }
 
+        /// <summary>Waits until the UI thread keeps an open sub window under winId that has loaded url; under Mono a window's Show runs queued calls, so OpenSubWindow's work may finish late.</summary>
+        private static SubCefWindow SubWindow(CefWindow win, string winId, string url)
+        {
+            for (var i = 0; i < 200; i++)
+            {
+                var sub = OnUi(win, () => win.SubWindowList.TryGetValue(winId, out var kept) && !kept.CefForm.IsDisposed ? kept : null);
+                if (sub != null && sub.WebBrowser.LoadedUrls.Contains(url))
+                {
+                    return sub;
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException(winId + " " + url);
+        }
+
         /// <summary>Waits for the page's getApiData call of actionName and answers its JSON.</summary>
         private static JObject ApiData(IEnumerable<string> scripts, string actionName, string contains)
         {
@@ -167,14 +182,12 @@ namespace Program.Tests
             Run(host, win =>
             {
                 win.OpenSubWindow(info);
-                var sub = OnUi(win, () => win.SubWindowList["guide"]);
+                var sub = SubWindow(win, "guide", "http://x/guide");
                 Assert.True(OnUi(win, () => sub.CefForm.Visible));
                 Assert.Equal(new Size(400, 300), OnUi(win, () => sub.CefForm.ClientSize));
-                Assert.Contains("http://x/guide", sub.WebBrowser.LoadedUrls);
 
                 win.OpenSubWindow(new SubCefWindowInfo { WinId = "guide", Url = "http://x/again", Reload = true });
-                Assert.Same(sub, OnUi(win, () => win.SubWindowList["guide"]));
-                Assert.Contains("http://x/again", sub.WebBrowser.LoadedUrls);
+                Assert.Same(sub, SubWindow(win, "guide", "http://x/again"));
 
                 sub.WebBrowser.InvokeFromPage("CefObject.CSharpInvokeAsync", "Demo_Join-5", new { text = "b", count = 3 });
                 Assert.Equal("b3", (string)ApiData(sub.WebBrowser.ExecutedScripts, "Demo_Join", "\"5\"")["Data"]);
@@ -194,11 +207,12 @@ namespace Program.Tests
                 sub.WebBrowser.InvokeFromPage("closeSubWin");
                 Assert.True(OnUi(win, () => sub.CefForm.IsDisposed));
                 win.OpenSubWindow(info);
-                Assert.NotSame(sub, OnUi(win, () => win.SubWindowList["guide"]));
+                Assert.NotSame(sub, SubWindow(win, "guide", "http://x/guide"));
 
                 win.OpenSubWindow(new SubCefWindowInfo { Url = "http://x/one" });
+                var one = SubWindow(win, "", "http://x/one");
                 win.OpenSubWindow(new SubCefWindowInfo { Url = "http://x/two" });
-                Assert.Contains("http://x/two", OnUi(win, () => win.SubWindowList[""]).WebBrowser.LoadedUrls);
+                Assert.NotSame(one, SubWindow(win, "", "http://x/two"));
             });
         }
 
