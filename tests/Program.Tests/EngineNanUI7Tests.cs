@@ -124,16 +124,10 @@ namespace Program.Tests
         /// <summary>Waits until the UI thread keeps an open sub window under winId that has loaded url; under Mono a window's Show runs queued calls, so OpenSubWindow's work may finish late.</summary>
         private static SubCefWindow SubWindow(CefWindow win, string winId, string url)
         {
-            for (var i = 0; i < 200; i++)
-            {
-                var sub = OnUi(win, () => win.SubWindowList.TryGetValue(winId, out var kept) && !kept.CefForm.IsDisposed ? kept : null);
-                if (sub != null && sub.WebBrowser.LoadedUrls.Contains(url))
-                {
-                    return sub;
-                }
-                Thread.Sleep(50);
-            }
-            throw new TimeoutException(winId + " " + url);
+            SubCefWindow sub = null;
+            Assert.True(ClientInProcess.WaitUntil(() => (sub = OnUi(win, () => win.SubWindowList.TryGetValue(winId, out var kept) && !kept.CefForm.IsDisposed ? kept : null)) != null
+                && sub.WebBrowser.LoadedUrls.Contains(url)), winId + " " + url);
+            return sub;
         }
 
         /// <summary>Waits for the page's getApiData call of actionName and answers its JSON.</summary>
