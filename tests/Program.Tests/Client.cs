@@ -84,7 +84,7 @@ namespace Program.Tests
             {
                 var target = Path.Combine(workDir, "Config", file);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.WriteAllText(target, File.ReadAllText(Path.Combine(Root, "012_GALDALIAMainStartup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", gatewayUrl));
+                File.WriteAllText(target, File.ReadAllText(Path.Combine(Root, "GALDALIA.Main.Startup", "client", "Config", file)).Replace("http://127.0.0.1:18080/", gatewayUrl));
             }
         }
 
