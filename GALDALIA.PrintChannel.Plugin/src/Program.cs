@@ -128,7 +128,7 @@ namespace GALDALIA.PrintChannel.Plugin
             // decoded, so the unused tail arrives as '\0' characters; new char[1] holds a single
             // '\0' and strips them.
             outXml = outXml.TrimEnd(new char[1]);
-            return outXml.ToString();
+            return outXml;
         }
 
         /// <summary>
