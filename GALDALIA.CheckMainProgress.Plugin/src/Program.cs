@@ -52,14 +52,14 @@ namespace GALDALIA.CheckMainProgress.Plugin
                     request.PostData(httpPostParams);
                     // args[10] is sent as the token header. The second post happens only when it
                     // is non-empty.
-                    var clientHeartUrl = args[10]?.ToString();
-                    if (!string.IsNullOrEmpty(clientHeartUrl))
+                    var token = args[10]?.ToString();
+                    if (!string.IsNullOrEmpty(token))
                     {
                         // Reuses the same parameters, so the 30000 ms timeout and no-compression
                         // setting carry over, and postData is sent empty.
                         httpPostParams.PostData = string.Empty;
                         httpPostParams.URL = args[9]?.ToString();
-                        request.PostData(httpPostParams, clientHeartUrl);
+                        request.PostData(httpPostParams, token);
                     }
                 }
             }
