@@ -30,35 +30,35 @@ namespace GALDALIA.CheckMainProgress.Plugin
                     }
 
                     DeviceData data = new DeviceData();
-                    data.taxNo = args[2]?.ToString();
-                    data.deviceNo = args[3]?.ToString();
-                    data.connectType = args[4]?.ToString();
-                    data.mac = args[5]?.ToString();
+                    data.taxNo = args[2];
+                    data.deviceNo = args[3];
+                    data.connectType = args[4];
+                    data.mac = args[5];
 
                     RegisterModel registerModel = new RegisterModel();
 
-                    registerModel.deviceType = args[8]?.ToString();
-                    registerModel.action = args[6]?.ToString();
-                    registerModel.version = args[7]?.ToString();
+                    registerModel.deviceType = args[8];
+                    registerModel.action = args[6];
+                    registerModel.version = args[7];
                     registerModel.data = data;
                     string registerStr = javaScriptSerializer.Serialize(registerModel);
 
                     HttpPostParams httpPostParams = new HttpPostParams();
                     httpPostParams.IsEncryption = true;
                     httpPostParams.IsCompress = false;
-                    httpPostParams.URL = args[1]?.ToString();
+                    httpPostParams.URL = args[1];
                     httpPostParams.PostData = registerStr;
                     httpPostParams.Timeout = 30000;
                     request.PostData(httpPostParams);
                     // args[10] is sent as the token header. The second post happens only when it
                     // is non-empty.
-                    var token = args[10]?.ToString();
+                    var token = args[10];
                     if (!string.IsNullOrEmpty(token))
                     {
                         // Reuses the same parameters, so the 30000 ms timeout and no-compression
                         // setting carry over, and postData is sent empty.
                         httpPostParams.PostData = string.Empty;
-                        httpPostParams.URL = args[9]?.ToString();
+                        httpPostParams.URL = args[9];
                         request.PostData(httpPostParams, token);
                     }
                 }
