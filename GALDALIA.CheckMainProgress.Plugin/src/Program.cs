@@ -84,7 +84,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                     try
                     {
                         if (p.ProcessName.ToUpper().Equals(name.ToUpper()))
-                        {;
+                        {
                             return true;
                         }
                     }
