@@ -224,7 +224,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 // accepted.
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidationResult);
                 //2015-7-10 防止 请求被中断错误 https://connect.microsoft.com/VisualStudio/feedback/details/1043118/net-webexception-when-doing-multiple-https-requests-to-a-server-over-a-persistent-connection
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | (SecurityProtocolType)768 | (SecurityProtocolType)3072;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 request = WebRequest.Create(httpParams.URL) as HttpWebRequest;
 
                 #region 规避.net 3.5 无法启用SSL3.0错误
