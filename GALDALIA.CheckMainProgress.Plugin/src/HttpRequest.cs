@@ -43,7 +43,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 request.Method = "POST";
                 // Set before anything is sent. If building the body or reading the reply throws,
                 // the failed result keeps this code.
-                result.Code = ("-10003");
+                result.Code = "-10003";
                 if (!string.IsNullOrEmpty(token))
                 {
                     // Headers must be added before SetPostData opens the request stream, because
@@ -56,7 +56,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 //读取返回信息
                 string respontStr = PostDataResult();
                 // An empty reply body leaves Success true with an empty Code.
-                result.Code = (string.Empty);
+                result.Code = string.Empty;
                 if (!string.IsNullOrEmpty(respontStr))
                 {
                     // A non-empty reply replaces the whole result. Success then comes from the
@@ -67,7 +67,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
             catch (Exception ex)
             {
                 result.Success = false;
-                result.ErrorMessage = (ex.ToString());
+                result.ErrorMessage = ex.ToString();
 
             }
             return result;
@@ -150,7 +150,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                     using (System.IO.Stream data = response2.GetResponseStream())
                     using (var reader = new System.IO.StreamReader(data))
                     {
-                        throw (new Exception(reader.ReadToEnd()));
+                        throw new Exception(reader.ReadToEnd());
                     }
                 }
             }
