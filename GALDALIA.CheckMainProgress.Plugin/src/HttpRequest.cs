@@ -130,8 +130,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                         }
                     }
 
-                    string result = encoding.GetString(buffer);
-                    return result;
+                    return encoding.GetString(buffer);
                 }
             }
             catch (WebException wex)
@@ -146,7 +145,6 @@ namespace GALDALIA.CheckMainProgress.Plugin
                     {
                         throw wex;
                     }
-                    var httpResponse = (HttpWebResponse)response2;
                     using (System.IO.Stream data = response2.GetResponseStream())
                     using (var reader = new System.IO.StreamReader(data))
                     {
