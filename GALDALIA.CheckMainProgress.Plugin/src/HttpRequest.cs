@@ -173,7 +173,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 return;
             }
 
-            string indexKey = string.Empty;
+            string encryptKey = string.Empty;
 
 
             byte[] buffer = null;
@@ -188,7 +188,7 @@ namespace GALDALIA.CheckMainProgress.Plugin
                 postData = Convert.ToBase64String(buffer);
             }
 
-            postParamsDic.Add("encryptKey", indexKey);
+            postParamsDic.Add("encryptKey", encryptKey);
             // Sent as the strings "TRUE" or "FALSE", not as JSON booleans.
             postParamsDic.Add("isCompressed", isCompress.ToString().ToUpper());
             postParamsDic.Add("postData", postData);
