@@ -114,15 +114,15 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
         public static string Operate(string inXml)
         {
             string outXml = string.Empty;
-            Byte[] ptrOutXml = null;
+            Byte[] outBuf = null;
             if (inXml.Contains("发票查询") && inXml.Contains("13003") && inXml.Contains("<cxfs>1</cxfs>"))
             {
                 //发票明细自动查询种类可能挺多，所以分配的出参需要尽量大些。
                 //一票多税（20有时查询返回会超过（10M））
-                ptrOutXml = new Byte[209715200];
+                outBuf = new Byte[209715200];
             }
             else
-            { ptrOutXml = new Byte[20971520]; }
+            { outBuf = new Byte[20971520]; }
 
             try
             {
@@ -137,8 +137,8 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
                     }
                     regOut = null;
                 }
-                CH_UKey_OperateDisk(inXml, ptrOutXml);
-                outXml = Encoding.UTF8.GetString(ptrOutXml);
+                CH_UKey_OperateDisk(inXml, outBuf);
+                outXml = Encoding.UTF8.GetString(outBuf);
             }
             catch (Exception ex)
             {
@@ -146,7 +146,7 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
             }
             finally
             {
-                ptrOutXml = null;
+                outBuf = null;
             }
 
             outXml = outXml.TrimEnd(new char[] { '\0' });
