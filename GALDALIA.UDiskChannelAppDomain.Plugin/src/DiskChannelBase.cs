@@ -63,7 +63,7 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
                         }
                         if (!string.IsNullOrEmpty(strInXml))
                         {
-                            if ( (strInXml.Contains("<regcode>") && strInXml.Contains("</regcode>")))
+                            if (strInXml.Contains("<regcode>") && strInXml.Contains("</regcode>"))
                             {
                                 string regCode = strInXml.Replace("<regcode>", string.Empty).Replace("</regcode>", string.Empty);
                                 if (regCode != CurrentRegCode)
@@ -142,7 +142,7 @@ namespace GALDALIA.UDiskChannelAppDomain.Plugin
             }
             catch (Exception ex)
             {
-                outXml = FalseReturnXml(ex.Message.ToString());
+                outXml = FalseReturnXml(ex.Message);
             }
             finally
             {
