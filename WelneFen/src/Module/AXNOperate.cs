@@ -414,43 +414,43 @@ namespace WelneFen.Module
                 // key, ToString then throws, and the catch returns the "do not reissue" message.
                 JObject jObject = JObject.Parse(inputJson);
                 // 客户地址=场地证明信息0普通车1新车
-                string cdzmxx = ((JObject)jObject).SelectToken(".pybs").ToString();
+                string cdzmxx = jObject.SelectToken(".pybs").ToString();
                 // Only "0" maps to "1". Any other pybs, empty included, maps to "2".
                 goldTax.InfoClientAddressPhone = (cdzmxx == "0") ? "1" : "2";
-                goldTax.InfoClientTaxCode = ((JObject)jObject).SelectToken(".ghfsbh").ToString();
-                goldTax.InfoClientName = ((JObject)jObject).SelectToken(".ghdwmc").ToString();
-                goldTax.IDCard = ((JObject)jObject).SelectToken(".sfzhm").ToString();
-                goldTax.VehicleKind = ((JObject)jObject).SelectToken(".cllx").ToString();
-                goldTax.BrandModel = ((JObject)jObject).SelectToken(".cpxh").ToString();
-                goldTax.OriginPlace = ((JObject)jObject).SelectToken(".cd").ToString();
-                goldTax.QualityCertificate = ((JObject)jObject).SelectToken(".hgzh").ToString();
-                goldTax.ImpCertificateNo = ((JObject)jObject).SelectToken(".jkzmsh").ToString();
-                goldTax.CommInspectionNo = ((JObject)jObject).SelectToken(".sjdh").ToString();
-                goldTax.EngineNo = ((JObject)jObject).SelectToken(".fdjhm").ToString();
-                goldTax.VehicleNo = ((JObject)jObject).SelectToken(".cjhm").ToString();
-                goldTax.ManufacturerName = ((JObject)jObject).SelectToken(".scqymc").ToString();
-                goldTax.AmountTaxTotal = double.Parse(((JObject)jObject).SelectToken(".jshj").ToString());
-                goldTax.SellerPhone = ((JObject)jObject).SelectToken(".dh").ToString();
-                goldTax.SellerAccount = ((JObject)jObject).SelectToken(".zh").ToString();
-                goldTax.SellerAddress = ((JObject)jObject).SelectToken(".dz").ToString();
-                goldTax.SellerBank = ((JObject)jObject).SelectToken(".khyh").ToString();
+                goldTax.InfoClientTaxCode = jObject.SelectToken(".ghfsbh").ToString();
+                goldTax.InfoClientName = jObject.SelectToken(".ghdwmc").ToString();
+                goldTax.IDCard = jObject.SelectToken(".sfzhm").ToString();
+                goldTax.VehicleKind = jObject.SelectToken(".cllx").ToString();
+                goldTax.BrandModel = jObject.SelectToken(".cpxh").ToString();
+                goldTax.OriginPlace = jObject.SelectToken(".cd").ToString();
+                goldTax.QualityCertificate = jObject.SelectToken(".hgzh").ToString();
+                goldTax.ImpCertificateNo = jObject.SelectToken(".jkzmsh").ToString();
+                goldTax.CommInspectionNo = jObject.SelectToken(".sjdh").ToString();
+                goldTax.EngineNo = jObject.SelectToken(".fdjhm").ToString();
+                goldTax.VehicleNo = jObject.SelectToken(".cjhm").ToString();
+                goldTax.ManufacturerName = jObject.SelectToken(".scqymc").ToString();
+                goldTax.AmountTaxTotal = double.Parse(jObject.SelectToken(".jshj").ToString());
+                goldTax.SellerPhone = jObject.SelectToken(".dh").ToString();
+                goldTax.SellerAccount = jObject.SelectToken(".zh").ToString();
+                goldTax.SellerAddress = jObject.SelectToken(".dz").ToString();
+                goldTax.SellerBank = jObject.SelectToken(".khyh").ToString();
                 var slbs = string.Empty;
-                if (!string.IsNullOrEmpty(((JObject)jObject).SelectToken(".zzssl").ToString()))
+                if (!string.IsNullOrEmpty(jObject.SelectToken(".zzssl").ToString()))
                 {
                     // zzssl "0.13" gives "13". An empty zzssl leaves slbs empty, and the
                     // Int16.Parse on the next line then throws into the catch.
-                    slbs = (Convert.ToDouble(((JObject)jObject).SelectToken(".zzssl").ToString()) * 100).ToString("0.#");
+                    slbs = (Convert.ToDouble(jObject.SelectToken(".zzssl").ToString()) * 100).ToString("0.#");
                 }
                 // A fractional percent such as "1.5" also makes Int16.Parse throw here. JoinGoods
                 // special-cases it, but this motor-vehicle path does not.
                 goldTax.InfoTaxRate = Int16.Parse(slbs);
-                goldTax.Tonnage = ((JObject)jObject).SelectToken(".dw").ToString();
-                goldTax.PeopleNo = ((JObject)jObject).SelectToken(".xcrs").ToString();
+                goldTax.Tonnage = jObject.SelectToken(".dw").ToString();
+                goldTax.PeopleNo = jObject.SelectToken(".xcrs").ToString();
 
                 //备注需要拼接对应正票发票代码号码
                 string remark = string.Empty;
-                string yfpdm = ((JObject)jObject).SelectToken(".yfpdm").ToString();
-                string yfphm = ((JObject)jObject).SelectToken(".yfphm").ToString();
+                string yfpdm = jObject.SelectToken(".yfpdm").ToString();
+                string yfphm = jObject.SelectToken(".yfphm").ToString();
                 if (!string.IsNullOrEmpty(yfpdm) && !string.IsNullOrEmpty(yfphm))
                 {
                     remark = "对应正数发票代码:" + yfpdm + "号码:" + yfphm + remark;
@@ -461,9 +461,9 @@ namespace WelneFen.Module
                 remark = remark.Replace("&nbsp;", " ");
                 goldTax.InfoNotes = remark;
                 //取值范围0：出口零税率；1：免税；2：不征税；3：普通零税率 
-                string lslbs = ((JObject)jObject).SelectToken(".slbs").ToString();//征免类型代码
-                string zzstsgl = ((JObject)jObject).SelectToken(".zzstsgl").ToString();//不含税金额所对应的增值税优惠政策类型的管理要求
-                string yhzcbs = ((JObject)jObject).SelectToken(".yhzcbs").ToString();//零税率标识
+                string lslbs = jObject.SelectToken(".slbs").ToString();//征免类型代码
+                string zzstsgl = jObject.SelectToken(".zzstsgl").ToString();//不含税金额所对应的增值税优惠政策类型的管理要求
+                string yhzcbs = jObject.SelectToken(".yhzcbs").ToString();//零税率标识
                 //增值税特殊管理为空且税率为0
                 if (string.IsNullOrEmpty(lslbs) && slbs == "0")
                 {
@@ -495,11 +495,11 @@ namespace WelneFen.Module
                 strXmlBuilder.AppendLine("<GoodsNo>");
                 string goodsNoVer = "32.0";
                 strXmlBuilder.Append("<GoodsNoVer>").Append(goodsNoVer).AppendLine("</GoodsNoVer>");
-                strXmlBuilder.Append("<GoodsTaxNo>").Append(((JObject)jObject).SelectToken(".spbm").ToString()).AppendLine("</GoodsTaxNo>");
+                strXmlBuilder.Append("<GoodsTaxNo>").Append(jObject.SelectToken(".spbm").ToString()).AppendLine("</GoodsTaxNo>");
                 strXmlBuilder.Append("<TaxPre>").Append(yhzcbs).AppendLine("</TaxPre>");
                 strXmlBuilder.Append("<TaxPreCon>").Append(zzstsgl).AppendLine("</TaxPreCon>");
                 strXmlBuilder.Append("<ZeroTax>").Append(lslbs).AppendLine("</ZeroTax>");
-                strXmlBuilder.Append("<CropGoodsNo>").Append(((JObject)jObject).SelectToken(".zxbm").ToString()).AppendLine("</CropGoodsNo>");
+                strXmlBuilder.Append("<CropGoodsNo>").Append(jObject.SelectToken(".zxbm").ToString()).AppendLine("</CropGoodsNo>");
                 strXmlBuilder.Append("<TaxDeduction>").Append("").AppendLine("</TaxDeduction>");
                 strXmlBuilder.AppendLine("</GoodsNo>");
                 strXmlBuilder.AppendLine("</INPUT>");
@@ -784,7 +784,7 @@ namespace WelneFen.Module
             try
             {
                 JObject jObject = JObject.Parse(inputJson);
-                fplxdm = ((JObject)jObject).SelectToken(".fplxdm").ToString();
+                fplxdm = jObject.SelectToken(".fplxdm").ToString();
                 // Clears the invoice header before any field is set. InfoKind is set next, before
                 // the 006/005 checks.
                 goldTax.InvInfoInit();
@@ -805,7 +805,7 @@ namespace WelneFen.Module
                     return;
                 }
 
-                string tspz = ((JObject)jObject).SelectToken(".tspz").ToString();
+                string tspz = jObject.SelectToken(".tspz").ToString();
                 // tspz "01" and "02" set SellerAddress to "1" and "2". Any other tspz leaves it
                 // unset.
                 if (tspz == "01")
@@ -816,34 +816,34 @@ namespace WelneFen.Module
                 {
                     goldTax.SellerAddress = "2";
                 }
-                goldTax.InfoClientName = inputStringRaplce(((JObject)jObject).SelectToken(".ghdwmc").ToString());
-                goldTax.InfoClientTaxCode = ((JObject)jObject).SelectToken(".ghdwsbh").ToString();
-                goldTax.InfoClientBankAccount = inputStringRaplce(((JObject)jObject).SelectToken(".ghdwyhzh").ToString());
-                goldTax.InfoClientAddressPhone = inputStringRaplce(((JObject)jObject).SelectToken(".ghdwdzdh").ToString());
-                goldTax.InfoSellerBankAccount = inputStringRaplce(((JObject)jObject).SelectToken(".xhdwyhzh").ToString());
-                goldTax.InfoSellerAddressPhone = inputStringRaplce(((JObject)jObject).SelectToken(".xhdwdzdh").ToString());
-                string taxRate = ((JObject)jObject).SelectToken(".zhsl").ToString();
+                goldTax.InfoClientName = inputStringRaplce(jObject.SelectToken(".ghdwmc").ToString());
+                goldTax.InfoClientTaxCode = jObject.SelectToken(".ghdwsbh").ToString();
+                goldTax.InfoClientBankAccount = inputStringRaplce(jObject.SelectToken(".ghdwyhzh").ToString());
+                goldTax.InfoClientAddressPhone = inputStringRaplce(jObject.SelectToken(".ghdwdzdh").ToString());
+                goldTax.InfoSellerBankAccount = inputStringRaplce(jObject.SelectToken(".xhdwyhzh").ToString());
+                goldTax.InfoSellerAddressPhone = inputStringRaplce(jObject.SelectToken(".xhdwdzdh").ToString());
+                string taxRate = jObject.SelectToken(".zhsl").ToString();
                 // Percent as Int16. "0.13" gives 13, and the cast drops any fraction. Empty gives
                 // 0.
                 goldTax.InfoTaxRate = string.IsNullOrEmpty(taxRate) ? (Int16)0 : (Int16)(100 * double.Parse(taxRate));
-                goldTax.InfoInvoicer = ((JObject)jObject).SelectToken(".kpr").ToString();
-                goldTax.InfoChecker = ((JObject)jObject).SelectToken(".fhr").ToString();
-                goldTax.InfoCashier = ((JObject)jObject).SelectToken(".skr").ToString();
+                goldTax.InfoInvoicer = jObject.SelectToken(".kpr").ToString();
+                goldTax.InfoChecker = jObject.SelectToken(".fhr").ToString();
+                goldTax.InfoCashier = jObject.SelectToken(".skr").ToString();
                  
 
                 // queueId is sent as the bill number.
-                goldTax.InfoBillNumber = ((JObject)jObject).SelectToken(".queueId").ToString();
+                goldTax.InfoBillNumber = jObject.SelectToken(".queueId").ToString();
                 //备注需要拼接对应正票发票代码号码
-                string yfpdm = ((JObject)jObject).SelectToken(".yfpdm").ToString();
-                string yfphm = ((JObject)jObject).SelectToken(".yfphm").ToString();
-                string chyy = ((JObject)jObject).SelectToken(".hcyy").ToString();//异常凭证说明内容
+                string yfpdm = jObject.SelectToken(".yfpdm").ToString();
+                string yfphm = jObject.SelectToken(".yfphm").ToString();
+                string chyy = jObject.SelectToken(".hcyy").ToString();//异常凭证说明内容
                 // The note text is written to CHYY.txt in the install folder before the issue
                 // call.
                 if (!string.IsNullOrEmpty(chyy))
                 {
                     CreateFile("CHYY.txt", chyy, taxNo);
                 }
-                var qdbz = ((JObject)jObject).SelectToken(".qdbz").ToString();
+                var qdbz = jObject.SelectToken(".qdbz").ToString();
                 // Only "1" sets the list placeholder name. The goods themselves come from qdxm
                 // below.
                 if (qdbz == "1")
@@ -855,11 +855,11 @@ namespace WelneFen.Module
                 // chosen key must exist, because ToArray on a missing token throws and ends in the
                 // catch below.
                 if (qdbz== "0"){
-                    jTokenAttach= ((JObject)jObject).SelectToken(".fyxm").ToArray();
+                    jTokenAttach= jObject.SelectToken(".fyxm").ToArray();
                 }
                 else
                 {
-                     jTokenAttach = ((JObject)jObject).SelectToken(".qdxm").ToArray();
+                     jTokenAttach = jObject.SelectToken(".qdxm").ToArray();
                 }
                 string qcje = string.Empty;
                 // The goods list is cleared and re-initialized before any line is added, so lines
@@ -895,10 +895,10 @@ namespace WelneFen.Module
                 // "N1", bz "abc" and a non-empty qcje, the result is "差额征税。开具红字增值税专用发票信息表编号N1abc".
                 // With neither tzdbh nor yfpdm/yfphm, and qcje "50.00", the result is
                 // "差额征税：50.00。abc".
-                string remark = inputStringRaplce(((JObject)jObject).SelectToken(".bz").ToString());
-                if (!string.IsNullOrEmpty(((JObject)jObject).SelectToken(".tzdbh").ToString()))
+                string remark = inputStringRaplce(jObject.SelectToken(".bz").ToString());
+                if (!string.IsNullOrEmpty(jObject.SelectToken(".tzdbh").ToString()))
                 {
-                    remark = "开具红字增值税专用发票信息表编号" + ((JObject)jObject).SelectToken(".tzdbh").ToString() + remark;
+                    remark = "开具红字增值税专用发票信息表编号" + jObject.SelectToken(".tzdbh").ToString() + remark;
                     if (!string.IsNullOrEmpty(qcje))
                     {
                         remark = "差额征税。" + remark;
@@ -1026,7 +1026,7 @@ namespace WelneFen.Module
                 Logger.WriteErrLog("号码代码：" + inputJson);
                 JObject jObject = JObject.Parse(inputJson);
                 //发票类型
-                string fplxdm = ((JObject)jObject).SelectToken(".fplxdm").ToString();
+                string fplxdm = jObject.SelectToken(".fplxdm").ToString();
                 //发票类型转换
                 goldTax.InfoKind = Int16.Parse(ConvertNewInvoiceType(fplxdm).ToString());
                 Operate(businessId, ref retCode, ref retMsg);
@@ -1076,13 +1076,13 @@ namespace WelneFen.Module
                 // \\host\printer parses as literal text rather than as JSON escapes.
                 inputJson = inputJson.Replace("\\", "\\\\");
                 JObject jObject = JObject.Parse(inputJson);
-                string type = ((JObject)jObject).SelectToken(".type").ToString();
-                string printName = ((JObject)jObject).SelectToken(".printName").ToString();
+                string type = jObject.SelectToken(".type").ToString();
+                string printName = jObject.SelectToken(".printName").ToString();
                 // isQD (PrintInvoiceBill) sets GoodsListFlag to 1 so that the list is printed. The
                 // plain invoice print uses 0.
                 string quantity = isQD ? "1" : "0";
-                string left = ((JObject)jObject).SelectToken(".left").ToString();
-                string top = ((JObject)jObject).SelectToken(".top").ToString();
+                string left = jObject.SelectToken(".left").ToString();
+                string top = jObject.SelectToken(".top").ToString();
                 var strXmlBuilder = new StringBuilder();
                 strXmlBuilder.AppendLine("<?xml version=\"1.0\" encoding=\"GBK\"?>");
                 strXmlBuilder.AppendLine("<FPXF>");
@@ -1122,9 +1122,9 @@ namespace WelneFen.Module
                 //0增值税专用发票，2增值税普通发票
                 Int32 fplxdm = ConvertNewInvoiceType(type);
                 //发票代码
-                string fpdm = ((JObject)jObject).SelectToken(".fpdm").ToString();
+                string fpdm = jObject.SelectToken(".fpdm").ToString();
                 //发票号码
-                string fphm = ((JObject)jObject).SelectToken(".fphm").ToString();
+                string fphm = jObject.SelectToken(".fphm").ToString();
                 goldTax.InfoKind = Int16.Parse(fplxdm.ToString());
                 goldTax.InfoTypeCode = fpdm;
                 // Int32.Parse drops leading zeros. "00001234" is sent as 1234.
@@ -1177,14 +1177,14 @@ namespace WelneFen.Module
                 inputJson = inputJson.Replace("\\", "\\\\");
                 JObject jObject = JObject.Parse(inputJson);
                 //发票类型
-                string type = ((JObject)jObject).SelectToken(".type").ToString();
+                string type = jObject.SelectToken(".type").ToString();
                 //发票类型转换
                 //0增值税专用发票，2增值税普通发票
                 Int32 fplxdm = ConvertNewInvoiceType(type);
                 //发票代码
-                string fpdm = ((JObject)jObject).SelectToken(".fpdm").ToString();
+                string fpdm = jObject.SelectToken(".fpdm").ToString();
                 //发票号码
-                string fphm = ((JObject)jObject).SelectToken(".fphm").ToString();
+                string fphm = jObject.SelectToken(".fphm").ToString();
                 goldTax.InfoKind = Int16.Parse(fplxdm.ToString());
                 goldTax.InfoTypeCode = fpdm;
                 goldTax.InfoNumber = Int32.Parse(fphm);
@@ -1224,14 +1224,14 @@ namespace WelneFen.Module
                 inputJson = inputJson.Replace("\\", "\\\\");
                 JObject jObject = JObject.Parse(inputJson);
                 //发票类型
-                string type = ((JObject)jObject).SelectToken(".fplxdm").ToString();
+                string type = jObject.SelectToken(".fplxdm").ToString();
                 //发票类型转换
                 //0增值税专用发票，2增值税普通发票
                 Int32 fplxdm = ConvertNewInvoiceType(type);
                 //发票代码
-                string fpdm = ((JObject)jObject).SelectToken(".fpdm").ToString();
+                string fpdm = jObject.SelectToken(".fpdm").ToString();
                 //发票号码
-                string fphm = ((JObject)jObject).SelectToken(".fphm").ToString();
+                string fphm = jObject.SelectToken(".fphm").ToString();
                 goldTax.InfoKind = Int16.Parse(fplxdm.ToString());
                 goldTax.InfoTypeCode = fpdm;
                 goldTax.InfoNumber = Int32.Parse(fphm);
