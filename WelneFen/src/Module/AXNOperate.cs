@@ -871,11 +871,11 @@ namespace WelneFen.Module
 
                     // Only the first element of the chosen array is read. All lines must sit under
                     // its "group".
-                    var jTokenAttach2 = jTokenAttach[0].SelectToken(".group").ToArray();
+                    var jTokenGroup = jTokenAttach[0].SelectToken(".group").ToArray();
 
-                    if (jTokenAttach2 != null && jTokenAttach2.Count() > 0)
+                    if (jTokenGroup != null && jTokenGroup.Count() > 0)
                     {
-                        foreach (var item in jTokenAttach2)
+                        foreach (var item in jTokenGroup)
                         {
                             // retMsg is shared with JoinGoods. The first line whose goods-code
                             // upload does not return "0000" stops the loop, and AisinoBusiness
@@ -1080,7 +1080,7 @@ namespace WelneFen.Module
                 string printName = jObject.SelectToken(".printName").ToString();
                 // isQD (PrintInvoiceBill) sets GoodsListFlag to 1 so that the list is printed. The
                 // plain invoice print uses 0.
-                string quantity = isQD ? "1" : "0";
+                string goodsListFlag = isQD ? "1" : "0";
                 string left = jObject.SelectToken(".left").ToString();
                 string top = jObject.SelectToken(".top").ToString();
                 var strXmlBuilder = new StringBuilder();
@@ -1129,7 +1129,7 @@ namespace WelneFen.Module
                 goldTax.InfoTypeCode = fpdm;
                 // Int32.Parse drops leading zeros. "00001234" is sent as 1234.
                 goldTax.InfoNumber = Int32.Parse(fphm);
-                goldTax.GoodsListFlag = Int16.Parse(quantity);
+                goldTax.GoodsListFlag = Int16.Parse(goodsListFlag);
                 // 0 keeps the print from opening a printer dialog.
                 goldTax.InfoShowPrtDlg = 0;
                 Int16 code = 0;
@@ -1750,15 +1750,15 @@ namespace WelneFen.Module
                     // xxbbh is written before the status check, so it also appears when the status
                     // reports a failure.
                     strXmlBuilder.Append("<xxbbh>").Append(XmlUtil.getNodeText(xmlOutput, "//FPXT/OUTPUT/DATA/RedInvReqBill/ResBillNo")).AppendLine("</xxbbh>");
-                    var oldRetCode = XmlUtil.getNodeText(xmlOutput, "//OUTPUT/DATA/RedInvReqBill/StatusDM");
-                    var oldRetMsg = XmlUtil.getNodeText(xmlOutput, "//OUTPUT/DATA/RedInvReqBill/StatusMC");
+                    var statusCode = XmlUtil.getNodeText(xmlOutput, "//OUTPUT/DATA/RedInvReqBill/StatusDM");
+                    var statusMsg = XmlUtil.getNodeText(xmlOutput, "//OUTPUT/DATA/RedInvReqBill/StatusMC");
                     // sqsj is the local time at which this reply is built, not a time taken from
                     // the device.
                     strXmlBuilder.Append("<sqsj>").Append(DateTime.Now.ToString("yyyyMMddHHmmss")).AppendLine("</sqsj>");
                     // Success needs both the outer CODE "0000" and StatusDM "TZD0000" or
                     // "TZD1000". Any other StatusDM is passed back as returncode with StatusMC as
                     // the message.
-                    if (oldRetCode == "TZD0000" || oldRetCode == "TZD1000")
+                    if (statusCode == "TZD0000" || statusCode == "TZD1000")
                     {
                         strXmlBuilder.Append("<fplxdm>").Append(fplxdm).AppendLine("</fplxdm>");
                         strXmlBuilder.Append("<returncode>").Append("0").AppendLine("</returncode>");
@@ -1766,8 +1766,8 @@ namespace WelneFen.Module
                     }
                     else
                     {
-                        strXmlBuilder.Append("<returncode>").Append(oldRetCode).AppendLine("</returncode>");
-                        strXmlBuilder.Append("<returnmsg>").Append(oldRetMsg).AppendLine("</returnmsg>");
+                        strXmlBuilder.Append("<returncode>").Append(statusCode).AppendLine("</returncode>");
+                        strXmlBuilder.Append("<returnmsg>").Append(statusMsg).AppendLine("</returnmsg>");
                     }
                 }
                 else
@@ -2320,10 +2320,10 @@ namespace WelneFen.Module
                 strXmlBuilder.Append("<ID>").Append("1001").AppendLine("</ID>");
                 strXmlBuilder.Append("<DATA>").Append(dataStr).AppendLine("</DATA>");
                 strXmlBuilder.AppendLine("</FPXT_COM_INPUT>");
-                var x = BatchUpload(businessId, strXmlBuilder.ToString());
+                var retOutput = BatchUpload(businessId, strXmlBuilder.ToString());
                 Logger.WriteLog("查询发票卷1：" + output, "Log");
                 XmlDocument xmlOutput = new XmlDocument();
-                xmlOutput.LoadXml(x);
+                xmlOutput.LoadXml(retOutput);
                 string code = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/CODE");
                 string retMsg = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/MESS");
                 if (code != "0000")
@@ -2463,10 +2463,10 @@ namespace WelneFen.Module
                 strXmlBuilder.Append("<ID>").Append("0302").AppendLine("</ID>");
                 strXmlBuilder.Append("<DATA>").Append(dataStr).AppendLine("</DATA>");
                 strXmlBuilder.AppendLine("</FPXT_COM_INPUT>");
-                var x = BatchUpload(businessId, strXmlBuilder.ToString());
-                Logger.WriteLog("查询局端可下载票源份数返回报文：" + x, "Log");
+                var retOutput = BatchUpload(businessId, strXmlBuilder.ToString());
+                Logger.WriteLog("查询局端可下载票源份数返回报文：" + retOutput, "Log");
                 XmlDocument xmlOutput = new XmlDocument();
-                xmlOutput.LoadXml(x);
+                xmlOutput.LoadXml(retOutput);
                 string code = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/CODE");
                 string retMsg = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/MESS");
                 if (code != "0000")
@@ -2681,10 +2681,10 @@ namespace WelneFen.Module
                 strXmlBuilder.Append("<ID>").Append(cmd).AppendLine("</ID>");
                 strXmlBuilder.Append("<DATA>").Append(dataStr).AppendLine("</DATA>");
                 strXmlBuilder.AppendLine("</FPXT_COM_INPUT>");
-                var x = BatchUpload(businessId, strXmlBuilder.ToString());
-                Logger.WriteLog("局端可下载票源份数返回报文：" + x, "Log");
+                var retOutput = BatchUpload(businessId, strXmlBuilder.ToString());
+                Logger.WriteLog("局端可下载票源份数返回报文：" + retOutput, "Log");
 
-                xmlOutput.LoadXml(x);
+                xmlOutput.LoadXml(retOutput);
                 string code = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/CODE");
                 string retMsg = XmlUtil.getNodeText(xmlOutput, "//FPXT_COM_OUTPUT/MESS");
                 if (code != "0000")
