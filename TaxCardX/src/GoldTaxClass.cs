@@ -11,10 +11,10 @@ namespace TaxCardX
     /// null-terminated list.
     /// </summary>
     [ComImport]
-    [ClassInterface((short)0)]
+    [ClassInterface(ClassInterfaceType.None)]
     [ComSourceInterfaces("TaxCardX.IGoldTaxEvents\0\0")]
     [Guid("7126812F-8D2A-11D6-9C69-00E04C103A76")]
-    [TypeLibType((short)2)]
+    [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public partial class GoldTaxClass : IGoldTax, GoldTax, IGoldTaxEvents_Event
     {
         /// <summary>

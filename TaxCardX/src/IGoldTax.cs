@@ -10,7 +10,7 @@ namespace TaxCardX
     /// order, so reordering members or inserting new ones breaks early-bound calls. The Guid must
     /// match the registered interface.
     /// </summary>
-    [TypeLibType(4288)]
+    [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable)]
     [Guid("7126812B-8D2A-11D6-9C69-00E04C103A76")]
     [ComImport]
     public partial interface IGoldTax
