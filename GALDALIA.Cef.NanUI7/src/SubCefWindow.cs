@@ -1,4 +1,5 @@
 using GALDALIA.Basic.Util.Helper;
+using GALDALIA.Cef.Core;
 using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.Core.Models;
 using GALDALIA.Plugin.Core;
@@ -307,7 +308,7 @@ namespace GALDALIA.Cef.NanUI7
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由方法失败：", ex);
-                throw new CustomCefException(ex, 803);
+                throw new CustomCefException(ex, (int)ExceptionEnum.MethodParseError);
             }
 
             try
@@ -342,7 +343,7 @@ namespace GALDALIA.Cef.NanUI7
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由参数失败：", ex);
-                throw new CustomCefException(ex, 802);
+                throw new CustomCefException(ex, (int)ExceptionEnum.ParamsParseError);
             }
 
             return routeModel;
@@ -403,7 +404,7 @@ namespace GALDALIA.Cef.NanUI7
                     catch (Exception ex)
                     {
                         Host.Logger?.Error($"异步执行前端调用方法失败,接口名称：{actionName}", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
                 }, serialNo).ContinueWith(t =>
                 {
@@ -414,7 +415,7 @@ namespace GALDALIA.Cef.NanUI7
                     catch (Exception ex)
                     {
                         Host.Logger.Error("回调异常：", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
                 });
 
@@ -447,7 +448,7 @@ namespace GALDALIA.Cef.NanUI7
                     {
                         ILogging sysLog = pluginDynamic.SysLog;
                         sysLog?.Error("同步执行前端调用方法失败：", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
 
                     CallBackJsFunction($"{e.Arguments.First().StringValue}", funcReturnValue, null, 0.0, true);
