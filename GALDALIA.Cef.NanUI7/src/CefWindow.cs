@@ -81,8 +81,7 @@ namespace GALDALIA.Cef.NanUI7
         {
             get
             {
-                string posturl = GetLoadUrl("");
-                return posturl;
+                return GetLoadUrl("");
             }
         }
 
@@ -94,11 +93,11 @@ namespace GALDALIA.Cef.NanUI7
         protected override void OnWindowReady(IWebBrowserHandler browserClient)
         {
 
-            CfxLifeSpanHandler lifeSpanHandler = (CfxLifeSpanHandler)browserClient.LifeSpanHandler;
-            CfxDownloadHandler downloadHandler = (CfxDownloadHandler)browserClient.DownloadHandler;
-            CfxLoadHandler loadHandler = (CfxLoadHandler)browserClient.LoadHandler;
-            CfxDisplayHandler displayHandler = (CfxDisplayHandler)browserClient.DisplayHandler;
-            CfxKeyboardHandler keyboardHandler = (CfxKeyboardHandler)browserClient.KeyboardHandler;
+            CfxLifeSpanHandler lifeSpanHandler = browserClient.LifeSpanHandler;
+            CfxDownloadHandler downloadHandler = browserClient.DownloadHandler;
+            CfxLoadHandler loadHandler = browserClient.LoadHandler;
+            CfxDisplayHandler displayHandler = browserClient.DisplayHandler;
+            CfxKeyboardHandler keyboardHandler = browserClient.KeyboardHandler;
 
             lifeSpanHandler.OnBeforePopup += new CfxOnBeforePopupEventHandler(LifeSpanHandler_OnBeforePopup);
 
@@ -381,7 +380,6 @@ namespace GALDALIA.Cef.NanUI7
                     ParameterInfo[] paraInfoArray = funcRouteModel.Method.GetParameters();
                     if (paraInfoArray.Count() == 1)
                     {
-                        var isStr = args[1].IsString;
                         if (args[1].IsString && paraInfoArray.First().ParameterType.FullName.Equals("System.String"))
                         {
                             funcRouteModel.InParams.Add(args[1].StringValue);
@@ -419,7 +417,6 @@ namespace GALDALIA.Cef.NanUI7
             string param = string.Empty;
             string serialNo = string.Empty;
             string callBack = string.Empty;
-            Chromium.Remote.CfrV8Context jscontext;
             CefResponseMsg funcReturnValue = new CefResponseMsg();
             Stopwatch stopwatch = new Stopwatch();
 
@@ -452,7 +449,7 @@ namespace GALDALIA.Cef.NanUI7
                 }
                 Host.Logger?.Debug($"JS调用请求：{callBack} 方法名：{actionName}序列号：{serialNo} 参数：{param}");
 
-                jscontext = CfrV8Context.GetCurrentContext();
+                CfrV8Context.GetCurrentContext();
                 RouteModel funcRouteModel = ArgsHandle(e.Arguments);
 
                 StartSTATask(delegate (string serialNum)
@@ -483,7 +480,7 @@ namespace GALDALIA.Cef.NanUI7
                 {
                     try
                     {
-                        CallBackJsFunction(string.Format("{0}", actionName), funcReturnValue, t?.Exception?.InnerException, runtime);
+                        CallBackJsFunction(actionName, funcReturnValue, t?.Exception?.InnerException, runtime);
                     }
                     catch (Exception err)
                     {

@@ -318,7 +318,6 @@ namespace GALDALIA.Cef.NanUI7
                     var jsPars = routeModel.Method.GetParameters();
                     if (jsPars.Count() == 1)
                     {
-                        var flag = args[1].IsString;
                         if (args[1].IsString && jsPars.First().ParameterType.FullName.Equals("System.String"))
                             routeModel.InParams.Add(args[1].StringValue);
 
@@ -384,7 +383,7 @@ namespace GALDALIA.Cef.NanUI7
 
                 Host.Logger?.Debug($"JS调用请求：{actionNameSerialNo} 方法名：{actionName}序列号：{serialNo} 参数：{strArgs}");
 
-                var context = CfrV8Context.GetCurrentContext();
+                CfrV8Context.GetCurrentContext();
 
                 var routeModel = ArgsHandle(e.Arguments);
                 StartSTATask(serialNum =>
@@ -410,7 +409,7 @@ namespace GALDALIA.Cef.NanUI7
                 {
                     try
                     {
-                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime, true);
+                        CallBackJsFunction(actionName, funcReturnValue, t?.Exception?.InnerException, runtime, true);
                     }
                     catch (Exception ex)
                     {
@@ -423,7 +422,7 @@ namespace GALDALIA.Cef.NanUI7
             catch (Exception ex)
             {
                 Host.Logger?.Error("Cef请求异常：", ex);
-                CallBackJsFunction($"{actionName}", funcReturnValue, ex, 0.0, true);
+                CallBackJsFunction(actionName, funcReturnValue, ex, 0.0, true);
             }
         }
 
