@@ -390,8 +390,8 @@ namespace GALDALIA.Cef.NanUI7
                         }
                         else if (args[1].IsString && paraInfoArray.First().ParameterType.IsClass)
                         {
-                            JToken jsonStr = JObject.Parse(args[1].StringValue);
-                            funcRouteModel.InParams.Add(jsonStr.ToObject(paraInfoArray.First().ParameterType));
+                            JToken json = JObject.Parse(args[1].StringValue);
+                            funcRouteModel.InParams.Add(json.ToObject(paraInfoArray.First().ParameterType));
                         }
                     }
                     else if (paraInfoArray.Count() > 1)
@@ -522,11 +522,11 @@ namespace GALDALIA.Cef.NanUI7
                     CallBackJsFunction(string.Format("{0}", e.Arguments.First().StringValue), funcReturnValue);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Host.Logger?.Error("Cef回调失败：", ex1);
+                Host.Logger?.Error("Cef回调失败：", ex);
 
-                CallBackJsFunction(actionName, funcReturnValue, ex1);
+                CallBackJsFunction(actionName, funcReturnValue, ex);
             }
         }
 
@@ -593,11 +593,11 @@ namespace GALDALIA.Cef.NanUI7
 
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type list = type.PropertyType;
-            Type itemType = list.IsArray ? list.GetElementType() : list.GetGenericArguments()[0];
+            Type listType = type.PropertyType;
+            Type itemType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
 
             object tObject = new object();
-            tObject = list.InvokeMember("Set", BindingFlags.CreateInstance, null, tObject, new object[] { cfrV8Value.ArrayLength });
+            tObject = listType.InvokeMember("Set", BindingFlags.CreateInstance, null, tObject, new object[] { cfrV8Value.ArrayLength });
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
                 var item = cfrV8Value.GetValue(i);

@@ -290,18 +290,18 @@ namespace GALDALIA.Cef.NanUI7
             {
                 if (args.Count() >= 1)
                 {
-                    var arr = args[0].StringValue.Split(new string[] { "_", "-" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (arr.Count() >= 2)
+                    var methodArray = args[0].StringValue.Split(new string[] { "_", "-" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (methodArray.Count() >= 2)
                     {
                         try
                         {
-                            routeModel.Plugin = pluginDynamic[arr[0]];
+                            routeModel.Plugin = pluginDynamic[methodArray[0]];
                         }
                         catch (Exception ex)
                         {
                             Host.Logger.Error("获取Cef路由参数失败：", ex);
                         }
-                        routeModel.Method = routeModel.Plugin.GetType().GetMethod(arr[1]);
+                        routeModel.Method = routeModel.Plugin.GetType().GetMethod(methodArray[1]);
                     }
                 }
             }
@@ -315,27 +315,27 @@ namespace GALDALIA.Cef.NanUI7
             {
                 if (args.Count() >= 2 && routeModel.Method != null && routeModel.Plugin != null)
                 {
-                    var jsPars = routeModel.Method.GetParameters();
-                    if (jsPars.Count() == 1)
+                    var parameters = routeModel.Method.GetParameters();
+                    if (parameters.Count() == 1)
                     {
-                        if (args[1].IsString && jsPars.First().ParameterType.FullName.Equals("System.String"))
+                        if (args[1].IsString && parameters.First().ParameterType.FullName.Equals("System.String"))
                             routeModel.InParams.Add(args[1].StringValue);
 
                         else if (args[1].IsObject)
-                            routeModel.InParams.Add(GetObject(args[1], jsPars.First().ParameterType));
-                        else if (args[1].IsString && jsPars.First().ParameterType.IsClass)
+                            routeModel.InParams.Add(GetObject(args[1], parameters.First().ParameterType));
+                        else if (args[1].IsString && parameters.First().ParameterType.IsClass)
                         {
-                            JToken obj = JObject.Parse(args[1].StringValue);
-                            routeModel.InParams.Add(obj.ToObject(jsPars.First().ParameterType));
+                            JToken json = JObject.Parse(args[1].StringValue);
+                            routeModel.InParams.Add(json.ToObject(parameters.First().ParameterType));
 
                         }
 
 
 
                     }
-                    else if (jsPars.Count() > 1)
+                    else if (parameters.Count() > 1)
                     {
-                        routeModel.InParams = JsonStringDeserialize(args[1], jsPars);
+                        routeModel.InParams = JsonStringDeserialize(args[1], parameters);
                     }
                 }
             }
@@ -370,11 +370,11 @@ namespace GALDALIA.Cef.NanUI7
                     Host.Logger?.Error($"JS调用 方法名：{actionName}  参数：{strArgs}；不合法中断执行。");
                     return;
                 }
-                var tempArr = actionNameSerialNo.Split('-');
-                if (tempArr.Count() > 1)
+                var actionNameSerialNoArray = actionNameSerialNo.Split('-');
+                if (actionNameSerialNoArray.Count() > 1)
                 {
-                    actionName = tempArr[0];
-                    serialNo = tempArr[1];
+                    actionName = actionNameSerialNoArray[0];
+                    serialNo = actionNameSerialNoArray[1];
                     funcReturnValue.SerialNo = serialNo;
 
                 }
@@ -462,25 +462,25 @@ namespace GALDALIA.Cef.NanUI7
 
         private List<string> GetSpecificDelegates(ICefUIPlugin plugin)
         {
-            var tempReuslt = new List<string>();
-            var tempArr = plugin.GetType().GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
-            foreach (var item in tempArr)
+            var methodNames = new List<string>();
+            var methods = plugin.GetType().GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance);
+            foreach (var item in methods)
             {
-                tempReuslt.Add(item.Name);
+                methodNames.Add(item.Name);
             }
-            return tempReuslt;
+            return methodNames;
         }
 
         private object GetObject(CfrV8Value cfrV8Value, Type type)
         {
-            var tempObj = type.Assembly.CreateInstance(type.FullName);
-            var tempPars = type.GetProperties();
-            foreach (var pars in tempPars)
+            var instance = type.Assembly.CreateInstance(type.FullName);
+            var properties = type.GetProperties();
+            foreach (var property in properties)
             {
-                pars.SetValue(tempObj, GetCfrV8Value(cfrV8Value.GetValue(pars.Name), pars), null);
+                property.SetValue(instance, GetCfrV8Value(cfrV8Value.GetValue(property.Name), property), null);
             }
 
-            return tempObj;
+            return instance;
         }
 
         private object GetCfrV8Value(CfrV8Value cfrV8Value, PropertyInfo type)
@@ -538,21 +538,21 @@ namespace GALDALIA.Cef.NanUI7
 
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type result = type.PropertyType;
-            var arrType = result.IsArray ? result.GetElementType() : result.GetGenericArguments()[0];
-            var obj = new object();
-            obj = result.InvokeMember("Set", BindingFlags.CreateInstance,
+            Type listType = type.PropertyType;
+            var itemType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
+            var collection = new object();
+            collection = listType.InvokeMember("Set", BindingFlags.CreateInstance,
                                             null,
-                                            obj,
+                                            collection,
                                             new object[] { cfrV8Value.ArrayLength });
 
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
                 var item = cfrV8Value.GetValue(i);
-                var value = arrType == typeof(string) ? (object)item.StringValue : arrType == typeof(bool) ? item.BoolValue : arrType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, arrType) : GetObject(item, arrType);
-                if (obj is Array) ((Array)obj).SetValue(value, i); else ((IList)obj).Add(value);
+                var value = itemType == typeof(string) ? (object)item.StringValue : itemType == typeof(bool) ? item.BoolValue : itemType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, itemType) : GetObject(item, itemType);
+                if (collection is Array) ((Array)collection).SetValue(value, i); else ((IList)collection).Add(value);
             }
-            return obj;
+            return collection;
         }
 
         private static Task<T> StartSTATask<T>(Func<T> func)
@@ -601,38 +601,38 @@ namespace GALDALIA.Cef.NanUI7
             var result = string.Empty;
             if (exception != null)
             {
-                var tempObj = data as CefResponseMsg;
-                if (tempObj == null)
-                    tempObj = new CefResponseMsg();
-                tempObj.Success = false;
+                var response = data as CefResponseMsg;
+                if (response == null)
+                    response = new CefResponseMsg();
+                response.Success = false;
                 if (exception is CustomCefException customCef)
                 {
-                    tempObj.ErrorCode = customCef.Code;
-                    tempObj.CustomMsg = $"方法{actionName}执行失败：" + tempObj.ErrorMsg;
+                    response.ErrorCode = customCef.Code;
+                    response.CustomMsg = $"方法{actionName}执行失败：" + response.ErrorMsg;
                 }
                 else
                 {
-                    tempObj.CustomMsg = $"方法{actionName}执行失败：{exception.Message}";
+                    response.CustomMsg = $"方法{actionName}执行失败：{exception.Message}";
                 }
-                result = JsonConvert.SerializeObject(tempObj);
+                result = JsonConvert.SerializeObject(response);
             }
             else if (data != null)
             {
-                var temp = new JsonSerializerSettings();
-                temp.DateFormatHandling = DateFormatHandling.MicrosoftDateFormat;
-                temp.DateFormatString = "yyyy-MM-dd HH:mm:ss";
-                result = JsonConvert.SerializeObject(data, Formatting.None, temp);
+                var settings = new JsonSerializerSettings();
+                settings.DateFormatHandling = DateFormatHandling.MicrosoftDateFormat;
+                settings.DateFormatString = "yyyy-MM-dd HH:mm:ss";
+                result = JsonConvert.SerializeObject(data, Formatting.None, settings);
             }
 
             if (showDebugLog)
             {
                 Console.WriteLine();
-                var tempMsg = result.Length > 1000 ? result.Substring(0, 1000) : result;
-                Console.WriteLine($"方法回调,方法名：{actionName}，运行时间：{runtime}，结果：{tempMsg}");
+                var content = result.Length > 1000 ? result.Substring(0, 1000) : result;
+                Console.WriteLine($"方法回调,方法名：{actionName}，运行时间：{runtime}，结果：{content}");
                 Console.WriteLine();
                 if (Host != null)
                 {
-                    Host.Logger?.Debug($"方法回调,方法名：{actionName}，运行时间：{runtime}，结果：{tempMsg}");
+                    Host.Logger?.Debug($"方法回调,方法名：{actionName}，运行时间：{runtime}，结果：{content}");
                 }
                 if (actionName.StartsWith("LoginPage"))
                     Host.Logger?.Warn($"方法回调,方法名：{actionName},运行时间：{runtime}，结果：{result}");
