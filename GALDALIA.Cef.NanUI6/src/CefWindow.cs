@@ -21,6 +21,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.ComponentModel;
+using GALDALIA.Cef.Core;
 using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.Core.Models;
 
@@ -225,7 +226,7 @@ namespace GALDALIA.Cef.NanUI6
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由方法失败：", ex);
-                throw new CustomCefException(ex, 803);
+                throw new CustomCefException(ex, (int)ExceptionEnum.MethodParseError);
             }
 
             // 处理路由方法的参数
@@ -263,7 +264,7 @@ namespace GALDALIA.Cef.NanUI6
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由参数失败：", ex);
-                throw new CustomCefException(ex, 802);
+                throw new CustomCefException(ex, (int)ExceptionEnum.ParamsParseError);
             }
 
             return routeModel;
@@ -330,7 +331,7 @@ namespace GALDALIA.Cef.NanUI6
                         catch (Exception ex)
                         {
                             Host.Logger?.Error($"异步执行前端调用方法失败,接口名称：{actionName}", ex);
-                            throw new CustomCefException(ex, 801);
+                            throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                         }
                     }, serialNo).ContinueWith(t =>
                     {
@@ -377,7 +378,7 @@ namespace GALDALIA.Cef.NanUI6
                     catch (Exception ex)
                     {
                         ((ILogging)pluginDynamic.SysLog)?.Error("同步执行前端调用方法失败：", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
 
                     CallBackJsFunction($"{e.Arguments.First().StringValue}", returnValue);

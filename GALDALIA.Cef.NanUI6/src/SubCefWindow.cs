@@ -1,4 +1,5 @@
 using GALDALIA.Basic.Util.Helper;
+using GALDALIA.Cef.Core;
 using GALDALIA.Cef.Core.Models;
 using GALDALIA.Plugin.Core;
 using GALDALIA.Plugin.Entity;
@@ -201,7 +202,7 @@ namespace GALDALIA.Cef.NanUI6
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由方法失败：", ex);
-                throw new CustomCefException(ex, 803);
+                throw new CustomCefException(ex, (int)ExceptionEnum.MethodParseError);
             }
             try
             {
@@ -239,7 +240,7 @@ namespace GALDALIA.Cef.NanUI6
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由参数失败：", ex);
-                throw new CustomCefException(ex, 802);
+                throw new CustomCefException(ex, (int)ExceptionEnum.ParamsParseError);
             }
 
             return routeModel;
@@ -302,7 +303,7 @@ namespace GALDALIA.Cef.NanUI6
                     catch (Exception ex)
                     {
                         Host.Logger?.Error($"异步执行前端调用方法失败,接口名称：{actionName}", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
                 }, serialNum).ContinueWith(t =>
                 {
@@ -313,7 +314,7 @@ namespace GALDALIA.Cef.NanUI6
                     catch (Exception ex)
                     {
                         Host.Logger.Error("回调异常：", ex);
-                        throw new CustomCefException(ex, 801);
+                        throw new CustomCefException(ex, (int)ExceptionEnum.MethodInvokeError);
                     }
                 });
             }
