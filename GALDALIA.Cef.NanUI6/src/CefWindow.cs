@@ -237,7 +237,6 @@ namespace GALDALIA.Cef.NanUI6
                     var parameters = routeModel.Method.GetParameters();
                     if (parameters.Count() == 1)
                     {
-                        var isString = args[1].IsString;
                         //处理字符串调用
                         if (args[1].IsString &&
                             parameters.First().ParameterType.FullName.Equals("System.String"))
@@ -251,8 +250,7 @@ namespace GALDALIA.Cef.NanUI6
                         else if (args[1].IsString && parameters.First().ParameterType.IsClass)
                         {
                             var jObject = JObject.Parse(args[1].StringValue);
-                            var jTkn = (JToken) jObject;
-                            routeModel.InParams.Add(jTkn.ToObject(parameters.First().ParameterType));
+                            routeModel.InParams.Add(jObject.ToObject(parameters.First().ParameterType));
                         }
                     }
                     else if (parameters.Count() > 1)
@@ -312,7 +310,7 @@ namespace GALDALIA.Cef.NanUI6
                         $"JS调用请求：{actionWithSerialNo} 方法名：{actionName}序列号：{serialNo} 参数：{data}");
 
                     //JS执行上下文
-                    CfrV8Context _V8Context = CfrV8Context.GetCurrentContext();
+                    CfrV8Context.GetCurrentContext();
                     var routeModel = ArgsHandle(e.Arguments);
                     StartSTATask(serialNum =>
                     {
@@ -337,7 +335,7 @@ namespace GALDALIA.Cef.NanUI6
                     {
                         try
                         {
-                            CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime);
+                            CallBackJsFunction(actionName, funcReturnValue, t?.Exception?.InnerException, runtime);
                         }
                         catch (Exception ex)
                         {

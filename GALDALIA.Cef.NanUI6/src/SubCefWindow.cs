@@ -284,7 +284,7 @@ namespace GALDALIA.Cef.NanUI6
                 Host.Logger?.Debug($"JS调用请求：{apiWords} 方法名：{actionName}" +
                     $"序列号：{serialNum} 参数：{param}");
 
-                var context = CfrV8Context.GetCurrentContext();
+                CfrV8Context.GetCurrentContext();
                 var routeModel = ArgsHandle(e.Arguments);
                 StartSTATask((string serialNum1) =>
                 {
@@ -309,7 +309,7 @@ namespace GALDALIA.Cef.NanUI6
                 {
                     try
                     {
-                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime);
+                        CallBackJsFunction(actionName, funcReturnValue, t?.Exception?.InnerException, runtime);
                     }
                     catch (Exception ex)
                     {
