@@ -414,15 +414,15 @@ namespace GALDALIA.Cef.NanUI6
         /// <returns></returns>
         private object GetObject(CfrV8Value cefV8Value, Type type)
         {
-            var obj = type.Assembly.CreateInstance(type.FullName);
+            var instance = type.Assembly.CreateInstance(type.FullName);
 
             //获取属性
             foreach (var property in type.GetProperties())
             {
-                property.SetValue(obj, GetCfrV8Value(cefV8Value.GetValue(property.Name), property), null);
+                property.SetValue(instance, GetCfrV8Value(cefV8Value.GetValue(property.Name), property), null);
             }
 
-            return obj;
+            return instance;
         }
 
         /// <summary>
@@ -478,19 +478,19 @@ namespace GALDALIA.Cef.NanUI6
         /// <returns></returns>
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            var reflectType = type.PropertyType;
-            var itemType = reflectType.IsArray ? reflectType.GetElementType() : reflectType.GetGenericArguments()[0];
-            var obj = new object();
-            obj = reflectType.InvokeMember("Set", BindingFlags.CreateInstance, null, obj,
+            var listType = type.PropertyType;
+            var itemType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
+            var collection = new object();
+            collection = listType.InvokeMember("Set", BindingFlags.CreateInstance, null, collection,
                 new object[] {cfrV8Value.ArrayLength});
             for (var j = 0; j < cfrV8Value.ArrayLength; j++)
             {
                 var item = cfrV8Value.GetValue(j);
                 var value = itemType == typeof(string) ? (object)item.StringValue : itemType == typeof(bool) ? item.BoolValue : itemType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, itemType) : GetObject(item, itemType);
-                if (obj is Array) ((Array)obj).SetValue(value, j); else ((IList)obj).Add(value);
+                if (collection is Array) ((Array)collection).SetValue(value, j); else ((IList)collection).Add(value);
             }
 
-            return obj;
+            return collection;
         }
 
         /// <summary>
@@ -670,10 +670,10 @@ namespace GALDALIA.Cef.NanUI6
                 }
                 else if (data != null)
                 {
-                    var js = new JsonSerializerSettings();
-                    js.DateFormatHandling = DateFormatHandling.MicrosoftDateFormat;
-                    js.DateFormatString = "yyyy-MM-dd HH:mm:ss";
-                    result = JsonConvert.SerializeObject(data, Formatting.None, js);
+                    var settings = new JsonSerializerSettings();
+                    settings.DateFormatHandling = DateFormatHandling.MicrosoftDateFormat;
+                    settings.DateFormatString = "yyyy-MM-dd HH:mm:ss";
+                    result = JsonConvert.SerializeObject(data, Formatting.None, settings);
                 }
 
                 if (showDebugLog)

@@ -225,8 +225,8 @@ namespace GALDALIA.Cef.NanUI6
                         //解析非Sting非Object的复杂类，且参数类似于send(data:DataModel)格式
                         else if (args[1].IsString && methodParamInfo.First().ParameterType.IsClass)
                         {
-                            var result = JObject.Parse(args[1].StringValue);
-                            routeModel.InParams.Add(result.ToObject(methodParamInfo.First().ParameterType));
+                            var json = JObject.Parse(args[1].StringValue);
+                            routeModel.InParams.Add(json.ToObject(methodParamInfo.First().ParameterType));
                         }
                         #endregion
                     }
@@ -270,11 +270,11 @@ namespace GALDALIA.Cef.NanUI6
                     Host.Logger?.Error($"JS调用 方法名：{actionName}  参数：{param}；不合法中断执行。");
                     return;
                 }
-                var strs = apiWords.Split(new[] { '-' });
-                if (strs.Count() > 1)
+                var apiWordsArray = apiWords.Split(new[] { '-' });
+                if (apiWordsArray.Count() > 1)
                 {
-                    actionName = strs[0];
-                    serialNum = strs[1];
+                    actionName = apiWordsArray[0];
+                    serialNum = apiWordsArray[1];
                     funcReturnValue.SerialNo = serialNum;
                 }
                 else
@@ -333,8 +333,8 @@ namespace GALDALIA.Cef.NanUI6
         private List<string> GetSpecificDelegates(ICefUIPlugin plugin)
         {
             List<string> result = new List<string>();
-            var promonission = plugin.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-            foreach (var item in promonission)
+            var methods = plugin.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            foreach (var item in methods)
             {
                 result.Add(item.Name);
             }
@@ -352,8 +352,8 @@ namespace GALDALIA.Cef.NanUI6
         {
             var assembly = type.Assembly;
             object singleModel = assembly.CreateInstance(type.FullName);
-            var property = type.GetProperties();
-            foreach (var item in property)
+            var properties = type.GetProperties();
+            foreach (var item in properties)
             {
                 item.SetValue(singleModel, GetCfrV8Value(cfrV8Value.GetValue(item.Name), item), null);
             }
@@ -408,11 +408,11 @@ namespace GALDALIA.Cef.NanUI6
         /// <returns></returns>
         private object GetCfrV8Array(CfrV8Value cfrV8Value, PropertyInfo type)
         {
-            Type type1 = type.PropertyType;
-            Type type2 = type1.IsArray ? type1.GetElementType() : type1.GetGenericArguments()[0];
+            Type listType = type.PropertyType;
+            Type itemType = listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0];
             Object arrayModel = new Object();
 
-            arrayModel = type1.InvokeMember("Set",
+            arrayModel = listType.InvokeMember("Set",
                 BindingFlags.CreateInstance,
                 null,
                 arrayModel,
@@ -420,7 +420,7 @@ namespace GALDALIA.Cef.NanUI6
             for (int i = 0; i < cfrV8Value.ArrayLength; i++)
             {
                 var item = cfrV8Value.GetValue(i);
-                var value = type2 == typeof(string) ? (object)item.StringValue : type2 == typeof(bool) ? item.BoolValue : type2.IsPrimitive ? Convert.ChangeType(item.DoubleValue, type2) : GetObject(item, type2);
+                var value = itemType == typeof(string) ? (object)item.StringValue : itemType == typeof(bool) ? item.BoolValue : itemType.IsPrimitive ? Convert.ChangeType(item.DoubleValue, itemType) : GetObject(item, itemType);
                 if (arrayModel is Array) ((Array)arrayModel).SetValue(value, i); else ((IList)arrayModel).Add(value);
             }
             return arrayModel;
