@@ -1,3 +1,4 @@
+using GALDALIA.Cef.Core;
 using GALDALIA.Cef.Core.Interface;
 using GALDALIA.Cef.Core.Models;
 using GALDALIA.Plugin.Core;
@@ -205,7 +206,7 @@ namespace GALDALIA.Cef.NanUI8
                     {
                         Host.Logger?.Error($"异步执行前端调用方法失败,接口名称：{actionName}", exc);
 
-                        throw new CustomCefException(exc, 801);
+                        throw new CustomCefException(exc, (int)ExceptionEnum.MethodInvokeError);
                     }
 
                 }, serialNo).ContinueWith((t) =>
@@ -254,7 +255,7 @@ namespace GALDALIA.Cef.NanUI8
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由方法失败：", ex);
-                throw new CustomCefException(ex, 803);
+                throw new CustomCefException(ex, (int)ExceptionEnum.MethodParseError);
             }
 
             try
@@ -284,7 +285,7 @@ namespace GALDALIA.Cef.NanUI8
             catch (Exception ex)
             {
                 Host.Logger.Error("解析Cef路由参数失败：", ex);
-                throw new CustomCefException(ex, 802);
+                throw new CustomCefException(ex, (int)ExceptionEnum.ParamsParseError);
             }
 
             return route;
