@@ -214,7 +214,7 @@ namespace GALDALIA.Cef.NanUI8
                     try
                     {
                         // 执行异常时，直接返回
-                        CallBackJsFunction($"{actionName}", funcReturnValue, t?.Exception?.InnerException, runtime);
+                        CallBackJsFunction(actionName, funcReturnValue, t?.Exception?.InnerException, runtime);
                     }
                     catch (Exception exc)
                     {
@@ -248,7 +248,7 @@ namespace GALDALIA.Cef.NanUI8
                         {
                             Host.Logger.Error("获取Cef路由参数失败：", ex);
                         }
-                        route.Method = (route.Plugin).GetType().GetMethod(funcArr[1]);
+                        route.Method = route.Plugin.GetType().GetMethod(funcArr[1]);
                     }
                 }
             }
@@ -265,13 +265,10 @@ namespace GALDALIA.Cef.NanUI8
                     var paramArr = route.Method.GetParameters();
                     if (paramArr.Count() == 1)
                     {
-                        var parType = args[1].IsString;
-
                         // 目前检测参数是字符串形式可能不能过滤字符串，此处兼容一个String类型参数的方法处理。后续开发插件建议不定义参数类型为String的方法兼容
                         if (args[1].IsString && paramArr.First().ParameterType.FullName.Equals("System.String"))
                         {
-                            var paramJsonStr = args[1]?.GetString();
-                            route.InParams.Add(paramJsonStr);
+                            route.InParams.Add(args[1]?.GetString());
                         }
                         else if (args[1].IsString && paramArr.First().ParameterType.IsClass) // if参数为json串且路由参数是类:按类型转换
                         {
