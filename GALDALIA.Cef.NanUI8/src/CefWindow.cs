@@ -191,12 +191,12 @@ namespace GALDALIA.Cef.NanUI8
                     try
                     {
                         stopwatch.Start();
-                        var rt = route.Method.Invoke(route.Plugin, route.InParams.ToArray()) as CefResponseMsg;
-                        if (rt != null)
+                        var returnValue = route.Method.Invoke(route.Plugin, route.InParams.ToArray()) as CefResponseMsg;
+                        if (returnValue != null)
                         {
-                            rt.SerialNo = serialNum;
+                            returnValue.SerialNo = serialNum;
 
-                            funcReturnValue = rt;
+                            funcReturnValue = returnValue;
                         }
 
                         stopwatch.Stop();
@@ -273,8 +273,8 @@ namespace GALDALIA.Cef.NanUI8
                         else if (args[1].IsString && paramArr.First().ParameterType.IsClass) // if参数为json串且路由参数是类:按类型转换
                         {
                             var paramJson = args[1].GetString();
-                            var par = JObject.Parse(paramJson);
-                            route.InParams.Add(par.ToObject(paramArr.First().ParameterType));
+                            var json = JObject.Parse(paramJson);
+                            route.InParams.Add(json.ToObject(paramArr.First().ParameterType));
                         }
                     }
                 }
@@ -374,24 +374,24 @@ namespace GALDALIA.Cef.NanUI8
                 string jsonstr = string.Empty;
                 if (exception != null)
                 {
-                    var temp = data as CefResponseMsg;
-                    if (temp == null)
+                    var response = data as CefResponseMsg;
+                    if (response == null)
                     {
-                        temp = new CefResponseMsg();
+                        response = new CefResponseMsg();
                     }
-                    temp.Success = false;
+                    response.Success = false;
                     var ex = exception as CustomCefException;
                     if (ex == null)
                     {
-                        temp.CustomMsg = $"方法{actionName}执行失败：{exception.Message}";
+                        response.CustomMsg = $"方法{actionName}执行失败：{exception.Message}";
                     }
                     else
                     {
-                        temp.ErrorCode = ex.Code;
-                        temp.CustomMsg = $"方法{actionName}执行失败：" + temp.ErrorMsg;
+                        response.ErrorCode = ex.Code;
+                        response.CustomMsg = $"方法{actionName}执行失败：" + response.ErrorMsg;
                     }
 
-                    jsonstr = JsonConvert.SerializeObject(temp);
+                    jsonstr = JsonConvert.SerializeObject(response);
                 }
                 else if (data != null)
                 {
