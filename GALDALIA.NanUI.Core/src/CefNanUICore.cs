@@ -339,8 +339,7 @@ namespace GALDALIA.NanUI.Core
         {
             // Success is set whether or not the page loads. A null checker passes a null URL.
             CefResponseMsg result = new CefResponseMsg();
-            var loadUrl = "";
-            loadUrl = ((IEnvironmentChecker)pluginDynamic.ENVCheckerUtil)?.GetLoadUrl("");
+            var loadUrl = ((IEnvironmentChecker)pluginDynamic.ENVCheckerUtil)?.GetLoadUrl("");
             this.CefWindow?.LoadCefUrl(loadUrl);
 
             result.Success = true;
