@@ -58,18 +58,18 @@ namespace GALDALIA.NanUI.Core
                 {
                     try
                     {
-                        var attrc = this.GetType().GetCustomAttributes(true);
-                        if (attrc != null)
+                        var attributes = this.GetType().GetCustomAttributes(true);
+                        if (attributes != null)
                         {
                             // Exact type match, so an attribute derived from PluginExport is not
                             // picked up.
-                            var fristObj = attrc.Where(f => f.GetType() == typeof(PluginExport)).FirstOrDefault();
-                            if (fristObj != null)
+                            var exportAttribute = attributes.Where(f => f.GetType() == typeof(PluginExport)).FirstOrDefault();
+                            if (exportAttribute != null)
                             {
-                                var frist = fristObj as PluginExport;
-                                if (frist != null)
+                                var pluginExport = exportAttribute as PluginExport;
+                                if (pluginExport != null)
                                 {
-                                    pluginName = frist.Name;
+                                    pluginName = pluginExport.Name;
                                 }
                             }
                         }
@@ -145,7 +145,7 @@ namespace GALDALIA.NanUI.Core
             {
                 var clearCacheConfig = userConfigsManager.ReadPluginConfig<ClearCacheInfo>(pluginName, "ClearCache.json", "Common");
 
-                bool sysIsEdit = false;
+                bool needClear = false;
                 //判断是否发布了新的UI
 
                 var uiReleaseDate = Host.UIInfo?.UIReleaseDate;
@@ -158,13 +158,13 @@ namespace GALDALIA.NanUI.Core
                 {
                     if (string.IsNullOrEmpty(clearDate) || (DateTime.Parse(uiReleaseDate) > DateTime.Parse(clearDate)))
                     {
-                        sysIsEdit = true;
+                        needClear = true;
                     }
                 }
 
                 // Otherwise a clear is due only when the mapping UI version differs from the one
                 // recorded at the last clear.
-                if (!sysIsEdit)
+                if (!needClear)
                 {
                     var mappingUIVersion = Host.UIInfo?.MappingUIVersion;
                     //未改变任何UI版本
@@ -177,12 +177,12 @@ namespace GALDALIA.NanUI.Core
                         var uiVersion = clearCacheConfig?.UIVersion;
                         if (string.IsNullOrEmpty(uiVersion) || !mappingUIVersion.Equals(uiVersion))
                         {
-                            sysIsEdit = true;
+                            needClear = true;
                         }
                     }
                 }
 
-                if (!sysIsEdit)
+                if (!needClear)
                 {
                     return;
                 }
@@ -190,10 +190,10 @@ namespace GALDALIA.NanUI.Core
                 // Only the index file and files whose names start with "f_" are removed. Other
                 // files and subfolders in CefCache stay.
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CefCache");
-                var str2 = Path.Combine(path, "index");
-                if (File.Exists(str2))
+                var indexFile = Path.Combine(path, "index");
+                if (File.Exists(indexFile))
                 {
-                    File.Delete(str2);
+                    File.Delete(indexFile);
                 }
 
                 DirectoryInfo dir = new DirectoryInfo(path);
@@ -211,7 +211,7 @@ namespace GALDALIA.NanUI.Core
                 var config = new ClearCacheInfo();
                 // Written in a form DateTime.Parse reads back on the next call.
                 config.ClearDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                // UIInfo cannot be null here, because setting sysIsEdit needed a value read from
+                // UIInfo cannot be null here, because setting needClear needed a value read from
                 // it. With no mapping version, UIVersion stays empty, so a later mapping version
                 // triggers another clear.
                 if (!string.IsNullOrEmpty(Host.UIInfo.MappingUIVersion))
@@ -245,14 +245,14 @@ namespace GALDALIA.NanUI.Core
                     return;
                 }
 
-                bool sysIsEdit = false;
+                bool needClear = false;
                 // A clear is due when the current version is at or above MiniLocalVersion. Parts
                 // are compared as numbers from left to right: minimum 2.1.0 against current 2.3.0
                 // is equal at the first part and higher at the second, so it clears. Current 1.9.0
                 // stops at the first part and does not.
                 if (clearCacheConfig.MiniLocalVersion == Host.AppInfo.CurrentVersion)
                 {
-                    sysIsEdit = true;
+                    needClear = true;
                 }
                 else
                 {
@@ -264,7 +264,7 @@ namespace GALDALIA.NanUI.Core
                         var v = int.Parse(mini[i]);
                         if (int.Parse(current[i]) > v)
                         {
-                            sysIsEdit = true;
+                            needClear = true;
                             break;
                         }
                         else if (int.Parse(current[i]) < v)
@@ -274,7 +274,7 @@ namespace GALDALIA.NanUI.Core
                     }
                 }
 
-                if (!sysIsEdit)
+                if (!needClear)
                 {
                     return;
                 }
@@ -289,10 +289,10 @@ namespace GALDALIA.NanUI.Core
                 }
 
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CefCache");
-                var str2 = Path.Combine(path, "index");
-                if (File.Exists(str2))
+                var indexFile = Path.Combine(path, "index");
+                if (File.Exists(indexFile))
                 {
-                    File.Delete(str2);
+                    File.Delete(indexFile);
                 }
 
                 DirectoryInfo dir = new DirectoryInfo(path);
