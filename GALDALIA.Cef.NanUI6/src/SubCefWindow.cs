@@ -286,7 +286,7 @@ namespace GALDALIA.Cef.NanUI6
 
                 CfrV8Context.GetCurrentContext();
                 var routeModel = ArgsHandle(e.Arguments);
-                StartSTATask((string serialNum1) =>
+                StartSTATask((string serialNo) =>
                 {
                     try
                     {
@@ -294,7 +294,7 @@ namespace GALDALIA.Cef.NanUI6
                         var tempFuncReturnValue = routeModel.Method.Invoke(routeModel.Plugin, routeModel.InParams.ToArray()) as CefResponseMsg;
                         if (tempFuncReturnValue != null)
                         {
-                            tempFuncReturnValue.SerialNo = serialNum1;
+                            tempFuncReturnValue.SerialNo = serialNo;
                             funcReturnValue = tempFuncReturnValue;
                         }
                         stopwatch.Stop();
