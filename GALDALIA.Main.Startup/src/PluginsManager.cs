@@ -55,8 +55,6 @@ namespace GALDALIA.Main.Startup
                     }
 
                     container = new CompositionContainer(catalog);
-
-                    var tmp = container.GetExports<IPlugin, IMetadata>(); ;
                 }
                 // ImportMany sets Plugins from the exports of the current container, so this
                 // replaces any list built by the other load methods. With no folder and no
@@ -177,19 +175,19 @@ namespace GALDALIA.Main.Startup
 
                 container = new CompositionContainer(catalog);
 
-                var tmp = container.GetExports<IPlugin, IMetadata>();
+                var exports = container.GetExports<IPlugin, IMetadata>();
 
                 if (this.Plugins == null)
                 {
                     this.Plugins = new List<Lazy<IPlugin, IMetadata>>();
                 }
 
-                if (tmp != null)
+                if (exports != null)
                 {
-                    tmp.ToList().ForEach(f =>
+                    exports.ToList().ForEach(f =>
                     {
-                        Lazy<IPlugin, IMetadata> isExist = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
-                        if (isExist == null)
+                        Lazy<IPlugin, IMetadata> existing = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
+                        if (existing == null)
                         {
                             this.Plugins = this.Plugins.Concat(new List<Lazy<IPlugin, IMetadata>>() { f });
                         }
@@ -235,19 +233,19 @@ namespace GALDALIA.Main.Startup
 
                 container = new CompositionContainer(catalog);
 
-                var tmp = container.GetExports<IPlugin, IMetadata>();
+                var exports = container.GetExports<IPlugin, IMetadata>();
 
                 if (this.Plugins == null)
                 {
                     this.Plugins = new List<Lazy<IPlugin, IMetadata>>();
                 }
 
-                if (tmp != null)
+                if (exports != null)
                 {
-                    tmp.ToList().ForEach(f =>
+                    exports.ToList().ForEach(f =>
                     {
-                        Lazy<IPlugin, IMetadata> isExist = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
-                        if (isExist == null)
+                        Lazy<IPlugin, IMetadata> existing = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
+                        if (existing == null)
                         {
                             this.Plugins = this.Plugins.Concat(new List<Lazy<IPlugin, IMetadata>>() { f });
                         }
@@ -315,19 +313,19 @@ namespace GALDALIA.Main.Startup
 
                         container = new CompositionContainer(catalog);
 
-                        var tmp = container.GetExports<IPlugin, IMetadata>();
+                        var exports = container.GetExports<IPlugin, IMetadata>();
 
                         if (this.Plugins == null)
                         {
                             this.Plugins = new List<Lazy<IPlugin, IMetadata>>();
                         }
 
-                        if (tmp != null)
+                        if (exports != null)
                         {
-                            tmp.ToList().ForEach(f =>
+                            exports.ToList().ForEach(f =>
                             {
-                                Lazy<IPlugin, IMetadata> isExist = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
-                                if (isExist == null)
+                                Lazy<IPlugin, IMetadata> existing = this.Plugins.FirstOrDefault(p => p.Metadata.Name == f.Metadata.Name);
+                                if (existing == null)
                                 {
                                     this.Plugins = this.Plugins.Concat(new List<Lazy<IPlugin, IMetadata>>() { f });
                                 }
@@ -359,16 +357,16 @@ namespace GALDALIA.Main.Startup
         /// <summary>
         /// 通过类型创建实例
         /// </summary>
-        /// <param name="contractName"></param>
+        /// <param name="pluginName"></param>
         /// <returns></returns>
-        public IPlugin CreateByContainer(string contractName)
+        public IPlugin CreateByContainer(string pluginName)
         {
             // The name match is exact. Reading Value creates the add-on the first time, and later
             // calls return that same instance.
-            var type = Plugins.FirstOrDefault(p=>p.Metadata.Name==contractName);
-            if(type!=null)
+            var export = Plugins.FirstOrDefault(p=>p.Metadata.Name==pluginName);
+            if(export!=null)
             {
-                return type.Value;
+                return export.Value;
             }
             return null;
         }
