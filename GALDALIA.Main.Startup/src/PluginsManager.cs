@@ -110,10 +110,10 @@ namespace GALDALIA.Main.Startup
                 {
                     // The first settings entry whose PluginListInfo contains the name chooses the
                     // folder. PluginCatalog is relative to AddIns.
-                    var tmpInfo = pluginLoadInfo.AddinsInfo?.Where(e => e.PluginListInfo.Contains(pluginName))?.FirstOrDefault();
-                    if (tmpInfo != null)
+                    var pluginInfo = pluginLoadInfo.AddinsInfo?.Where(e => e.PluginListInfo.Contains(pluginName))?.FirstOrDefault();
+                    if (pluginInfo != null)
                     {
-                        pluginDirectory = System.IO.Path.Combine(pluginFolder, tmpInfo.PluginCatalog);
+                        pluginDirectory = System.IO.Path.Combine(pluginFolder, pluginInfo.PluginCatalog);
                     }
                 }
                 // A mapped folder takes priority. If it is missing, the method returns null
@@ -135,11 +135,11 @@ namespace GALDALIA.Main.Startup
                 {
                     foreach (var loadFolder in pluginFolders)
                     {
-                        DirectoryInfo parentFolderInfo = new DirectoryInfo(loadFolder);
+                        DirectoryInfo folderInfo = new DirectoryInfo(loadFolder);
                         // Only folders with no settings entry are scanned. Folder names are
                         // compared case-insensitively, so an entry "Report" also excludes a folder
                         // named AddIns\report.
-                        PluginInfo pluginInfo = pluginLoadInfo?.AddinsInfo?.Where(e => e.PluginCatalog.ToLower() == parentFolderInfo.Name.ToLower()).FirstOrDefault();
+                        PluginInfo pluginInfo = pluginLoadInfo?.AddinsInfo?.Where(e => e.PluginCatalog.ToLower() == folderInfo.Name.ToLower()).FirstOrDefault();
                         if (pluginInfo == null)
                         {
                             plugin = ImportPlugin(loadFolder, pluginName);
@@ -289,9 +289,9 @@ namespace GALDALIA.Main.Startup
                         {
                             string loadFolder = Path.Combine(pluginFolder, pluginCatalog);
 
-                            DirectoryInfo parentFolderInfo = new DirectoryInfo(loadFolder);
+                            DirectoryInfo folderInfo = new DirectoryInfo(loadFolder);
 
-                            if (pluginLoadInfo?.ExceptCatalog?.Contains(parentFolderInfo.Name) == true)
+                            if (pluginLoadInfo?.ExceptCatalog?.Contains(folderInfo.Name) == true)
                             {
                                 continue;
                             }
