@@ -160,19 +160,19 @@ namespace GALDALIA.Main.Startup
             // Read IsValueCreated before Value: the first call uses the lazy instance, and later
             // calls for a NonShared plugin get a new one from the container.
             bool isLoaded = pLazy.IsValueCreated;
-            IPlugin obj = pLazy.Value;
+            IPlugin plugin = pLazy.Value;
             if (isLoaded && pLazy.Metadata.NonShared == true)
             {
-                obj = pluginManager.CreateByContainer(pluginName);
+                plugin = pluginManager.CreateByContainer(pluginName);
             }
 
-            if (obj.Host == null)
+            if (plugin.Host == null)
             {
-                obj.Host = this;
+                plugin.Host = this;
             }
 
             // The plugin must derive from Form, otherwise this cast throws InvalidCastException.
-            return (System.Windows.Forms.Form)(obj);
+            return (System.Windows.Forms.Form)plugin;
         }
 
         public Cef.Core.Interface.ICefForm GetStartCefForm(string pluginName)
@@ -201,19 +201,19 @@ namespace GALDALIA.Main.Startup
             // Read IsValueCreated before Value: the first call uses the lazy instance, and later
             // calls for a NonShared plugin get a new one from the container.
             bool isLoaded = pLazy.IsValueCreated;
-            IPlugin obj = pLazy.Value;
+            IPlugin plugin = pLazy.Value;
             if (isLoaded && pLazy.Metadata.NonShared == true)
             {
-                obj = pluginManager.CreateByContainer(pluginName);
+                plugin = pluginManager.CreateByContainer(pluginName);
             }
 
-            if (obj.Host == null)
+            if (plugin.Host == null)
             {
-                obj.Host = this;
+                plugin.Host = this;
             }
 
             // The plugin must implement ICefForm, otherwise this cast throws InvalidCastException.
-            return (Cef.Core.Interface.ICefForm)obj;
+            return (Cef.Core.Interface.ICefForm)plugin;
         }
 
         /// <summary>
@@ -246,19 +246,19 @@ namespace GALDALIA.Main.Startup
             // instance. The first request gets the lazy instance. Later requests for a NonShared
             // plugin get a fresh one from the container.
             bool isLoaded = pLazy.IsValueCreated;
-            IPlugin obj = pLazy.Value;
+            IPlugin plugin = pLazy.Value;
             if (isLoaded && pLazy.Metadata.NonShared == true)
             {
-                obj = pluginManager.CreateByContainer(binder.Name);
+                plugin = pluginManager.CreateByContainer(binder.Name);
             }
 
             // Host is set only when still null, so an instance keeps a host it already has.
-            if (obj.Host == null)
+            if (plugin.Host == null)
             {
-                obj.Host = this;
+                plugin.Host = this;
             }
 
-            result = obj;
+            result = plugin;
             return true;
         }
 
@@ -271,7 +271,7 @@ namespace GALDALIA.Main.Startup
             }
 
             return this.pluginManager.Plugins
-                .Select(itemp => itemp.Metadata.Name);
+                .Select(p => p.Metadata.Name);
         }
 
         public object GetPluginByName(string pluginName)
