@@ -226,7 +226,6 @@ namespace GALDALIA.Main.Startup
         /// </summary>
         static void InitializationLauncherIni()
         {
-            Dictionary<string, string> dic = new Dictionary<string, string>();
             try
             {
                 string iniFile = Path.Combine(Path.GetFullPath(".."), "Launcher.ini");
@@ -660,7 +659,6 @@ namespace GALDALIA.Main.Startup
                         {
                             Dictionary<string, string> param = JsonConvert.DeserializeObject<Dictionary<string, string>>(str);
                             string mutilateRunApp = string.Empty;
-                            string commandLine = string.Empty;
                             param.TryGetValue("MutilateRunApp", out mutilateRunApp);
                             if (mutilateRunApp == "true")
                             {
@@ -750,7 +748,7 @@ namespace GALDALIA.Main.Startup
                 myPro.StartInfo.RedirectStandardError = true;
                 myPro.StartInfo.CreateNoWindow = true;
                 myPro.Start();
-                string strRst = myPro.StandardOutput.ReadToEnd();
+                myPro.StandardOutput.ReadToEnd();
                 FindAndKillProcessById(applicationId);
             }
             catch (System.Exception)
@@ -760,7 +758,6 @@ namespace GALDALIA.Main.Startup
         public static void FindAndKillProcessById(string Id)
         {
             if (string.IsNullOrEmpty(Id)) return;
-            string sPath = System.AppDomain.CurrentDomain.BaseDirectory;
             foreach (var p in Process.GetProcesses())
             {
                 try
