@@ -264,10 +264,10 @@ namespace GALDALIA.Main.Startup
                         // listed in LocalChannelList switches the type to LocalOaTest, and the
                         // resulting RunningEnvironment is persisted. If the json file is missing,
                         // only this block fails; the channel values above stay applied.
-                        string RunningEnvironment = IniFileHelper.IniReadvalue(iniFile, "Version", "RunningEnvironment", 100);
-                        if (!string.IsNullOrEmpty(RunningEnvironment))
+                        string runningEnvironment = IniFileHelper.IniReadvalue(iniFile, "Version", "RunningEnvironment", 100);
+                        if (!string.IsNullOrEmpty(runningEnvironment))
                         {
-                            GlobalService.HostService.AppInfo.RunningEnvironment = RunningEnvironment;
+                            GlobalService.HostService.AppInfo.RunningEnvironment = runningEnvironment;
                         }
                         else
                         {
