@@ -444,28 +444,28 @@ namespace GALDALIA.ElectronInvoice.Plugin
                         // This is the same IsDeleteIcon flag that gates KillSoft in MainForm_Load.
                         // Any value other than "true" (case-insensitive), including empty, turns
                         // the helper off.
-                        var dockingOpen = sysConfigs.ReadConfigValueByPath<string>("Init", "IconConfig", "$.IsDeleteIcon");
-                        if (!string.IsNullOrEmpty(dockingOpen) && dockingOpen.ToUpper() == "TRUE")
+                        var deleteIcon = sysConfigs.ReadConfigValueByPath<string>("Init", "IconConfig", "$.IsDeleteIcon");
+                        if (!string.IsNullOrEmpty(deleteIcon) && deleteIcon.ToUpper() == "TRUE")
                         {
                             // The helper is copied into the parent directory only if it is missing
                             // there. The source is AddIns\Third under the base directory.
                             if (!File.Exists(protectFile))
                             {
-                                string destFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddIns", "Third", assistSoftName);
-                                if (File.Exists(destFile))
+                                string sourceFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddIns", "Third", assistSoftName);
+                                if (File.Exists(sourceFile))
                                 {
-                                    File.Copy(destFile, protectFile, true);
+                                    File.Copy(sourceFile, protectFile, true);
                                 }
                             }
                             if (File.Exists(protectFile))
                             {
-                                string destFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddIns", "Third", assistSoftName);
+                                string sourceFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AddIns", "Third", assistSoftName);
                                 //判断是否是最新程序
-                                if (File.Exists(destFile) && MD5Sign.GetMD5HashFromFile(destFile) != MD5Sign.GetMD5HashFromFile(protectFile))
+                                if (File.Exists(sourceFile) && MD5Sign.GetMD5HashFromFile(sourceFile) != MD5Sign.GetMD5HashFromFile(protectFile))
                                 {
                                     ProcessUtil.FindAndKillProcessByUpperNameAll("PROTECT");
                                     System.Threading.Thread.Sleep(2 * 1000);
-                                    File.Copy(destFile, protectFile, true);
+                                    File.Copy(sourceFile, protectFile, true);
                                 }
                                 SetLaunch.SetAutoStart(true, "protect", protectFile); //辅助软件写入开机自启
                             }
@@ -594,17 +594,16 @@ namespace GALDALIA.ElectronInvoice.Plugin
             NotifyIconProvider.Instance.Init(components, text, icon, null);
             ContextMenuStrip contextMenuStrip = new ContextMenuStrip(components);
 
-            ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem("显示主窗体");
-            toolStripMenuItem.Click += ShowWindow_Click;
-            ToolStripMenuItem toolStripMenuItem3 = new ToolStripMenuItem("设置");
-            toolStripMenuItem3.Click += SettingItem_Click;
-            ToolStripMenuItem toolStripMenuItem5 = new ToolStripMenuItem("关于");
-            toolStripMenuItem5.Click += AboutItem_Click;
-            ToolStripMenuItem toolStripMenuItem7 = new ToolStripMenuItem("退出");
-            toolStripMenuItem7.Click += ExitItem_Click;
-            ToolStripMenuItem[] array = new ToolStripMenuItem[] { };
-            array = new ToolStripMenuItem[4] { toolStripMenuItem, toolStripMenuItem3, toolStripMenuItem5, toolStripMenuItem7 };
-            contextMenuStrip.Items.AddRange(array);
+            ToolStripMenuItem showWindowItem = new ToolStripMenuItem("显示主窗体");
+            showWindowItem.Click += ShowWindow_Click;
+            ToolStripMenuItem settingItem = new ToolStripMenuItem("设置");
+            settingItem.Click += SettingItem_Click;
+            ToolStripMenuItem aboutItem = new ToolStripMenuItem("关于");
+            aboutItem.Click += AboutItem_Click;
+            ToolStripMenuItem exitItem = new ToolStripMenuItem("退出");
+            exitItem.Click += ExitItem_Click;
+            ToolStripMenuItem[] menuItems = new ToolStripMenuItem[4] { showWindowItem, settingItem, aboutItem, exitItem };
+            contextMenuStrip.Items.AddRange(menuItems);
 
             NotifyIconProvider.Instance.NotifyIconMouseLeftClickEvent += SmallNotifyIcon_MouseLeftClickEvent;
             NotifyIconProvider.Instance.SetMenu(contextMenuStrip);
@@ -656,10 +655,10 @@ namespace GALDALIA.ElectronInvoice.Plugin
         private void ShowMainForm()
         {
             //显示界面的时候要先调用协议页面查看是否签署，如果没签署就不显示界面
-            var env = ((IInitializerPlugin)pluginDynamic.Init)?.GetProtocolInfo();
+            var protocolInfo = ((IInitializerPlugin)pluginDynamic.Init)?.GetProtocolInfo();
             // The window is never shown until the protocol is signed. Missing protocol info counts
             // as unsigned, so tray clicks do nothing before consent.
-            if (env == null || env?.IsEmpower != true)
+            if (protocolInfo == null || protocolInfo?.IsEmpower != true)
                 return;
             if (Host.MainForm.WindowState == FormWindowState.Minimized)
             {
@@ -781,10 +780,10 @@ namespace GALDALIA.ElectronInvoice.Plugin
         /// </summary>
         public void WriteRegInfo()
         {
-            var env = ((IInitializerPlugin)pluginDynamic.Init)?.GetProtocolInfo();
+            var protocolInfo = ((IInitializerPlugin)pluginDynamic.Init)?.GetProtocolInfo();
             // Registry entries, the shortcut and autostart are only written after consent. Without
             // consent nothing at all is written.
-            if (env != null && env?.IsEmpower == true)
+            if (protocolInfo != null && protocolInfo?.IsEmpower == true)
             {
                 bool isExist = false;
                 try
@@ -1364,11 +1363,11 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 // closed while the image stays valid.
                 using (FileStream fs = new FileStream(imagePath, FileMode.Open))
                 {
-                    int bit = (int)fs.Length;
-                    byte[] bytes = new byte[bit];
-                    fs.Read(bytes, 0, bit);
+                    int length = (int)fs.Length;
+                    byte[] bytes = new byte[length];
+                    fs.Read(bytes, 0, length);
                     MemoryStream mStream = new MemoryStream();
-                    mStream.Write(bytes, 0, bit);
+                    mStream.Write(bytes, 0, length);
                     expandImage = Image.FromStream(mStream);
                 }
             }
@@ -1635,7 +1634,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         /// <returns></returns>
         private bool WriteCurrentInstallStepSetting(InstallStepAboutQD installInfo)
         {
-            bool flag = true;
+            bool written = true;
             //默认为用户目录
             var theFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BWBC", "ElectronInvoice");
             var currnetSettingFileName = "setting.txt";
@@ -1645,14 +1644,14 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 // The JSON is Base64-encoded before writing, matching the decoding in
                 // GetCurrentInstallStep.
                 FileOperateHelper.WriteConfigToTxt(theFolder, currnetSettingFileName, FileOperateHelper.ToBase64Str(txteStr));
-                flag = true;
+                written = true;
             }
             catch (Exception ex)
             {
                 Host.Logger?.Error("写入当前安装进度时异常：" + ex.ToString());
-                flag = false;
+                written = false;
             }
-            return flag;
+            return written;
         }
         #endregion
     }
