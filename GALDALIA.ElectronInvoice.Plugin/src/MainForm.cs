@@ -1157,7 +1157,6 @@ namespace GALDALIA.ElectronInvoice.Plugin
         /// <returns></returns>
         public CefResponseMsg RefreshNetworkExceptionPage()
         {
-            new CefResponseMsg();
             return CefCore.RefreshNetworkExceptionPage();
         }
 
@@ -1295,7 +1294,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 {
                     // The untyped model is converted to the settings type through a JObject. On
                     // failure, the previous WinSetting is kept.
-                    WinSetting = ((JObject)JObject.FromObject(winSettingInfo.Model)).ToObject<SuspensionWinSetting>();
+                    WinSetting = JObject.FromObject(winSettingInfo.Model).ToObject<SuspensionWinSetting>();
                 }
                 else
                 {
@@ -1318,9 +1317,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         {
             try
             {
-                string url = SourceuUrl;
-                string path = destPath;
-                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+                HttpWebRequest req = (HttpWebRequest)WebRequest.Create(SourceuUrl);
                 //获取服务器端返回的资源
                 using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
                 {
@@ -1328,7 +1325,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     using (Stream resStream = res.GetResponseStream())
                     // The target file is created or truncated, then filled in 1 KB chunks until Read
                     // returns 0.
-                    using (Stream stream = new FileStream(path, FileMode.Create))
+                    using (Stream stream = new FileStream(destPath, FileMode.Create))
                     {
                         byte[] bytes = new byte[1024];
                         int size = resStream.Read(bytes, 0, bytes.Length);

@@ -47,7 +47,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                         {
                             // The closing transparent pixel is excluded: in row T C C T, X=1 and
                             // j=3 give width 2.
-                            rect.Width = (int)(j - rect.X);           //给矩形横宽附值
+                            rect.Width = j - rect.X;           //给矩形横宽附值
                             region.Union(rect);            //同其它区域合并
                         }
                     }

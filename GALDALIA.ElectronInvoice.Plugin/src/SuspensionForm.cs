@@ -198,8 +198,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 //这些信息主要是目前先手动设置的
                 var floatWinSetting = MainForm.WinSetting?.RelativeWindows.FirstOrDefault(e=>e.DiskType==this.Host.TaxDiskInfo.DiskType);
                 
-                var rectSetting = floatWinSetting;
-                if (rectSetting == null)
+                if (floatWinSetting == null)
                 {
                     Host.Logger?.Error("未获取到配置信息，结束浮框。");
                     return;
@@ -207,7 +206,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
                 var envInfo = ((IEnvironmentChecker)pluginDynamic.ENVCheckerUtil)?.GetKpSoftwareInfo();
                 var kpSoftwareInfo = envInfo.SkKpSoftwareListInfo?.FirstOrDefault(e => e.DiskType == Host.TaxDiskInfo.DiskType);
                 FloatWindowInit floatWindowInit = new FloatWindowInit();
-                bool sucess = floatWindowInit.InitRectangleBySetting(rectSetting,kpSoftwareInfo);
+                bool sucess = floatWindowInit.InitRectangleBySetting(floatWinSetting,kpSoftwareInfo);
                 //设置孔盘的位置信息                     
                 if (!sucess || FloatWindowInit.KpIntPtr == IntPtr.Zero)
                 {
