@@ -19,7 +19,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         protected dynamic pluginDynamic;
         private static Frm_expand instance;
         private bool isLoaded;
-        private static readonly object obj = new object();
+        private static readonly object instanceLock = new object();
         private Point mousePoint;
 
         private IContainer components = null;
@@ -53,7 +53,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
             // kept otherwise.
             if (instance == null || instance.IsDisposed)
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (instance == null || instance.IsDisposed)
                     {
@@ -401,9 +401,9 @@ namespace GALDALIA.ElectronInvoice.Plugin
         private void ChangeContainerUrl(string url)
         {
             this.Focus();
-            var ssType = MainForm.WinSetting.SuspensionEvent;
+            var eventType = MainForm.WinSetting.SuspensionEvent;
 
-            switch (ssType)
+            switch (eventType)
             {
                 case SuspensionEventType.ShowWin:
 
@@ -432,11 +432,11 @@ namespace GALDALIA.ElectronInvoice.Plugin
 
                     SubCefWindowInfo subCefWindow = new SubCefWindowInfo();
                     // The guide always opens the configured VideoUrl, not the clicked URL.
-                    string url1 = Host.CefUrlConfigInfo.VideoUrl;
+                    string videoUrl = Host.CefUrlConfigInfo.VideoUrl;
 
                     subCefWindow.WinIcon = Icon;
                     subCefWindow.Title = "全电指引";
-                    subCefWindow.Url = url1;
+                    subCefWindow.Url = videoUrl;
                     subCefWindow.NormalWinBounds = defaultRectangle;
                     subCefWindow.WinId = MainForm.videoGuide;
                     subCefWindow.ShowMaster = FloatWindowInit.KpIntPtr;

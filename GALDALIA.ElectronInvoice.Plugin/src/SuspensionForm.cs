@@ -28,7 +28,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         private Point mousePoint;
         private System.ComponentModel.IContainer components = null;
         private Panel pnlContain;
-        private static readonly object obj = new object();
+        private static readonly object instanceLock = new object();
 
         public IPluginHost Host
         {
@@ -43,7 +43,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         {
             if (instance is null || instance.IsDisposed)
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (instance is null || instance.IsDisposed)
                     {
@@ -272,23 +272,23 @@ namespace GALDALIA.ElectronInvoice.Plugin
                     break;
                 case SuspensionEventType.ShowGuide:
                     //显示默认视频
-                    var mcsRectangle = new Rectangle(0, 0, 1000, 800);
+                    var defaultRectangle = new Rectangle(0, 0, 1000, 800);
                     var screenRect = Screen.PrimaryScreen.WorkingArea;
                     // Example: a 1920×1040 working area gives margX 460 and margY 120. A screen
                     // smaller than 1000×800 clamps to 0, the top-left corner.
-                    var margX = (screenRect.Width - mcsRectangle.Width) / 2;
+                    var margX = (screenRect.Width - defaultRectangle.Width) / 2;
                     if (margX <= 0) margX = 0;
-                    var margY = (screenRect.Height - mcsRectangle.Height) / 2;
+                    var margY = (screenRect.Height - defaultRectangle.Height) / 2;
                     if (margY <= 0) margY = 0;
-                    mcsRectangle.X = margX;
-                    mcsRectangle.Y = margY;
+                    defaultRectangle.X = margX;
+                    defaultRectangle.Y = margY;
                     FloatWindowInit.GetKpSoftRectangle();
                     SubCefWindowInfo windowInfo = new SubCefWindowInfo();
                     var url = Host.CefUrlConfigInfo.VideoUrl;
                     windowInfo.WinIcon = this.Icon;
                     windowInfo.Title = "全电指引";
                     windowInfo.Url = url;
-                    windowInfo.NormalWinBounds = mcsRectangle;
+                    windowInfo.NormalWinBounds = defaultRectangle;
                     windowInfo.WinId = MainForm.videoGuide;
                     windowInfo.ShowMaster = FloatWindowInit.KpIntPtr;
                     windowInfo.IsVisible = true;
