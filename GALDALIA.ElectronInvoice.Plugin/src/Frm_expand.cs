@@ -20,7 +20,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         private static Frm_expand instance;
         private bool isLoaded;
         private static readonly object instanceLock = new object();
-        private Point mousePoint;
+        private Point parentPosition;
 
         private IContainer components = null;
         private Panel expand_pnl;
@@ -266,8 +266,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
         {
             try
             {
-                mousePoint.X = FloatWindowInit.ParentRectangle.Top;
-                mousePoint.Y = FloatWindowInit.ParentRectangle.Left;
+                parentPosition.X = FloatWindowInit.ParentRectangle.Top;
+                parentPosition.Y = FloatWindowInit.ParentRectangle.Left;
 
                 // Polls the host window about every 10 ms on a pool thread until this form is
                 // disposed; an exception also stops it.

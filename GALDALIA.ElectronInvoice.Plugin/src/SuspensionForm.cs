@@ -25,7 +25,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         protected dynamic pluginDynamic;
         private static SuspensionForm instance;
         private bool isLoaded;
-        private Point mousePoint;
+        private Point parentPosition;
         private System.ComponentModel.IContainer components = null;
         private Panel pnlContain;
         private static readonly object instanceLock = new object();
@@ -63,7 +63,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
         static bool isMoveing = false;
         static bool isMoveReset = false;
         static readonly object moveObj = new object();
-        int twinkleNum = 1;
+        int twinkleStep = 1;
         private SuspensionForm(IPluginHost host)
         {
             this.Host = host;
@@ -120,8 +120,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
             {
                 // X holds the parent's Top and Y its Left. IniPosition reads them the same way, so
                 // change both places together.
-                mousePoint.X = FloatWindowInit.ParentRectangle.Top;
-                mousePoint.Y = FloatWindowInit.ParentRectangle.Left;
+                parentPosition.X = FloatWindowInit.ParentRectangle.Top;
+                parentPosition.Y = FloatWindowInit.ParentRectangle.Left;
                 // Polls every 10 ms until the form is disposed. An exception is logged and also
                 // stops the following.
                 do
@@ -166,8 +166,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
             }
             // Example: the parent's Top goes from 100 to 130, so offsetX is 30 and the badge moves
             // down 30.
-            int offsetX = rect.Top - mousePoint.X;
-            int offsetY = rect.Left - mousePoint.Y;
+            int offsetX = rect.Top - parentPosition.X;
+            int offsetY = rect.Left - parentPosition.Y;
 
             // No movement means no relayout and no baseline change.
             if (offsetX == 0 && offsetY == 0) return;
@@ -176,8 +176,8 @@ namespace GALDALIA.ElectronInvoice.Plugin
             
             Application.DoEvents();
             // The baseline is updated after moving, so the next offset counts only new movement.
-            mousePoint.X = rect.Top;
-            mousePoint.Y = rect.Left;
+            parentPosition.X = rect.Top;
+            parentPosition.Y = rect.Left;
         }
 
 
@@ -319,7 +319,7 @@ namespace GALDALIA.ElectronInvoice.Plugin
 
 
         /// <summary>
-        /// Ping-pongs through frames bl1..bl13 every 100 ms: 1,2…13,12…1,2. twinkleNum is the step
+        /// Ping-pongs through frames bl1..bl13 every 100 ms: 1,2…13,12…1,2. twinkleStep is the step
         /// direction. Any exception silently ends the loop.
         /// </summary>
         public void TwinkleAnimtion()
@@ -343,13 +343,13 @@ namespace GALDALIA.ElectronInvoice.Plugin
 
                             if (index >= imgcount)
                             {
-                                twinkleNum = -1;
+                                twinkleStep = -1;
                             }
                             else if (index <= 1)
                             {
-                                twinkleNum = 1;
+                                twinkleStep = 1;
                             }
-                            index += twinkleNum;
+                            index += twinkleStep;
                             Thread.Sleep(100);
                         }
                     } while (true);
