@@ -146,12 +146,12 @@ namespace GALDALIA.SDChannel.Plugin
                 Host.Logger.Error("获取端浏览器模式失败：" + ex.ToString());
                 return;
             }
-            var dSCUtil = (IEnvironmentChecker)pluginDynamic.ENVCheckerUtil;
-            if (dSCUtil!= null)
+            var envChecker = (IEnvironmentChecker)pluginDynamic.ENVCheckerUtil;
+            if (envChecker!= null)
             {
                 IsDownLoad = false;
-                dSCUtil.DownloadClientRoteDll();
-                dSCUtil.UpdateClientRoteDll();
+                envChecker.DownloadClientRoteDll();
+                envChecker.UpdateClientRoteDll();
                 IsDownLoad = true;
             }
             
@@ -191,11 +191,11 @@ namespace GALDALIA.SDChannel.Plugin
                 if (inputJson.ToUpper().Contains("OPENBLUEINVOICE"))
                 {
                     //查询是否存在请求
-                    string resTabe = BwInvoiceSqlite.SelectResultTable(uuId);
-                    if (!string.IsNullOrEmpty(resTabe))
+                    string storedResult = BwInvoiceSqlite.SelectResultTable(uuId);
+                    if (!string.IsNullOrEmpty(storedResult))
                     {
                         isSuccess = true;
-                        return resTabe;
+                        return storedResult;
                     }
                 }
                 if (InitStatus == 0)
@@ -225,8 +225,8 @@ namespace GALDALIA.SDChannel.Plugin
                 {
                     return OperateJson(inputJson, ref resultCode);
                 });
-                var res = Task.WaitAny(new Task[] { tsk }, 120000) == 0;
-                if (res)
+                var finished = Task.WaitAny(new Task[] { tsk }, 120000) == 0;
+                if (finished)
                 {
                     IsDowork = false;
                     result = tsk.Result;
@@ -451,22 +451,22 @@ namespace GALDALIA.SDChannel.Plugin
                     return;
                 }
                 isNotify = true;
-                var speed = Math.Round((double)(totalDoanload / 1048576f), 1);
-                var symSpeed = Math.Round((double)(total / 1048576f), 1).ToString();
-                var totalSize = new StringBuilder().Append(speed.ToString().PadLeft(symSpeed.Length, ' ')).Append("M/").Append(symSpeed).Append("M").ToString();
+                var downloadedMb = Math.Round((double)(totalDoanload / 1048576f), 1);
+                var totalMb = Math.Round((double)(total / 1048576f), 1).ToString();
+                var sizeText = new StringBuilder().Append(downloadedMb.ToString().PadLeft(totalMb.Length, ' ')).Append("M/").Append(totalMb).Append("M").ToString();
 
                 var percent = Math.Floor((double)(totalDoanload / (total * 1f) * max)) + min;
-                SetProgressbarInfo((int)percent, $"下载内核资源 {totalSize} ...");
+                SetProgressbarInfo((int)percent, $"下载内核资源 {sizeText} ...");
                 System.Threading.Thread.Sleep(500);
                 isNotify = false;
             });
         }
 
-        private void SetProgressbarInfo(int speed, string msg)
+        private void SetProgressbarInfo(int progressValue, string msg)
         {
             var progressBarInfo = new ProgressbarInfo();
             progressBarInfo.ProgressTip = string.IsNullOrEmpty(msg) ? "下载中..." : msg;
-            progressBarInfo.ProgressValue = speed;
+            progressBarInfo.ProgressValue = progressValue;
             ((ICefCommunication)pluginDynamic.UniversalServices)?.InvokeJsApiJavaScript("notify_sdclientresource_downloaded_progressbarInfo", progressBarInfo, (ICefWindow)null, false);
         }
     }
