@@ -47,9 +47,9 @@ namespace GALDALIA.SDChannel.Plugin
         private static readonly object doworkLock = new object();
 
         /// <summary>
-        /// 是否在下载组件
+        /// 组件是否已下载（下载组件时为false）
         /// </summary>
-        private static bool IsDownLoad = true;
+        private static bool IsDownloaded = true;
 
         /// <summary>
         /// 接口初始化
@@ -149,10 +149,10 @@ namespace GALDALIA.SDChannel.Plugin
             var envChecker = (IEnvironmentChecker)pluginDynamic.ENVCheckerUtil;
             if (envChecker!= null)
             {
-                IsDownLoad = false;
+                IsDownloaded = false;
                 envChecker.DownloadClientRoteDll();
                 envChecker.UpdateClientRoteDll();
-                IsDownLoad = true;
+                IsDownloaded = true;
             }
             
 
@@ -177,7 +177,7 @@ namespace GALDALIA.SDChannel.Plugin
         {
             try
             {
-                if (!IsDownLoad)
+                if (!IsDownloaded)
                 {
                     errorMsg = "数电组件正在加载，请稍后重试";
                     Host.Logger.Info(errorMsg);
