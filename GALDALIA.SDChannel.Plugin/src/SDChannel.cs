@@ -266,7 +266,7 @@ namespace GALDALIA.SDChannel.Plugin
             catch (Exception ex)
             {
                 Host.Logger.Info("获取端浏览器模式失败：" + ex.ToString());
-                errorMsg = "数电组件执行失败：" + ex.Message.ToString();
+                errorMsg = "数电组件执行失败：" + ex.Message;
                 return string.Empty;
             }
         }
@@ -451,11 +451,11 @@ namespace GALDALIA.SDChannel.Plugin
                     return;
                 }
                 isNotify = true;
-                var downloadedMb = Math.Round((double)(totalDoanload / 1048576f), 1);
-                var totalMb = Math.Round((double)(total / 1048576f), 1).ToString();
+                var downloadedMb = Math.Round(totalDoanload / 1048576f, 1);
+                var totalMb = Math.Round(total / 1048576f, 1).ToString();
                 var sizeText = new StringBuilder().Append(downloadedMb.ToString().PadLeft(totalMb.Length, ' ')).Append("M/").Append(totalMb).Append("M").ToString();
 
-                var percent = Math.Floor((double)(totalDoanload / (total * 1f) * max)) + min;
+                var percent = Math.Floor(totalDoanload / (total * 1f) * max) + min;
                 SetProgressbarInfo((int)percent, $"下载内核资源 {sizeText} ...");
                 System.Threading.Thread.Sleep(500);
                 isNotify = false;
@@ -467,7 +467,7 @@ namespace GALDALIA.SDChannel.Plugin
             var progressBarInfo = new ProgressbarInfo();
             progressBarInfo.ProgressTip = string.IsNullOrEmpty(msg) ? "下载中..." : msg;
             progressBarInfo.ProgressValue = progressValue;
-            ((ICefCommunication)pluginDynamic.UniversalServices)?.InvokeJsApiJavaScript("notify_sdclientresource_downloaded_progressbarInfo", progressBarInfo, (ICefWindow)null, false);
+            ((ICefCommunication)pluginDynamic.UniversalServices)?.InvokeJsApiJavaScript("notify_sdclientresource_downloaded_progressbarInfo", progressBarInfo, null, false);
         }
     }
 }
