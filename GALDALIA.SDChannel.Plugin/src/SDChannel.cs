@@ -375,27 +375,27 @@ namespace GALDALIA.SDChannel.Plugin
                     Directory.CreateDirectory(tempSdPath);
                 }
 
-                var tempDownUri = new Uri(downloadUrl);
-                var downloadedFileName = tempDownUri.Segments.LastOrDefault();
+                var downloadUri = new Uri(downloadUrl);
+                var downloadedFileName = downloadUri.Segments.LastOrDefault();
                 var savePath = Path.Combine(tempSdPath, downloadedFileName);
                 var saveFileNameWithouEx = Path.GetFileNameWithoutExtension(savePath);
                 var fileSavedPath = Path.Combine(unzipPath, saveFileNameWithouEx);
 
-                var hRes = ((IHttpChannelPlugin)pluginDynamic.Http)?.DownloadFile(savePath, downloadUrl, 300000, (t, d) =>
+                var downloadResult = ((IHttpChannelPlugin)pluginDynamic.Http)?.DownloadFile(savePath, downloadUrl, 300000, (t, d) =>
                 {
                     GetDownloadeSpeed(t, d);
                 });
                 var installed = false;
-                if (hRes.Success)
+                if (downloadResult.Success)
                 {
                     SetProgressbarInfo(100, "资源安装中，请操作允许...");
                     // 解压
-                    ZipHelper zhp = new ZipHelper(Path.Combine(rootPath, "7z.exe"));
-                    zhp.DecompressFileToDestDirectory2(savePath, unzipPath);
+                    ZipHelper zipHelper = new ZipHelper(Path.Combine(rootPath, "7z.exe"));
+                    zipHelper.DecompressFileToDestDirectory2(savePath, unzipPath);
                     File.Delete(savePath);
 
-                    var exeName = Directory.GetFiles(unzipPath)?.FirstOrDefault();
-                    installed = Run(exeName);
+                    var installerPath = Directory.GetFiles(unzipPath)?.FirstOrDefault();
+                    installed = Run(installerPath);
                 }
                 result.Success = installed;
             }
