@@ -378,8 +378,6 @@ namespace GALDALIA.SDChannel.Plugin
                 var downloadUri = new Uri(downloadUrl);
                 var downloadedFileName = downloadUri.Segments.LastOrDefault();
                 var savePath = Path.Combine(tempSdPath, downloadedFileName);
-                var saveFileNameWithouEx = Path.GetFileNameWithoutExtension(savePath);
-                var fileSavedPath = Path.Combine(unzipPath, saveFileNameWithouEx);
 
                 var downloadResult = ((IHttpChannelPlugin)pluginDynamic.Http)?.DownloadFile(savePath, downloadUrl, 300000, (t, d) =>
                 {
