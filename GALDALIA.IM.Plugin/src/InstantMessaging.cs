@@ -33,8 +33,8 @@ namespace GALDALIA.IM.Plugin
         /// <summary>
         /// 分配水印事件等待句柄
         /// </summary>
-        private EventWaitHandle bwfpewh = EventWaitHandleHelper.CreaetEventWaitHandle(false, EventResetMode.ManualReset, "PrisaVikShareSingleOut");
-        private EventWaitHandle imewh = EventWaitHandleHelper.CreaetEventWaitHandle(false, EventResetMode.ManualReset, "IMShareSingleOut");
+        private EventWaitHandle bwfpEventWaitHandle = EventWaitHandleHelper.CreaetEventWaitHandle(false, EventResetMode.ManualReset, "PrisaVikShareSingleOut");
+        private EventWaitHandle imEventWaitHandle = EventWaitHandleHelper.CreaetEventWaitHandle(false, EventResetMode.ManualReset, "IMShareSingleOut");
 
         protected dynamic pluginDynamic;
 
@@ -163,7 +163,7 @@ namespace GALDALIA.IM.Plugin
             {
                 while (true)
                 {
-                    if (imewh.WaitOne())
+                    if (imEventWaitHandle.WaitOne())
                     {
                         msg = string.Empty;
                         string info = PluginGlobalVar.ReadSharedMemory(PluginGlobalVar.shareMemoryName, 0, memorySize, ref msg);
@@ -173,7 +173,7 @@ namespace GALDALIA.IM.Plugin
                         }
                         byte[] bytes = new byte[5000000];
                         PluginGlobalVar.WriteInSharedMemory(PluginGlobalVar.shareMemoryName, bytes, 0, bytes.Length);
-                        imewh.Reset();
+                        imEventWaitHandle.Reset();
                         Host.Logger.Trace("info：" + info);
                         if (!string.IsNullOrEmpty(info))
                         {
@@ -302,7 +302,7 @@ namespace GALDALIA.IM.Plugin
             var bytes = Encoding.UTF8.GetBytes(dicJson);
             PluginGlobalVar.WriteInSharedMemory(PluginGlobalVar.shareMemoryName, bytes, 0, bytes.Length);
             //触发智能客服事件等待句柄
-            bwfpewh.Set();
+            bwfpEventWaitHandle.Set();
         }
 
         #region 智能客服插件相关接口
