@@ -171,7 +171,7 @@ namespace GALDALIA.IM.Plugin
                         {
                             Host.Logger.Trace("获取内容异常：" + msg);
                         }
-                        byte[] bytes = new byte[5000000];
+                        byte[] bytes = new byte[memorySize];
                         PluginGlobalVar.WriteInSharedMemory(PluginGlobalVar.shareMemoryName, bytes, 0, bytes.Length);
                         imEventWaitHandle.Reset();
                         Host.Logger.Trace("info：" + info);
