@@ -123,11 +123,11 @@ namespace GALDALIA.IM.Plugin
                 {
                 }
                 return false;
-            }).ContinueWith(e =>
+            }).ContinueWith(task =>
             {
                 try
                 {
-                    if (e.Result)
+                    if (task.Result)
                     {
                         string taxNo = !string.IsNullOrEmpty(Host.TaxDiskInfo?.TaxNo) ? Host.TaxDiskInfo?.TaxNo : (!string.IsNullOrEmpty(Host.InvoiceSoftInfo?.LastSoftTaxInfo?.TaxNo) ? Host.InvoiceSoftInfo?.LastSoftTaxInfo?.TaxNo : "");
                         bool isLaunch =  ResetProcess(Host.AppInfo.ProductName, taxNo, Host.TaxDiskInfo?.CompanyName, "", "");
