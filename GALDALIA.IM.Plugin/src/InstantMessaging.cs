@@ -508,7 +508,6 @@ namespace GALDALIA.IM.Plugin
                 {
                     return;
                 }
-                ProcessUtil processUtil = new ProcessUtil();
                 using (Process process = new Process())
                 {
                     ProcessStartInfo info = new ProcessStartInfo();
