@@ -534,19 +534,19 @@ namespace GALDALIA.IM.Plugin
             try
             {
                 string subkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + productName;
-                string subkey2 = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + productName;
+                string wow64Subkey = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + productName;
                 var registryKey = Registry.LocalMachine.OpenSubKey(subkey);
                 if (registryKey == null)
                 {
-                    registryKey = Registry.LocalMachine.OpenSubKey(subkey2);
+                    registryKey = Registry.LocalMachine.OpenSubKey(wow64Subkey);
                 }
                 if (registryKey != null)
                 {
-                    object insillObj = registryKey.GetValue("UninstallString");
-                    var insillStr = insillObj != null ? insillObj.ToString() : "";
-                    if (!string.IsNullOrEmpty(insillStr))
+                    object uninstallValue = registryKey.GetValue("UninstallString");
+                    var uninstallString = uninstallValue != null ? uninstallValue.ToString() : "";
+                    if (!string.IsNullOrEmpty(uninstallString))
                     {
-                        DirectoryInfo directory = new DirectoryInfo(insillStr);
+                        DirectoryInfo directory = new DirectoryInfo(uninstallString);
                         processRealPath = Path.Combine(directory.Parent.FullName, "launcher.exe");
                         if (!File.Exists(processRealPath))
                         {
@@ -557,12 +557,12 @@ namespace GALDALIA.IM.Plugin
                 }
 
                 //如果注册表没有找到  那么检查下载的目录中是否已经存在install.json   若存在则读取其中的路径信息   这是为解决正常安装安装路径/下载安装路径/更新程序安装程序路径不一致的问题
-                var myDocuments = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                var floderPath = Path.Combine(myDocuments, "ELROLIA");
-                var impath = Path.Combine(floderPath, "RobotWolf", "setPath", "Common", "install.json");
-                if (File.Exists(impath))
+                var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                var folderPath = Path.Combine(appData, "ELROLIA");
+                var installJsonPath = Path.Combine(folderPath, "RobotWolf", "setPath", "Common", "install.json");
+                if (File.Exists(installJsonPath))
                 {
-                    var dic = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(impath, Encoding.Default));
+                    var dic = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(installJsonPath, Encoding.Default));
                     processRealPath = dic["intallPath"];
                     if (!File.Exists(processRealPath))
                     {
