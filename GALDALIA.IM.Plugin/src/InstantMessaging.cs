@@ -619,15 +619,15 @@ namespace GALDALIA.IM.Plugin
             {
                 string urlPath = bxwAppInfo.Url;
                 string appRoaming = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                var fileName = bxwAppInfo.ProcessName;
-                var filePath = Path.Combine(appRoaming, "ELROLIA", "Resources", "tempResources", fileName);
-                if (!Directory.Exists(filePath))
+                var folderName = bxwAppInfo.ProcessName;
+                var downloadFolder = Path.Combine(appRoaming, "ELROLIA", "Resources", "tempResources", folderName);
+                if (!Directory.Exists(downloadFolder))
                 {
-                    Directory.CreateDirectory(filePath);
+                    Directory.CreateDirectory(downloadFolder);
                 }
                 Uri uri = new Uri(urlPath);
                 var destFile = uri.Segments.LastOrDefault();
-                var downloadFilePath = Path.Combine(filePath, destFile);
+                var downloadFilePath = Path.Combine(downloadFolder, destFile);
                 bool had = false;
                 if (File.Exists(downloadFilePath))
                 {
