@@ -26,7 +26,7 @@ namespace GALDALIA.IM.Plugin.Windows
             InitializeComponent();
         }
 
-        private static readonly object obj = new object();
+        private static readonly object instanceLock = new object();
         private static RobotCarousel instance = null;
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace GALDALIA.IM.Plugin.Windows
             // ignored while the current form lives.
             if (instance == null || instance.IsDisposed)
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (instance == null || instance.IsDisposed)
                     {
