@@ -358,9 +358,9 @@ namespace GALDALIA.IM.Plugin.Windows
         /// Moves by the given step and wraps at both ends: with 3 pages, 2 + 1 becomes 0 and 0 - 1
         /// becomes 2.
         /// </summary>
-        private void SetCarouselIndex(int index = 0)
+        private void SetCarouselIndex(int step = 0)
         {
-            CurrentIndex += index;
+            CurrentIndex += step;
             var lastIndex = CarouselControles.Count() - 1;
             if (CurrentIndex < 0)
             {
