@@ -1,4 +1,4 @@
-// Stand-in for the ChromiumFX bindings NanUI 0.6 hands to 014: settings, handler events, the page's JS objects and V8 values.
+// Stand-in for the ChromiumFX bindings NanUI 0.6 hands to GALDALIA.Cef.NanUI6: settings, handler events, the page's JS objects and V8 values.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the vendor's UkeyChannel.dll (CH_UKey_OperateDisk), the tax UKey device.
- * Each <business id="..."> request is answered in the reply shape 011 uses (<tyxx><returncode>/<returnmsg>),
+ * Each <business id="..."> request is answered in the reply shape GALDALIA.UDiskChannelAppDomain.Plugin uses (<tyxx><returncode>/<returnmsg>),
  * the registration code of business 11001 is remembered, and every request (process id, business id, code) is
  * appended to UkeyChannel.log beside this library. A request without a business id, or an empty registration code, is refused.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the gdi32.dll functions the floating windows (003) use around UpdateLayeredWindow. Memory DCs
+ * Stand-in for the gdi32.dll functions the floating windows (GALDALIA.ElectronInvoice.Plugin) use around UpdateLayeredWindow. Memory DCs
  * are token handles; the bitmap handle comes from Mono's Bitmap.GetHbitmap, a libgdiplus image, so
  * DeleteObject frees it there.
  */

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the user32.dll functions the floating windows (003 Frm_expand, SuspensionForm) use to draw a
+ * Stand-in for the user32.dll functions the floating windows (GALDALIA.ElectronInvoice.Plugin Frm_expand, SuspensionForm) use to draw a
  * layered window. There is no Windows desktop: the screen DC is a token handle and UpdateLayeredWindow draws
  * nothing; the windows themselves are shown by WinForms.
  */

@@ -17,7 +17,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The client (012) started from a copy of the install folder, with its plug-ins and the master window (003).
+    /// The client (GALDALIA.Main.Startup) started from a copy of the install folder, with its plug-ins and the master window (GALDALIA.ElectronInvoice.Plugin).
     /// </summary>
     public class ClientStartTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The master plug-in "ElectronInvoice" (003) as the page drives it through the default engine's CefObject.
+    /// The master plug-in "ElectronInvoice" (GALDALIA.ElectronInvoice.Plugin) as the page drives it through the default engine's CefObject.
     /// </summary>
     public class EInvoiceTests
     {

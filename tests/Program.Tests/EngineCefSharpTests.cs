@@ -15,7 +15,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The CefSharp79 engine (GALDALIA.Cef.CefSharp7) on the CefSharp stand-in, created as 010 creates it.
+    /// The CefSharp79 engine (GALDALIA.Cef.CefSharp7) on the CefSharp stand-in, created as GALDALIA.NanUI.Core creates it.
     /// </summary>
     public class EngineCefSharpTests
     {

@@ -21,7 +21,7 @@ using CfxKeyEventType = NanUI6::Chromium.CfxKeyEventType;
 namespace Program.Tests
 {
     /// <summary>
-    /// The default engine NanUI6 (014) on its stand-in, created as 010 creates it.
+    /// The default engine NanUI6 (GALDALIA.Cef.NanUI6) on its stand-in, created as GALDALIA.NanUI.Core creates it.
     /// </summary>
     public class EngineNanUI6Tests
     {

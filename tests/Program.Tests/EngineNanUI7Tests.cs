@@ -25,14 +25,14 @@ namespace Program.Tests
     }
 
     /// <summary>
-    /// The NanUI7 engine (007) on its stand-in, created as 010 creates it, its main window run by InitCef.
+    /// The NanUI7 engine (GALDALIA.Cef.NanUI7) on its stand-in, created as GALDALIA.NanUI.Core creates it, its main window run by InitCef.
     /// </summary>
     [Collection("NanUI7 windows")]
     public class EngineNanUI7Tests
     {
         private const string StartUrl = "http://client.pages.example/index.html";
 
-        /// <summary>The master plug-in's side, as 003 MainForm: its form is the engine window's ContainerForm.</summary>
+        /// <summary>The master plug-in's side, as GALDALIA.ElectronInvoice.Plugin MainForm: its form is the engine window's ContainerForm.</summary>
         private class Shell : ICefForm
         {
             private readonly TestHost host;

@@ -15,7 +15,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// Engine NanUI8 (013, "fx8") on its stand-in, driven as 010 creates it.
+    /// Engine NanUI8 (GALDALIA.Cef.NanUI8, "fx8") on its stand-in, driven as GALDALIA.NanUI.Core creates it.
     /// </summary>
     public class EngineNanUI8Tests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The helper programs 001, 004, 005 and 011, each started from out/client.
+    /// The helper programs GALDALIA.Restart.Program, GALDALIA.PrintChannel.Plugin, GALDALIA.CheckMainProgress.Plugin and GALDALIA.UDiskChannelAppDomain.Plugin, each started from out/client.
     /// </summary>
     public class HelperTests
     {

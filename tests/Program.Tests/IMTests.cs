@@ -29,7 +29,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The IM plug-in (009) in one client: the real System plug-ins, the gateway stand-in on a free port (robot installer,
+    /// The IM plug-in (GALDALIA.IM.Plugin) in one client: the real System plug-ins, the gateway stand-in on a free port (robot installer,
     /// activity pictures, buried points), a NanUI6 window as the master window and page. The robot program cannot be had:
     /// the test plays its side of the exchange (the shared memory and the two named events).
     /// </summary>

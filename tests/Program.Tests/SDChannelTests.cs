@@ -21,7 +21,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// The "SDChannel" plug-in (006) loaded from out/client/AddIns/SDChannel as the client loads it, in one client: the real
+    /// The "SDChannel" plug-in (GALDALIA.SDChannel.Plugin) loaded from out/client/AddIns/SDChannel as the client loads it, in one client: the real
     /// System plug-ins, the gateway stand-in on a free port, the native stand-ins of JSAdaAPI.dll and the digital-invoice client.
     /// </summary>
     public class SDChannelTests : IClassFixture<SDChannelTests.SdClient>

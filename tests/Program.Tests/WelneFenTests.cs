@@ -11,7 +11,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// WelneFen (002) on the tax-card stand-in, through its pipe; each test on a card store of its own.
+    /// WelneFen on the tax-card stand-in, through its pipe; each test on a card store of its own.
     /// </summary>
     public class WelneFenTests
     {
